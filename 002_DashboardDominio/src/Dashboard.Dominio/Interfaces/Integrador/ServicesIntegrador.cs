@@ -1,0 +1,10 @@
+namespace Dashboard.Dominio.Interfaces
+{
+    namespace Integrador
+    {
+        public interface ServicesIntegrador
+        {
+            IViewModelIntegrador GetData();
+        }
+    }
+}

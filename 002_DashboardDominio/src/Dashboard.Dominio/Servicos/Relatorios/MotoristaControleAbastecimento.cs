@@ -1,0 +1,8 @@
+namespace Dashboard.Dominio.Servicos.Relatorios
+{
+    class MotoristaControleAbastecimento
+    {
+        public string CODIGO { get; set; }
+        public string NOME { get; set; }
+    }
+}

@@ -1,0 +1,35 @@
+using Dashboard.Contexto.Models;
+using Dashboard.Dominio.Interfaces;
+using System;
+using System.Collections.Generic;
+
+namespace Dashboard.Dominio.Specifications.Relatorios
+{
+    public class EspecificacaoTelemetriaRoa1
+    {
+        public static IEspecificacao<TelemetriaRoa1> AgrupamentoNotNull()
+        {
+            return new EspecificacaoBase<TelemetriaRoa1>(x => x.Agrupamento != null);
+        }
+
+        public static IEspecificacao<TelemetriaRoa1> ListaEmpresas(List<int> empresas)
+        {
+            return new EspecificacaoBase<TelemetriaRoa1>(x => empresas.Contains((int)x.codigoempresa));
+        }
+
+        public static IEspecificacao<TelemetriaRoa1> DataEntre(DateTime dataInicio, DateTime dataFim)
+        {
+            return new EspecificacaoBase<TelemetriaRoa1>(x => x.datahora >= dataInicio && x.datahora <= dataFim);
+        }
+
+        public static IEspecificacao<TelemetriaRoa1> OperacaoIgual(int operacao)
+        {
+            return new EspecificacaoBase<TelemetriaRoa1>(x => x.codigo_operacao.Equals(operacao));
+        }
+
+        public static IEspecificacao<TelemetriaRoa1> ListaAgrupamento(List<string> agrupamentos)
+        {
+            return new EspecificacaoBase<TelemetriaRoa1>(x => agrupamentos.Contains(x.agrupamento1));
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Infraestrutura.ElmahLog
+{
+    public class InfoEventosException: Exception
+    {
+        public InfoEventosException(string mensagem)
+            : base(mensagem)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Infraestrutura
+{
+    public interface IContextoSqlite : IDisposable
+    {
+        void SaveChanges();
+        void ExecuteSqlCommand(string comando, params object[] paramentros);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Infraestrutura.Enumeradores
+{
+    public enum TipoInfoLogger
+    {
+        Eventos,
+        Geral
+    }
+}

@@ -1,0 +1,223 @@
+using System;
+using System.Data.Entity;
+using System.Web;
+using System.Web.Configuration;
+using System.Web.Mvc;
+using Dashboard.Contexto.Data;
+using Dashboard.Dominio.Components;
+using Dashboard.Dominio.Servicos.Relatorios;
+using Dashboard.Dominio.ViewModel;
+using Infraestrutura.ElmahLog;
+
+namespace RelatorioIntegracao.Controllers
+{
+    public class ResumoHodometroController : Controller
+    {
+        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string filtros = "", string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "", string requisicaointerna = "")
+        {
+            try
+            {
+                var filtro = new Filtro(filtros);
+
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), String.Empty, "lista");
+
+                filtro.AddFiltro("data", String.Empty, String.Empty, "mes");
+
+                DbContext context;
+                var connMysql = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = connMysql.ConfigMySql(mysql);
+                else
+                    if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = connMysql.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                var model = (Dashboard.Dominio.Interfaces.IBaseViewModel)new ResumoHodometroService(context, filtro).GetParams();
+                Dashboard.Dominio.Components.Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
+
+                model.id = id;
+                model.width = width;
+                model.height = height;
+                model.firebird = firebird;
+                model.mysql = mysql;
+                model.filtros = filtros;
+                model.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
+                model.DashboardTitle = titulo;
+                model.FontColor = fontColor;
+                model.BackgroundColor = backgroundColor;
+                model.Title = "Resumo Hodometro Mensal";
+                model.Empresas = HttpUtility.HtmlDecode(Empresas);
+
+                model.Position = Position;
+
+                model.Requisicao = Util.GetRequisicaoInterna;
+
+                model.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResumoHodometro/ExportPdf";
+                model.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResumoHodometro/ExportExcel");
+                model.dados.Add("ViewAddresVeiculos", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResumoHodometro/LoadVeiculos");
+                model.dados.Add("ViewAddressData", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResumoHodometro/GetData");
+
+                return View("Params", model);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e);
+                return View("../Error/_404");
+            }
+        }
+
+
+        /// <summary>
+        /// Grupo de veiculos é pesado por isso esta requisição é chamada diretamente no controller.
+        /// </summary>
+        public JsonResult LoadVeiculos(string firebird = "", string mysql = "", string Empresas = "", string data = "")
+        {
+            try
+            {
+                var filtro = new Filtro();
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), String.Empty, "lista");
+                filtro.AddFiltro("data", data, null, "igual");
+
+                DbContext context;
+                var connMysql = new ContextConfigService();
+                
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = connMysql.ConfigMySql(mysql);
+                else
+                    if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = connMysql.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+
+                var obj = new ResumoHodometroService(context, filtro);
+                return Json(obj.LoadVeiculos(),JsonRequestBehavior.AllowGet);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e);
+                return Json(e,JsonRequestBehavior.AllowGet);
+            }
+        }
+
+        public ActionResult GetData(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "", string data = "",string veiculos="", string requisicao = "")
+        {
+            try
+            {
+                var filtro = new Filtro();
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), String.Empty, "lista");
+                filtro.AddFiltro("data", data, String.Empty, "igual");
+                filtro.AddFiltro("veiculos", veiculos, String.Empty, "lista");
+
+                var fil = filtro.ToString();
+
+                DbContext context;
+                var connMysql = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = connMysql.ConfigMySql(mysql);
+                else
+                    if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = connMysql.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                var obj = new ResumoHodometroService(context, filtro);
+                obj.setTotalWidth(width.Value);
+                var model = (Dashboard.Dominio.Interfaces.IBaseViewModel)obj.GetData(false);
+                if (model != null)
+                {
+                    
+                    model.id = id;
+                    model.width = width;
+                    model.height = height;
+                    model.firebird = firebird;
+                    model.mysql = mysql;
+                    model.filtros = fil;
+                    model.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
+                    model.DashboardTitle = titulo;
+                    model.FontColor = fontColor;
+                    model.BackgroundColor = backgroundColor;
+                    model.Title = "RPM x Tempo";
+                    model.Empresas = HttpUtility.HtmlDecode(Empresas);
+                    model.Position = Position;
+
+                    model.Requisicao = requisicao;
+                    model.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
+                    model.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResumoHodometro/ExportPdf";
+                    model.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResumoHodometro/ExportExcel");
+                    model.dados.Add("ViewAddresVeiculos", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResumoHodometro/LoadVeiculos");
+                    model.dados.Add("ViewAddressData", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResumoHodometro/GetData");
+
+                    return PartialView("Index", model);
+                }
+
+
+                return null;
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e);
+                return View("../Error/_404");
+            }
+        }
+
+        public JsonResult ExportExcel(string firebird = "", string mysql = "", string tipo = "", string datainicio = "", string datafim = "", string tipodata = "", string horainicio = "", string horafim = "", string diaSemana = "",string agrupamento = "", string requisicao = "", float? variacao = null, string tpVariacao = "", float? media = null, string tpMedia = "", string subtipo1 = "", string subtipo2 = "",string subtipo3 = "" , string Empresas = "")
+        {
+            try
+            {
+                var filtro = new Filtro();
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), String.Empty, "lista");
+                filtro.AddFiltro("tipo", tipo, String.Empty, "igual", "Tipo");
+                filtro.AddFiltro("agrupamento", agrupamento, String.Empty, "igual", "Agrupamento");
+                filtro.AddFiltro("data", datainicio, datafim, tipodata, "Data");
+                filtro.AddFiltro("diaSemana", diaSemana, string.Empty, "lista", "Dia Semana");
+                filtro.AddFiltro("hora", horainicio, horafim, "entre", "Hora");
+                
+                filtro.AddFiltro("subtipo1", subtipo1, string.Empty, "lista", "SubTipo1");
+                filtro.AddFiltro("subtipo2", subtipo2, string.Empty, "lista", "SubTipo2");
+
+                filtro.AddFiltro("subtipo3", subtipo3, string.Empty, "lista", "SubTipo3");
+                filtro.AddFiltro("variacao", variacao.ToString(), string.Empty, tpVariacao, "Variação");
+                filtro.AddFiltro("media", media.ToString(), string.Empty, tpMedia, "Média");
+
+                var config = new ContextConfigService();
+                var service = new ConsumoService(config.ConfigMySql(mysql), filtro);
+
+                return new JsonResult() { JsonRequestBehavior = JsonRequestBehavior.AllowGet, Data = service.GenerateExcel() };
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e);
+                return null;
+            }
+        }
+
+        public JsonResult ExportPdf(string firebird = "", string mysql = "", string data = "", string Empresas = "",string veiculos="", string requisicao = "")
+        {
+            try
+            {
+                var filtro = new Filtro();
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), String.Empty, "lista");
+                filtro.AddFiltro("data", data, String.Empty, "igual");
+                filtro.AddFiltro("veiculos", veiculos, String.Empty, "lista");
+
+                var fil = filtro.ToString();
+                var config = new ContextConfigService();
+                var service = new ResumoHodometroService(config.ConfigMySql(mysql), filtro);
+
+                return new JsonResult() { JsonRequestBehavior = JsonRequestBehavior.AllowGet, Data = service.GeneratePDF() };
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e);
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,216 @@
+using System;
+using System.Web;
+using System.Web.Http;
+using System.Web.Mvc;
+using System.Data;
+using System.Data.Entity;
+
+namespace RelatorioIntegracao.Controllers
+{
+    public class ContestacaoEvolucaoMensalController : Controller
+    {
+        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "",
+                                   string mysql = "", string filtros = "", string titulo = "", string fontColor = "",
+                                   string backgroundColor = "", string Empresas = "", string Position = "",
+                                   string requisicaointerna = "")
+        {
+            try
+            {
+                //montar o objeto de filtro
+                Dashboard.Dominio.ViewModel.Filtro f = new Dashboard.Dominio.ViewModel.Filtro(filtros);
+                if (!string.IsNullOrEmpty(Empresas))
+                    f.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+
+
+                DbContext context;
+
+                Dashboard.Dominio.Servicos.Relatorios.ContextConfigService ConfigContext =
+                           new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = ConfigContext.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = ConfigContext.ConfigFirebird(firebird);
+                else context = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
+
+
+
+                var ro = new Dashboard.Dominio.Servicos.Relatorios.ContestacaoEvolucaoMensalService(context, f).GetParams();
+
+
+
+                Dashboard.Dominio.Components.Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
+
+
+                ro.id = id;
+                ro.width = width;
+                ro.height = height;
+                ro.firebird = firebird;
+                ro.mysql = mysql;
+                ro.filtros = filtros;
+                ro.ServerAddress = System.Web.Configuration.WebConfigurationManager.AppSettings[Dashboard.Dominio.Components.Util.GetRequisicaoInterna];
+                ro.DashboardTitle = titulo;
+                ro.FontColor = fontColor;
+                ro.BackgroundColor = backgroundColor;
+                ro.Title = "Contestação Analítico";
+                ro.Empresas = HttpUtility.HtmlDecode(Empresas);
+                ro.Position = Position;
+                ro.Requisicao = Dashboard.Dominio.Components.Util.GetRequisicaoInterna;
+                ro.ViewAddress = System.Web.Configuration.WebConfigurationManager.AppSettings[Dashboard.Dominio.Components.Util.GetRequisicaoInterna] + "ContestacaoEvolucaoMensal/ExportPdf";
+                ro.dados.Add("ViewAddressExcel", (System.Web.Configuration.WebConfigurationManager.AppSettings[Dashboard.Dominio.Components.Util.GetRequisicaoInterna] + "ContestacaoEvolucaoMensal/ExportExcel"));
+                ro.dados.Add("ViewAddressData", (System.Web.Configuration.WebConfigurationManager.AppSettings[Dashboard.Dominio.Components.Util.GetRequisicaoInterna] + "ContestacaoEvolucaoMensal/GetData"));
+
+                return View("Params", ro);
+            }
+
+
+            catch (Exception ex)
+            {
+
+                Infraestrutura.ElmahLog.Logger.Error(ex);
+                return View("../Error/_404");
+            }
+
+        }
+
+        public ActionResult GetData(string id = "", int? width = null, int? height = null, string firebird = "",
+                                                string mysql = "", string titulo = "", string fontColor = "",
+                                                string backgroundColor = "", string Empresas = "", string Position = "",
+
+                                                 string data = "", string empresasRelatorio = "",
+                                                string tipoAvaliacao = "", string setores = "", string requisicao = "")
+        {
+            try
+            {
+                //montar o objeto de filtro
+                Dashboard.Dominio.ViewModel.Filtro f = new Dashboard.Dominio.ViewModel.Filtro();
+                if (!string.IsNullOrEmpty(Empresas))
+                    f.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+
+
+                f.AddFiltro("data", data, string.Empty, "entre");
+                f.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                f.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
+                f.AddFiltro("setores", setores, string.Empty, "lista");
+                var vViewFiltroService = f.ToString();
+
+                DbContext context;
+
+                Dashboard.Dominio.Servicos.Relatorios.ContextConfigService ConfigContext =
+                         new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = ConfigContext.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = ConfigContext.ConfigFirebird(firebird);
+                else context = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
+
+
+                var am = new Dashboard.Dominio.Servicos.Relatorios.ContestacaoEvolucaoMensalService
+                ((System.Data.Entity.DbContext)context, f);
+
+                am.setTotalWidth(width.Value); // ajuste de exibição do chart fixo largura
+
+                var ro = am.GetData(false);
+
+                if (ro != null)
+                {
+                    ro.id = id;
+                    ro.width = width;
+                    ro.height = height;
+                    ro.firebird = firebird;
+                    ro.mysql = mysql;
+                    ro.filtros = vViewFiltroService;
+                    ro.ServerAddress = System.Web.Configuration.WebConfigurationManager.AppSettings[requisicao];
+                    ro.DashboardTitle = titulo;
+                    ro.FontColor = fontColor;
+                    ro.BackgroundColor = backgroundColor;
+                    ro.Title = "RPM x Tempo";
+                    ro.Empresas = HttpUtility.HtmlDecode(Empresas);
+                    ro.Position = Position;
+                    ro.Requisicao = requisicao;
+                    ro.ViewAddress = (System.Web.Configuration.WebConfigurationManager.AppSettings[requisicao] + "ContestacaoEvolucaoMensal/ExportPdf");
+                    ro.ServerAddress = System.Web.Configuration.WebConfigurationManager.AppSettings[requisicao];
+                    ro.dados.Add("ViewAddressExcel", (System.Web.Configuration.WebConfigurationManager.AppSettings[Dashboard.Dominio.Components.Util.GetRequisicaoInterna] + "ContestacaoEvolucaoMensal/ExportExcel"));
+
+                    return PartialView("Index", ro);
+                }
+
+                return null;
+            }
+            catch (Exception ex)
+            {
+
+                Infraestrutura.ElmahLog.Logger.Error(ex);
+                return View("../Error/_404");
+            }
+        }
+
+        public JsonResult ExportExcel(string firebird = "", string mysql = "", string data = "",
+                                                                                   string empresasRelatorio = "", string tipoAvaliacao = "", string setores = "", string requisicao = "", string Empresas = "", string login = "")
+        {
+            try
+            {
+                //montar o objeto de filtro
+                Dashboard.Dominio.ViewModel.Filtro f = new Dashboard.Dominio.ViewModel.Filtro();
+                if (!string.IsNullOrEmpty(Empresas))
+                    f.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+
+
+                f.AddFiltro("data", data, string.Empty, "entre", "Período");
+                f.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                f.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
+                f.AddFiltro("setores", setores, string.Empty, "lista");
+                f.AddFiltro("login", login, string.Empty, "igual");
+                DbContext context;
+
+                Dashboard.Dominio.Servicos.Relatorios.ContextConfigService ConfigContext =
+                         new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = ConfigContext.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = ConfigContext.ConfigFirebird(firebird);
+                else context = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
+
+                var v2 = new Dashboard.Dominio.Servicos.Relatorios.ContestacaoEvolucaoMensalService(context, f);
+                return new JsonResult() { Data = v2.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+
+                Infraestrutura.ElmahLog.Logger.Error(ex);
+                return null;
+            }
+        }
+
+        public JsonResult ExportPdf(string firebird = "", string mysql = "", string data = "",
+                                    string empresasRelatorio = "", string tipoAvaliacao = "", string setores = "", string requisicao = "", string Empresas = "", string login = "")
+        {
+            try
+            {
+                //montar o objeto de filtro
+                Dashboard.Dominio.ViewModel.Filtro f = new Dashboard.Dominio.ViewModel.Filtro();
+                if (!string.IsNullOrEmpty(Empresas))
+                    f.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+
+
+                f.AddFiltro("data", data, string.Empty, "entre");
+                f.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                f.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
+                f.AddFiltro("setores", setores, string.Empty, "lista");
+                f.AddFiltro("login", login, string.Empty, "igual");
+                var context = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService().ConfigMySql(mysql);
+                var v2 = new Dashboard.Dominio.Servicos.Relatorios.ContestacaoEvolucaoMensalService(context, f);
+                return new JsonResult() { Data = v2.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+
+                Infraestrutura.ElmahLog.Logger.Error(ex);
+                return null;
+            }
+        }
+
+    }
+}
