@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Starts MariaDB (and creates the database `dashboard` and its user) unless it is already running.
+# Starts MariaDB unless it is already running, creates the database `dashboard` and its user, and loads the schema
+# (001_DashboardContexto/Schema/mariadb.sql).
 set -e
 cd "$(dirname "$0")/.."
 if ! mysqladmin --protocol=socket ping >/dev/null 2>&1; then
@@ -13,3 +14,5 @@ mysql --protocol=socket -e "CREATE DATABASE IF NOT EXISTS dashboard CHARACTER SE
   CREATE USER IF NOT EXISTS 'dashboard'@'127.0.0.1' IDENTIFIED BY 'dashboard';
   GRANT ALL ON dashboard.* TO 'dashboard'@'localhost';
   GRANT ALL ON dashboard.* TO 'dashboard'@'127.0.0.1';"
+# The tables (idempotent: CREATE TABLE IF NOT EXISTS).
+mysql --protocol=socket dashboard < 001_DashboardContexto/Schema/mariadb.sql

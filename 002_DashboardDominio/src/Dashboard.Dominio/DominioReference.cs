@@ -11,7 +11,6 @@ using System.Web.Configuration;
 using Grid;
 using Dashboard.Dominio;
 using Dashboard.Dominio.Infrastructure;
-using Dashboard.Dominio.Components.Grid.Enums;
 using Dashboard.Dominio.Components.Grid.Interfaces;
 
 

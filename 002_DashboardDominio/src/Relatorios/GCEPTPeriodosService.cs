@@ -6,7 +6,6 @@ using Dashboard.Dominio.Components.Grid.Interfaces;
 using Dashboard.Dominio.Infrastructure.Attributes;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
-using Dashboard.Dominio.UnitOfWork.Relatorios;
 using Dashboard.Dominio.ViewModel;
 using Newtonsoft.Json;
 using System;

@@ -1,16 +1,12 @@
 using Dashboard.Dominio.Components;
-using Dashboard.Dominio.Components.ChartComponents;
 using Dashboard.Dominio.Components.Grid;
-using Dashboard.Dominio.Enums;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Repositorios;
 using Dashboard.Dominio.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Web;
-using Dashboard.Dominio.Utils;
 using System.Web.Mvc;
 using System.Web.UI.DataVisualization.Charting;
 using Newtonsoft.Json;

@@ -12,7 +12,6 @@ using Dashboard.Dominio.ViewModel;
 using Grid.Interfaces;
 using Dashboard.Dominio.Components.Grid.Interfaces;
 using Dashboard.Dominio.Components.Grid;
-using Dashboard.Dominio.Components.Grid.Columns;
 using Dashboard.Dominio.Interfaces;
 
 namespace Dashboard.Dominio.Components

@@ -1,7 +1,6 @@
 using Dashboard.Contexto.Data;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Specifications;
-using Dashboard.Dominio.Specifications.Configuracao;
 using Dapper;
 using FirebirdSql.Data.FirebirdClient;
 using System;
@@ -15,7 +14,7 @@ using System.Web;
 using System.Xml;
 using System.Web.Configuration;
 
-namespace Dashboard.Dominio.Servicos
+namespace Dashboard.Dominio.Servicos.Relatorios
 {
     public class ContextConfigService
     {

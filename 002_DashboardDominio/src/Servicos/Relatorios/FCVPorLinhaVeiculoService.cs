@@ -3,7 +3,6 @@ using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Repositorios;
 using Dashboard.Dominio.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -11,6 +11,7 @@ using System.Data.Entity;
 using System.Web;
 using System.Web.Configuration;
 using System.Web.Mvc;
+using ElmahLog = Infraestrutura.ElmahLog;
 
 namespace RelatorioIntegracao.Controllers
 {

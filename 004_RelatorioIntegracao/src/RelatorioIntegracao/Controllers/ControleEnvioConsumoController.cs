@@ -1,14 +1,9 @@
 using Dashboard.Contexto.Data;
 using Dashboard.Dominio;
 using Dashboard.Dominio.Components;
-using Dashboard.Dominio.Enums;
-using Dashboard.Dominio.Extensions;
-using Dashboard.Dominio.Helpers;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Models.Relatorios;
 using Dashboard.Dominio.Servicos.Relatorios;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Dominio.ViewModel.Relatorios;
 using Infraestrutura.ElmahLog;
 using System;
 using System.Data.Entity;

@@ -1,5 +1,4 @@
 using Dashboard.Dominio.Components;
-using Dashboard.Dominio.Models.Relatorios;
 using Dashboard.Dominio.Servicos.Relatorios;
 using Dashboard.Dominio.ViewModel;
 using Infraestrutura.ElmahLog;
@@ -7,7 +6,6 @@ using System;
 using System.Web;
 using System.Web.Configuration;
 using System.Web.Mvc;
-using Dashboard.Dominio.Extensions;
 using Dashboard.Dominio.Interfaces;
 
 namespace RelatorioIntegracao.Controllers

@@ -7,7 +7,6 @@ using Dashboard.Contexto.Models;
 using Dashboard.Dominio;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Interfaces.Relatorios;
 using Dashboard.Dominio.Servicos.Relatorios;
 using Dashboard.Dominio.ViewModel;
 using Infraestrutura.ElmahLog;

@@ -4,7 +4,6 @@ using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Dominio.ViewModel.ChartViewModel;
 using Dapper;
 using Microsoft.SqlServer.Server;
 using Newtonsoft.Json;

@@ -6,14 +6,12 @@ namespace Dashboard.Dominio.Servicos.Relatorios
     using Dominio.Components;
     using System.Web;
     using System.Collections.Generic;
-    using Repositorios;
     using System.Linq;
     using System;
     using Newtonsoft.Json;
     using Contexto.Models;
     using System.Web.Mvc;
     using Dominio.Components.Grid;
-    using Dominio.Servicos.Contestacao;
 
     public class ContestacaoAnaliticoPrefeituraService : Services
     {

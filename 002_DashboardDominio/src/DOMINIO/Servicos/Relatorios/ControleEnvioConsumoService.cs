@@ -1,7 +1,4 @@
-using Dashboard.Dominio.Entidades;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Reports.Componentes;
-using Dashboard.Dominio.Servicos.Helpers;
 using Dashboard.Dominio.ViewModel;
 using Dapper;
 using Grid;

@@ -1,8 +1,4 @@
-using Dashboard.Dominio.Entidades;
-using Dashboard.Dominio.Infraestrutura;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Reports.Componentes;
-using Dashboard.Dominio.Servicos.Helpers;
 using Dashboard.Dominio.ViewModel;
 using Grid;
 using System;

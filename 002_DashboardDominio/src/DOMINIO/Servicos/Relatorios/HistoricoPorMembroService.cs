@@ -2,7 +2,6 @@ using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Components.Grid.Interfaces;
-using Dashboard.Dominio.Helper;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;

@@ -9,7 +9,6 @@ using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
 using Dashboard.Contexto.Models;
 using Grid;
-using Dashboard.Dominio.Extensions;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {

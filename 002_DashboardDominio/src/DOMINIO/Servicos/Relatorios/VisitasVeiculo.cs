@@ -4,7 +4,6 @@ using Dashboard.Dominio.Components.Grid.Interfaces;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
 using Dashboard.Contexto.Models;
-using Dashboard.Facilites;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -16,7 +15,6 @@ using System.Data;
 using MySql.Data.MySqlClient;
 using Grid;
 using Dashboard.Dominio.Specifications.Relatorios;
-using Infraestrutura.Uteis;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {

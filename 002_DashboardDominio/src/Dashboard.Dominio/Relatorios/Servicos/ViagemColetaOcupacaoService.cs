@@ -1,12 +1,8 @@
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Components.Grid;
-using Dashboard.Dominio.DTO;
-using Dashboard.Dominio.DTO.Relatorios;
-using Dashboard.Dominio.Extensions;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
-using Grid.ExportGrid;
 using System;
 using System.Collections.Generic;
 using System.Linq;

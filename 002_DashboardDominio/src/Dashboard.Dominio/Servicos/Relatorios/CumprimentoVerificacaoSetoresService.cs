@@ -9,7 +9,6 @@ using System.Linq;
 using Dashboard.Dominio.ViewModel;
 using System.Web.Mvc;
 using System;
-using Dashboard.Dominio.Util.Bancos;
 using Newtonsoft.Json;
 
 namespace Dashboard.Dominio.Servicos.Relatorios

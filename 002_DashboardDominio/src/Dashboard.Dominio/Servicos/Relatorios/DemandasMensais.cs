@@ -7,7 +7,6 @@ using Dashboard.Dominio.Components.Grid.Interfaces;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Dominio.ViewModel.Relatorios;
 using Trirand.Web.Mvc;
 using System.Linq;
 using System.Web;

@@ -11,11 +11,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios {
     using Dashboard.Dominio.Specifications.Relatorios;
     using Dashboard.Dominio.ViewModel;
     using Dashboard.Dominio.Components;
-    using Dashboard.Dominio.Components.Personalized.GridHtml;
     using Grid;
     using Dashboard.Dominio.Components.Grid;
     using Dashboard.Dominio.Components.Grid.Interfaces;
-    using Dashboard.Dominio.Components.Grid.Enumerables;
 
     public class DemandasTempoRealService : Services {
         IRepository<Demandas> repositorio;

@@ -1,5 +1,4 @@
 using Dapper;
-using GrupoPermissao;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
@@ -9,20 +8,15 @@ using System.Data.Entity;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.ViewModel;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Components.Series;
 using System.Web.Helpers;
 using Newtonsoft.Json;
 using System.Web.Mvc;
 using Dashboard;
 using Trirand.Web.Mvc;
-using Dashboard.Dominio.Controllers;
 using Dashboard.Dominio.Components.Grid;
 using System.Web;
-using Dashboard.Models;
-using Dashboard.Utils;
 using Dashboard.Contexto;
 using Dashboard.Dominio.Components.Grid.Interfaces;
-using Dashboard.Exceptions;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {

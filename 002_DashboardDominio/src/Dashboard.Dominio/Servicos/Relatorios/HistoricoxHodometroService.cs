@@ -1,5 +1,4 @@
 using Dapper;
-using Dashboard.Contexto.Context;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;

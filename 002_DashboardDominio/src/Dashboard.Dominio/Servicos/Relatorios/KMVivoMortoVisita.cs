@@ -2,7 +2,6 @@ using System;
 using Dapper;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Contexto.Relatorio;
 using Dashboard.Dominio.Components;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Specifications.Relatorios;

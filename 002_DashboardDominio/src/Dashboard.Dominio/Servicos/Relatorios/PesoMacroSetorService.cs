@@ -9,7 +9,6 @@ using System.Globalization;
 using Newtonsoft.Json;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
-using Dashboard.Dominio.Utils;
 using Dashboard.Dominio.ViewModel;
 using Dashboard.Contexto.Models;
 using System.Linq.Expressions;

@@ -4,7 +4,6 @@ using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
 using Grid;
-using Infraestrutura.Geo;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

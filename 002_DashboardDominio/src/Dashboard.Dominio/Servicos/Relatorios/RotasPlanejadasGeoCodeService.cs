@@ -9,7 +9,6 @@ using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Components.Grid.Interfaces;
-using Dashboard.Dominio.GrupoDominio.EntidadeFirebird;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
 using Infraestrutura.ElmahLog;

@@ -6,8 +6,6 @@ using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
 using Grid;
 using Infraestrutura.ElmahLog;
-using Infraestrutura.Generics;
-using Infraestrutura.Generics.Strings;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,8 @@
 using Dashboard.Contexto;
 using Dashboard.Contexto.Models;
-using Dashboard.Dominio.Business.Relatorio;
-using Dashboard.Dominio.Components.Charts;
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Components.Grid.Interfaces;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.ObjValue;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
 using System;

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using System.Web;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Contexto.Models;
-using Dashboard.Contexto.Interfaces;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {

@@ -1,10 +1,7 @@
 using Dashboard.Contexto;
 using Dashboard.Contexto.Models;
-using Dashboard.Contexto.Repositories;
 using Dashboard.Dominio.Components;
-using Dashboard.Dominio.Extensions;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Servicos.Suporte;
 using Dashboard.Dominio.Specifications;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;

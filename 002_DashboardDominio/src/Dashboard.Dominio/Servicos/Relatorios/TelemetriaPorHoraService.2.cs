@@ -11,7 +11,6 @@ using Dashboard.Contexto.Models;
 using System.Data;
 using Trirand.Web.Mvc;
 using Dashboard.Dominio.Specifications.Relatorios;
-using Infra.CrossCutting.ORM.Repositories;
 using MySql.Data.MySqlClient;
 
 namespace Dashboard.Dominio.Servicos.Relatorios

@@ -7,9 +7,7 @@ using System.Web;
 using Dashboard.Dominio.Interfaces;
 using Newtonsoft.Json;
 using Dashboard.Dominio.Servicos;
-using Dashboard.Dominio.Uteis;
 using System.Net.NetworkInformation;
-using Dashboard.Contexto.Models.TDO;
 using System.Security.Cryptography.X509Certificates;
 using Dapper;
 

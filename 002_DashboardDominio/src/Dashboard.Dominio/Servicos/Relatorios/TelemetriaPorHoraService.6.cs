@@ -3,11 +3,7 @@ using FirebirdSql.Data.FirebirdClient;
 using System.Data.SqlClient;
 using Dapper;
 using System.Dynamic;
-using Dashboard.Dominio.Extensions;
 using Trirand.Web.Mvc;
-using Trirand.Web.Mvc.Extensions;
-using Dashboard.Dominio.BLL;
-using Dashboard.Dominio.Helpers;
 using System.IO.Compression;
 
 namespace Dashboard.Dominio.Servicos.Relatorios

@@ -1,14 +1,8 @@
 using Dapper;
 using System.Linq.Dynamic;
 using System.Web;
-using Dashboard.Configs;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Models;
-using Dashboard.Util;
-using Infraestrutura.Ambiente;
-using Infraestrutura.Excel;
-using Infraestrutura.Util;
 using Newtonsoft.Json;
 
 namespace Dashboard.Dominio.Servicos.Relatorios

@@ -1,7 +1,6 @@
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid.Options;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Source;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
 using Grid;

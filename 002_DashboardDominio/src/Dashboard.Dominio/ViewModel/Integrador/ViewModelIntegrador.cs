@@ -1,4 +1,3 @@
-using Dashboard.Dominio.Helper;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Interfaces.Integrador;
 using System;

@@ -3,7 +3,6 @@ using MySql.Data.MySqlClient;
 using ExcelLibrary;
 using ExcelLibrary.SpreadSheet;
 using System.Web;
-using ExcelLibrary.CompoundDocumentFormat;
 
 namespace Dashboard.Dominio.Components
 {

@@ -223,7 +223,7 @@ namespace Dashboard.Dominio.Components
         {
             base.OnEndPage(writer, document);
 
-            Font fonteTituloCabecalho = new Font(Font.FontFamily.HELVETICA, 15, Font.BOLD, BaseColor.BLACK);
+            Font fonteTituloCabecalho = new Font(Font.HELVETICA, 15, Font.BOLD, BaseColor.Black);
 
             if (!string.IsNullOrEmpty(this._header))
             {

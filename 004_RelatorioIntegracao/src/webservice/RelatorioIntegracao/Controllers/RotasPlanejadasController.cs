@@ -10,6 +10,7 @@ using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Servicos.Relatorios;
 using Dashboard.Dominio.ViewModel;
 using Infraestrutura.ElmahLog;
+using ElmahLog = Infraestrutura.ElmahLog;
 
 namespace RelatorioIntegracao.Controllers {
 	public class RotasPlanejadasController : Controller {

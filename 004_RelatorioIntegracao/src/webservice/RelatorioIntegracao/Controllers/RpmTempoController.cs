@@ -10,6 +10,7 @@ using System;
 using System.Data.Entity;
 using System.Web.Configuration;
 using System.Web.Mvc;
+using ElmahLog = Infraestrutura.ElmahLog;
 
 namespace RelatorioIntegracao.Controllers {
     public class RpmTempoController : Controller {

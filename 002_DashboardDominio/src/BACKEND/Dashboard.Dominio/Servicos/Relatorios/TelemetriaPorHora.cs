@@ -5,14 +5,8 @@ using System.Data;
 using System.Data.Entity.SqlServer;
 using System.Linq;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.ModelosView;
-using Dashboard.Dominio.ModelosView.relatorios;
-using Dashboard.Dominio.Servicos.Cliente;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Dominio.ViewModel.relatorios;
-using Dashboard.Infraestrutura.Aplicacao;
 using ExcelLibrary.SpreadSheet;
-using Dashboard.Dominio.Servicos.Generico;
 using MySql.Data.MySqlClient;
 
 namespace Dashboard.Dominio.Servicos.Relatorios

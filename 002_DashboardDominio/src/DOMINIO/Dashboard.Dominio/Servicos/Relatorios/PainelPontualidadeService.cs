@@ -2,7 +2,6 @@ using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Utils;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

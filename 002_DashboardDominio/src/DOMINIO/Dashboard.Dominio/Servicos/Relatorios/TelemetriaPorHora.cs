@@ -7,9 +7,6 @@ using Newtonsoft.Json;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Interfaces;
 using System.Web.Mvc;
-using Dashboard.Dominio.Especificacoes;
-using Dashboard.Dominio.Componentes;
-using Dashboard.Utilidades.Paginacao;
 using Dashboard.Contexto;
 
 namespace Dashboard.Dominio.Servicos.Relatorios {

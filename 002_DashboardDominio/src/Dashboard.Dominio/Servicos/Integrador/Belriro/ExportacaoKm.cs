@@ -5,7 +5,6 @@ using Dashboard.Dominio.ViewModel.Integrador;
 using Dashboard.Dominio.Interfaces.Integrador;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Specifications.Integrador;
-using Dashboard.Dominio.Agregacoes.Integrador;
 using Dashboard.Dominio.ViewModel.Integrador.Belriro;
 
 

@@ -6,9 +6,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
     using Dashboard.Dominio.Components;
     using Dashboard.Dominio.Components.Grid;
     using Dashboard.Dominio.Components.Grid.Interfaces;
-    using Dashboard.Dominio.Helpers;
     using Dashboard.Dominio.Interfaces;
-    using Dashboard.Dominio.Mapper;
     using Dashboard.Dominio.Specifications.Relatorios;
     using Dashboard.Dominio.ViewModel;
     using Dashboard.Contexto.Models;

@@ -1,8 +1,6 @@
-using Dashboard.Contexto.Context;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
-using Dashboard.Dominio.Enum;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
 using System;
@@ -12,7 +10,6 @@ using System.Web.Mvc;
 using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Infra.Components;
 using System.Globalization;
 using Grid;
 

@@ -1,11 +1,8 @@
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
-using Dashboard.Dominio.Helpers;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Infraestrutura;
 using Grid;
-using Infraestrutura.Util;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,12 +1,9 @@
-using Infraestrutura.Servico.Seguranca;
 using System;
 using System.Collections.Generic;
 
 // Referência do Acesso a Dados 
-using Dashboard.Dominio.Repositorios;
 
 using Dashboard.Contexto.Models;
-using Dashboard.Contexto.ViewModels;
 
 using Dashboard.Dominio.Interfaces;
 

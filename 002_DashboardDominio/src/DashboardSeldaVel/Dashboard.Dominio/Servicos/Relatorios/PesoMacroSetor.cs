@@ -1,10 +1,8 @@
 using Trirand.Web.Mvc;
 using System.Web.Mvc;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Servicos.Utilidades;
 using Dashboard.Contexto.Models;
 using Dashboard.Contexto;
-using Dashboard.Dominio.Entidade;
 using Infraestrutura;
 using System;
 using System.Collections.Generic;
@@ -14,9 +12,6 @@ using System.Linq.Expressions;
 using Dashboard.Dominio.Specifications.Relatorios;
 using System.Data;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Dominio.Arquivos;
-using Dashboard.Dominio.Arquivos.Repositorios;
-using Dashboard.Dominio.Arquivos.PastaRepositorio;
 using Newtonsoft.Json;
 
 namespace Dashboard.Dominio.Servicos.Relatorios

@@ -4,9 +4,7 @@ using System.Web.UI.DataVisualization.Charting;
 using System.Web.UI;
 using System.Web.Mvc;
 using System.Web;
-using Dashboard.Utils;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Contexto.Enumeradores;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {

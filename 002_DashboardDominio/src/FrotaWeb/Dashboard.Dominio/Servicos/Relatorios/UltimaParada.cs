@@ -3,7 +3,6 @@ using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Utils;
 using Grid;
 using Newtonsoft.Json;
 using System;

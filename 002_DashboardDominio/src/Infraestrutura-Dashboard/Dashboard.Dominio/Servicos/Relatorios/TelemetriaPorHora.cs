@@ -5,8 +5,6 @@ using System.Web;
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Components.Grid.Interfaces;
 using System.Linq.Expressions;
- using Dashboard.Dominio.Repositorio.Interface;
- using Dashboard.Dominio.Repositorio;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.Interfaces;

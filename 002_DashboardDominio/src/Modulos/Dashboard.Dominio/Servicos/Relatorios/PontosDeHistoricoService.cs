@@ -1,11 +1,9 @@
-using Dashboard.Contexto.Context;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Components.Grid.Interfaces;
 using Dashboard.Dominio.Components.Grid.Options;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Metodo;
 using Dashboard.Dominio.ViewModel;
 using Newtonsoft.Json;
 using System;

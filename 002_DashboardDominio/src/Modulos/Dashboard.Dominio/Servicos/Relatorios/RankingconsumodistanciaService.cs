@@ -1,13 +1,10 @@
 using Dashboard.Contexto.Models;
-using Dashboard.Contexto.Context;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Models;
 using System.Web.Mvc;
 using Dashboard.Dominio.ViewModel;
 using Dashboard.Dominio.Components;
 using System.Web;
 using System.Web.Helpers;
-using Dashboard.Dominio.Metodo;
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Components.Grid.Interfaces;
 using Dashboard.Dominio.Components.Grid.Options;

@@ -1,6 +1,5 @@
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Servicos.Graph;
 using System;
 using System.Collections.Generic;
 using Dashboard.Dominio.ViewModel;
@@ -10,21 +9,15 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Trirand.Web.Mvc;
-using System.Web.DataVisualization.Charting;
 using Dashboard.Contexto.Models;
-using Dashboard.Enumerador;
-using Dashboard.Utils;
 using MySql.Data.MySqlClient;
 using Dashboard.Dominio.Components;
 using System.Data.SqlClient;
 using ExcelLibrary.SpreadSheet;
 using Dashboard.Dominio.Components.Grid;
 using Newtonsoft.Json;
-using Dashboard.Dominio.Classes;
-using Dashboard.Dominio.Classes.Chart;
 
 using Dapper;
-using Infraestrutura.Dapper;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {

@@ -4,6 +4,7 @@ using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
 using Infraestrutura;
+using ElmahLog = Infraestrutura.ElmahLog;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

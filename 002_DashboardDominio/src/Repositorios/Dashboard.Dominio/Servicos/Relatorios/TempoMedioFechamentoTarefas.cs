@@ -5,7 +5,6 @@ using System.Web;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
-using Infraestrutura.Util;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Components.Grid.Options;

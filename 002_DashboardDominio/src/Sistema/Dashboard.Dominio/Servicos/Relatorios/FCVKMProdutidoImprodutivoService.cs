@@ -7,7 +7,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Dashboard.Dominio.Components.Grid;
-using Dashboard.Utils;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
 using Dashboard.Contexto.Models;

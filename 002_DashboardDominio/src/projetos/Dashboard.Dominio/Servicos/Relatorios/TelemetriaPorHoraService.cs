@@ -6,16 +6,13 @@ using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Components.Grid.Interfaces;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
-using Dashboard.Infraestrutura;
 using Dashboard.Dominio.Servicos;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Dominio.Repositorio;
 using Dashboard.Contexto;
 using Newtonsoft.Json;
 using Grid;
 using System.Data.Entity;
 using System.Data.Entity.Validation;
-using Dashboard.Dominio.Utils.TimeZone;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {

@@ -1,14 +1,9 @@
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
-using Dashboard.Dominio.Enumeradores;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.Repositorio;
-using Dashboard.Dominio.Servicos.Filtros;
 using Dashboard.Dominio.Specifications.Relatorios;
-using Dashboard.Dominio.Utils.Excecao;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Infraestrutura;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -6,6 +6,7 @@ using Dashboard.Dominio.ViewModel;
 using Infraestrutura.ElmahLog;
 using Dashboard.Dominio.Components;
 using System.Web.Configuration;
+using ElmahLog = Infraestrutura.ElmahLog;
 
 namespace RelatorioIntegracao.Controllers
 {

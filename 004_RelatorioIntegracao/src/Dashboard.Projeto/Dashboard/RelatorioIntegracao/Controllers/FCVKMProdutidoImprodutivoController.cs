@@ -5,6 +5,7 @@ using Infraestrutura.ElmahLog;
 using System;
 using System.Web;
 using System.Web.Mvc;
+using ElmahLog = Infraestrutura.ElmahLog;
 
 namespace RelatorioIntegracao.Controllers
 {

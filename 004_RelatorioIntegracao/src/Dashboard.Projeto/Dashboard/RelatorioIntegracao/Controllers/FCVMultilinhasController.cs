@@ -7,6 +7,7 @@ using Infraestrutura.ElmahLog;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Interfaces;
 using System.Web.Configuration;
+using ElmahLog = Infraestrutura.ElmahLog;
 
 namespace RelatorioIntegracao.Controllers
 {

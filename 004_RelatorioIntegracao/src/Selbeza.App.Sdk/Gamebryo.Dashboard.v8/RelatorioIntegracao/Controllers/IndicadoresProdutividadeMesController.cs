@@ -12,6 +12,7 @@ using System.Web;
 using System.Web.Configuration;
 using System.Web.Mvc;
 using Infraestrutura.ElmahLog;
+using ElmahLog = Infraestrutura.ElmahLog;
 
 namespace RelatorioIntegracao.Controllers
 {

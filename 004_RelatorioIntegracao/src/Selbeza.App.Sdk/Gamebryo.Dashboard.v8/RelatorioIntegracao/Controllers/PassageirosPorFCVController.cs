@@ -11,7 +11,7 @@ using System.Web;
 using System.Web.Configuration;
 using System.Web.Mvc;
 using Infraestrutura.ElmahLog;
-using Dashboard.Dominio.ViewExtends;
+using ElmahLog = Infraestrutura.ElmahLog;
 
 namespace RelatorioIntegracao.Controllers
 {

@@ -9,11 +9,8 @@ using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
 using Dashboard.Dominio.Components.Grid.Interfaces;
 using Dashboard.Dominio.Interfaces;
-using Dashboard.Dominio.ModelView;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
-using Dashboard.Infraestrutura.Logging;
-using Dashboard.Infraestrutura.Repositorio.SQLBuilder;
 using Newtonsoft.Json;
 using ITable = Dashboard.Dominio.Components.Grid.Interfaces.ITable;
 

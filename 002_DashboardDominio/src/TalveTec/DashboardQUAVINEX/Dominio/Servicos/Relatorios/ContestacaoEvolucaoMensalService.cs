@@ -1,4 +1,3 @@
-using ConsoleApplication;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Components;
 using Dashboard.Dominio.Components.Grid;
