@@ -1,0 +1,54 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using Xunit;
+
+namespace RelatorioIntegracao.Tests.Relatorios
+{
+    // The site as run/start.sh starts it (fastcgi-mono-server4 behind nginx), for the jobs that need a request:
+    // the PDF and Excel exports write under the web root through HttpContext.
+    public class Site : IDisposable
+    {
+        public const int Porta = 18080;
+        public readonly string Raiz;
+
+        public Site()
+        {
+            var pasta = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(pasta.FullName, "run", "start.sh")))
+                pasta = pasta.Parent;
+            Raiz = pasta.FullName;
+            Executar("");
+        }
+
+        public string WebRoot { get { return Path.Combine(Raiz, "004_RelatorioIntegracao"); } }
+
+        public string Get(string caminho)
+        {
+            using (var cliente = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+                return cliente.DownloadString("http://127.0.0.1:" + Porta + "/" + caminho.TrimStart('/'));
+        }
+
+        public void Dispose()
+        {
+            Executar("stop");
+        }
+
+        private void Executar(string argumento)
+        {
+            var info = new ProcessStartInfo("bash", "run/start.sh " + argumento) { WorkingDirectory = Raiz, UseShellExecute = false };
+            info.EnvironmentVariables["PORT"] = Porta.ToString();
+            using (var processo = Process.Start(info))
+            {
+                processo.WaitForExit();
+                Assert.Equal(0, processo.ExitCode);
+            }
+        }
+    }
+
+    [CollectionDefinition("Site")]
+    public class SiteCollection : ICollectionFixture<Site>
+    {
+    }
+}
