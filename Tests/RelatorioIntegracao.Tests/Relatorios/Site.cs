@@ -10,7 +10,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
     // the PDF and Excel exports write under the web root through HttpContext.
     public class Site : IDisposable
     {
-        public const int Porta = 18080;
+        public static readonly int Porta = int.Parse(Environment.GetEnvironmentVariable("TEST_SITE_PORT") ?? "18080");
         public readonly string Raiz;
 
         public Site()
