@@ -33,7 +33,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             {
                 try
                 {
-                    var filename = HttpContext.Current.Server.MapPath(@"~/Web.Config");
+                    var filename = HttpContext.Current.Server.MapPath(@"~/Web.config");
                     var doc = new XmlDocument();
                     doc.XmlResolver = null;
                     doc.Load(filename);
@@ -73,7 +73,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             {
                 try
                 {
-                    var filename = HttpContext.Current.Server.MapPath(@"~/Web.Config");
+                    var filename = HttpContext.Current.Server.MapPath(@"~/Web.config");
                     var doc = new XmlDocument();
                     doc.XmlResolver = null;
                     doc.Load(filename);
