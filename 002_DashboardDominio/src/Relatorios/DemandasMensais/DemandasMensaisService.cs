@@ -483,5 +483,15 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
             graphID = id;
         }
+
+        public string GenerateExcel()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GeneratePDF()
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -61,12 +61,12 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         if((dados.tipo_flag_valorvalido != null) && dados.tipo_flag_valorvalido.Trim().ToLower().Equals("col"))
                         {
                             stOpen = true;
-                            hodometro = dados.hodometro.Value;
+                            hodometro = (long)dados.hodometro.Value;
                         }
                         else if(stOpen)
                         {
                             stOpen = false;
-                            kmColeta += dados.hodometro.Value - hodometro;
+                            kmColeta += (long)dados.hodometro.Value - hodometro;
                             hodometro = 0;
                         }
                     }

@@ -334,6 +334,21 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             return json.GetJson();
         }
 
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GenerateExcel()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GeneratePDF()
+        {
+            throw new NotImplementedException();
+        }
+
         public void setTotalWidth(int width)
         {
             totalWidth = width - 25;

@@ -70,12 +70,12 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<SetoresRealizados> OperacaoIgual(int operacao)
         {
-            return new EspecificacaoBase<SetoresRealizados>(x => x.codigooperacao.Equals(operacao));
+            return new EspecificacaoBase<SetoresRealizados>(x => x.codigooperacao == operacao);
         }
 
         public static IEspecificacao<SetoresRealizados> OperacaoDiferente(int operacao)
         {
-            return new EspecificacaoBase<SetoresRealizados>(x => !x.codigooperacao.Equals(operacao));
+            return new EspecificacaoBase<SetoresRealizados>(x => x.codigooperacao != operacao);
         }
 
         public static IEspecificacao<SetoresRealizados> OperacaoMaior(int operacao)

@@ -441,5 +441,15 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
             this.graphID = id;
         }
+
+        public string GenerateExcel()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GeneratePDF()
+        {
+            throw new NotImplementedException();
+        }
     }
 }
