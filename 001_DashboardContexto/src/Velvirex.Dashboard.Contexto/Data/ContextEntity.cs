@@ -5,6 +5,11 @@ namespace Dashboard.Contexto.Data
 {
     public class ContextEntity : DbContext
     {
+        public ContextEntity()
+            : this("ConnectionEntity")
+        {
+        }
+
         public ContextEntity(string connectionString)
             : base(connectionString)
         {

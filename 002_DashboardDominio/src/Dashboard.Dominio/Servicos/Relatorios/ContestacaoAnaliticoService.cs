@@ -549,6 +549,21 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             return where;
         }
 
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotImplementedException();
+        }
+
+        public JsonResult GetFilter()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotImplementedException();
+        }
+
         public void setTotalWidth(int width)
         {
             totalWidth = width - 25;

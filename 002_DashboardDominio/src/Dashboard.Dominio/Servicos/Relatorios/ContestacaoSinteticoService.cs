@@ -90,6 +90,95 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             return viewModel;
         }
 
+        public Dictionary<string, List<SelectListItem>> LoadOperacoes(string empresasRelatorio)
+        {
+            var resultado = new Dictionary<string, List<SelectListItem>>();
+
+            var param = "1 = 1";
+            var empresasSeleciondadas = Codigos(empresasRelatorio);
+
+            if (!string.IsNullOrEmpty(empresasSeleciondadas))
+            {
+                param += " AND CODIGOEMPRESA IN (" + empresasSeleciondadas + ")";
+            }
+
+            var listOperacoes = new List<SelectListItem>();
+
+            var listaOperacoes = context.Database.SqlQuery<TabelaSelectGenerico>(@"SELECT CODIGO, DESCRICAO
+                                                                                      FROM operacoes WHERE " + param).ToList();
+            foreach (var item in listaOperacoes)
+            {
+                listOperacoes.Add(new SelectListItem { Text = item.descricao, Value = item.codigo });
+            }
+
+            resultado.Add("operacoes", listOperacoes);
+
+            return resultado;
+        }
+
+        public Dictionary<string, List<SelectListItem>> LoadSetores(string empresasRelatorio, string operacoes)
+        {
+            var resultado = new Dictionary<string, List<SelectListItem>>();
+
+            string where;
+
+            try
+            {
+                var start = filtro.PegarValorCampo("data").Split('/');
+                var end = filtro.PegarValor2Campo("data").Split('/');
+                where = @"sr.DATA_EXECUCAO >= '" + DataSql(start) + "' AND sr.DATA_EXECUCAO <= '" + DataSql(end) + " 23:59:59'";
+            }
+            catch (Exception)
+            {
+                where = "sr.DATA_EXECUCAO >= '' AND sr.DATA_EXECUCAO <= ''";
+            }
+
+            var empresasSeleciondadas = Codigos(empresasRelatorio);
+
+            if (!string.IsNullOrEmpty(empresasSeleciondadas))
+            {
+                where += @" AND s.CODIGOEMPRESA IN (" + empresasSeleciondadas + ")";
+            }
+
+            var operacoesSelecionadas = Codigos(operacoes);
+
+            if (!string.IsNullOrEmpty(operacoesSelecionadas))
+            {
+                where += @" AND sr.CODIGOOPERACAO IN (" + operacoesSelecionadas + ")";
+            }
+
+            var listSetores = new List<SelectListItem>();
+
+            var listaSetores = context.Database.SqlQuery<TabelaSelectGenerico>(@"SELECT DISTINCT s.CODIGO, CONCAT(s.APELIDO, ' - ', s.DESCRICAO) DESCRICAO
+                                                                                      FROM setores s
+                                                                                      JOIN setores_realizados sr ON sr.CODIGOSETOR = s.CODIGO
+                                                                                      WHERE " + where).ToList();
+            foreach (var item in listaSetores)
+            {
+                listSetores.Add(new SelectListItem { Text = item.descricao, Value = item.codigo });
+            }
+
+            resultado.Add("setores", listSetores);
+
+            return resultado;
+        }
+
+        private static string Codigos(string lista)
+        {
+            var codigos = "";
+
+            foreach (var item in JsonConvert.DeserializeObject<List<string>>(lista))
+            {
+                long codigo;
+                if (!long.TryParse(item, out codigo))
+                    continue;
+
+                codigos += (string.IsNullOrEmpty(codigos) ? "" : ",") + codigo;
+            }
+
+            return codigos;
+        }
+
         public string GenerateExcel()
         {
             IBaseViewModel listViewModel = (IBaseViewModel)GetData(true);

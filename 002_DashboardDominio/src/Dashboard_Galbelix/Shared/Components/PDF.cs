@@ -150,6 +150,8 @@ namespace Dashboard.Dominio.Components
 
             // Close file
             document.Close();
+            // iTextSharp.LGPLv2.Core leaves the output stream open (iTextSharp 4.1.6 closed it)
+            FilePointer.Close();
 
         }
 

@@ -176,7 +176,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                                                                            LEFT JOIN alarmes_justificativas aj ON aj.CODIGO = ch.JUSTIFICATIVA
                                                                                            WHERE " + where + @" AND ch.RESPONSAVEL <> 'T'  ORDER BY c.DATA_COLETA"
                                                                                         ).ToList();
-            Grid grid = new Grid() { gridName = "Contestação - Pontos Justificados", CssClass = "tablePersonalBorda" };
+            Grid.Grid grid = new Grid.Grid() { gridName = "Contestação - Pontos Justificados", CssClass = "tablePersonalBorda" };
             grid.addAttributes("width", "100%");
 
             GridRow headerRow = new GridRow();
@@ -275,6 +275,20 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
             string valor = codigo == null ? "" : codigo.Trim();
             return valor.Length > 0 && valor.All(c => c >= '0' && c <= '9');
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            return null;
+        }
+
+        public JsonResult GetFilter()
+        {
+            return null;
+        }
+
+        public void setGraphID(string id)
+        {
         }
 
         public void setTotalWidth(int width)

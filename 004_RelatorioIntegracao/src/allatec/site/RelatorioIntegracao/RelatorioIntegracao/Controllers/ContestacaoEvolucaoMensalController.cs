@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using System.Web.Http;
 using System.Web.Mvc;
 using System.Data;
 using System.Data.Entity;
