@@ -474,6 +474,16 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             return filtroJson.GetJson();
         }
 
+		public string GeneratePDF()
+		{
+		    throw new NotSupportedException();
+		}
+
+		public string GenerateExcel()
+		{
+		    throw new NotSupportedException();
+		}
+
 		public void setTotalWidth(int width)
 		{
 			totalWidth = width - 25;
@@ -482,16 +492,6 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public void setGraphID(string id)
         {
             graphID = id;
-        }
-
-        public string GenerateExcel()
-        {
-            throw new NotImplementedException();
-        }
-
-        public string GeneratePDF()
-        {
-            throw new NotImplementedException();
         }
     }
 }

@@ -34,7 +34,7 @@ namespace RelatorioIntegracao.Controllers
                     var context = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? serviceContext.ConfigMySql(mysql) :
                                   !string.IsNullOrEmpty(firebird.Replace(",", "")) ? serviceContext.ConfigFirebird(firebird) :
                                   new ContextEntity("ConnectionEntity");
-                    model = new TempoMedioFechamentoDemandasService(new Repository<Demandas>(context), filtro).GetData();
+                    model = (IBaseViewModel)new TempoMedioFechamentoDemandasService(new Repository<Demandas>(context), filtro).GetData();
                     model.id = id;
                     model.width = width;
                     model.height = height;
@@ -72,7 +72,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var context = new ContextEntity("ConnectionEntity");
                 filtro.AddFiltro("codigo_sub_tipo_servico", id, string.Empty, "igual", "");
-                model = new TempoMedioFechamentoDemandasService(new Repository<Demandas>(context), filtro).GetDataDetalhamento();
+                model = (IBaseViewModel)new TempoMedioFechamentoDemandasService(new Repository<Demandas>(context), filtro).GetDataDetalhamento();
                 model.id = id;
                 model.filtros = filtros;
                 model.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TempoMedioFechamentoDemandas/ExportPdf";

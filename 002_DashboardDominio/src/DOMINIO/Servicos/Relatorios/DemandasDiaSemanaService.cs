@@ -308,6 +308,16 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             return filtros.GetJson();
         }
 
+        public string GeneratePDF()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GenerateExcel()
+        {
+            throw new NotSupportedException();
+        }
+
         public void setTotalWidth(int width)
         {
             this.totalWidth = width - 25;

@@ -476,6 +476,16 @@ namespace Dashboard.Dominio.Servicos.Relatorios {
         }
 
 
+        public string GeneratePDF()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GenerateExcel()
+        {
+            throw new NotSupportedException();
+        }
+
         public void setTotalWidth(int width) {
             totalWidth = width - 25;
         }

@@ -412,6 +412,16 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             return f.GetJson();
         }
 
+        public string GeneratePDF()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GenerateExcel()
+        {
+            throw new NotSupportedException();
+        }
+
         public void setTotalWidth(int width)
         {
             totalWidth = width - 25;

@@ -264,6 +264,21 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
         #endregion
 
+        public string GeneratePDF()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GenerateExcel()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void setTotalWidth(int width)
+        {
+            throw new NotSupportedException();
+        }
+
         public void setGraphID(string id) { graphID = id; }
 
     }

@@ -55,7 +55,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             List<ChartSeriesSettings> chartSeries = new List<ChartSeriesSettings>();
             Dictionary<string, Dictionary<string, int>> statusData = new Dictionary<string, Dictionary<string, int>>();
             DateTime hoje = DateTime.Now;
-            for (var date = hoje.Month <= 6 ? new DateTime(hoje.Year, 1, 1) : new DateTime(hoje.Year, 7, 1); date.Month <= hoje.Month; date = date.AddMonths(1))
+            for (var date = hoje.Month <= 6 ? new DateTime(hoje.Year, 1, 1) : new DateTime(hoje.Year, 7, 1); date <= hoje; date = date.AddMonths(1))
             {
                 Meses.Add(date.ToString("MMMM/yyyy").ToUpperInvariant());
             }
@@ -153,7 +153,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 if (!quantidatares.ContainsKey(data_abertura))
                 {
                     Dictionary<string, int> limite = new Dictionary<string, int>();
-                    while (data_inicio.Month <= today.Month)
+                    while (data_inicio <= today)
                     {
                         limite.Add(data_inicio.ToString("MMMM/yyyy").ToUpperInvariant(), 0);
                         data_inicio = data_inicio.AddMonths(1);
@@ -173,7 +173,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 if (!quantidatares.ContainsKey(data_abertura))
                 {
                     Dictionary<string, int> limite = new Dictionary<string, int>();
-                    while (data_inicio.Month <= today.Month)
+                    while (data_inicio <= today)
                     {
                         limite.Add(data_inicio.ToString("MMMM/yyyy").ToUpperInvariant(), 0);
                         data_inicio = data_inicio.AddMonths(1);
@@ -193,7 +193,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     if (!quantidatares.ContainsKey(apontamentos.status))
                     {
                         Dictionary<string, int> limite = new Dictionary<string, int>();
-                        while (data_inicio.Month <= today.Month)
+                        while (data_inicio <= today)
                         {
                             limite.Add(data_inicio.ToString("MMMM/yyyy").ToUpperInvariant(), 0);
                             data_inicio = data_inicio.AddMonths(1);
@@ -423,6 +423,16 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             });
             return filtroJson.GetJson();
         }
+        public string GeneratePDF()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GenerateExcel()
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Metodo publico definido devido a necessidade personalizar a
         /// largura do gráfico 
@@ -440,16 +450,6 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public void setGraphID(string id)
         {
             this.graphID = id;
-        }
-
-        public string GenerateExcel()
-        {
-            throw new NotImplementedException();
-        }
-
-        public string GeneratePDF()
-        {
-            throw new NotImplementedException();
         }
     }
 }
