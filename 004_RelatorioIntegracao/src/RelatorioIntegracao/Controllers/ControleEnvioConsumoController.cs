@@ -132,7 +132,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var service = new ControleEnvioConsumoService(context, filtro);
                 service.setTotalWidth(width.Value);
-                model = service.GetData(false);
+                model = (IBaseViewModel)service.GetData(false);
 
                 if (model != null)
                 {

@@ -223,6 +223,26 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             totalWidth = width - 25;
         }
 
+        public string GenerateExcel()
+        {
+            throw new NotImplementedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotImplementedException();
+        }
+
+        public JsonResult GetFilter()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotImplementedException();
+        }
+
         public IViewModel GetParams()
         {
             IBaseViewModel model = new BaseViewModel();

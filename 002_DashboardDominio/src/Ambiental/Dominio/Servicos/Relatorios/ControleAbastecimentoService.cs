@@ -204,9 +204,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 listControleAbastecimento = listControleAbastecimento.OrderBy(x => x.CodigoVeiculo).ThenBy(x => x.Data).ToList();
 
-                Grid.Interfaces.IGrid grid = new Grid();
-                Grid.Interfaces.IRow row = new GridRow();
-                Grid.Interfaces.IRow row1 = new GridRow();
+                Grid.Grid grid = new Grid.Grid();
+                GridRow row = new GridRow();
+                GridRow row1 = new GridRow();
                 string gridName = "";
                 int CodigoVeiculoAux = -1;
                 string cssClass = "";
@@ -217,7 +217,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         if (CodigoVeiculoAux == -1)
                         {
-                            grid = new Grid();
+                            grid = new Grid.Grid();
                             grid.CssClass = "tablePersonalBorda";
                             grid.addAttributes("width", "100%");
                             gridName = "Controle de Abastecimento";

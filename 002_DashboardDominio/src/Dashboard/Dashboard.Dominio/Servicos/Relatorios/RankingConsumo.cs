@@ -12,7 +12,7 @@ using System.Web.Mvc;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class RankingConsumo : Interfaces.Services
+    public class RankingConsumoService : Interfaces.Services
     {
         public const string TIPO_RELATORIO_TIPOS_VEICULOS = "tipo_veiculo";
         public const string TIPO_RELATORIO_VEICULOS = "veiculo";
@@ -29,7 +29,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         private Interfaces.IFiltro filtro;
         private int totalWidth { get; set; }
         
-        public RankingConsumo(System.Data.Entity.DbContext context, ViewModel.Filtro filtro)
+        public RankingConsumoService(System.Data.Entity.DbContext context, ViewModel.Filtro filtro)
         {
             this.context = context;
             this.filtro = filtro;

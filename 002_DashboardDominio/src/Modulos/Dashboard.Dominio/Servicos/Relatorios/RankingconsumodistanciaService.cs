@@ -14,7 +14,7 @@ using System.Web.Configuration;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    internal class RankingconsumoDistancia
+    internal class consumoDistancia
     {
         public string TipoVeiculo { get; set; }
         public int  CodigoLinha { get; set; }

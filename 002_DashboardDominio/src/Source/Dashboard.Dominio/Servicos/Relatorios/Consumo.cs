@@ -15,7 +15,7 @@ using System.Web.Mvc;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class Consumo : Services
+    public class ConsumoService : Services
     {
         private DbContext context;
         private IFiltro filtro;
@@ -29,7 +29,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public const string TIPO_AGRUPAMENTO_LINHAS = "agp_linhas";
         public const string TIPO_AGRUPAMENTO_OPERACOES = "agp_op";
 
-        public Consumo(DbContext context, ViewModel.Filtro filtro)
+        public ConsumoService(DbContext context, ViewModel.Filtro filtro)
         {
             this.context = context;
             this.filtro = filtro;
@@ -191,7 +191,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                             <td Align='Center'>Consumo médio motorista(km/l) </ td >
                                             <td Align='Center'>Variação (%)</td>
                                         </tr>";
-                                motorista = itemConsumo.Motorista;
+                                motorista = itemConsumo.CodigoMotorista;
                             }
 
                             var consumo = listConsumoLinha.Where(x => x.CodigoLinha == itemConsumo.CodigoLinha).FirstOrDefault();
@@ -320,6 +320,16 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             Pdf.GeneratePdf();
 
             return Pdf.GetUrlPath();
+        }
+
+        public string GenerateExcel()
+        {
+            IBaseViewModel viewModel = (IBaseViewModel)this.GetData(true);
+
+            Excel excel = new Excel(viewModel, "ConsumoLinhasTabelas", "", true, filtro, null, true);
+            excel.GenerateExcel();
+
+            return excel.GetUrlPath();
         }
 
         /// <summary>
@@ -928,7 +938,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                 Align = "Center"
                             });
                             consumoPorLinha.addRow(gridRowDestaque);
-                            mot = itemConsumo.Motorista;
+                            mot = itemConsumo.CodigoMotorista;
                         }
 
                         var consumo = lconsumoLinha.Where(x => x.CodigoLinha == itemConsumo.CodigoLinha).FirstOrDefault();
@@ -1244,6 +1254,21 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public void setTotalWidth(int width)
         {
             this.totalWidth = (width - 25);
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotImplementedException();
+        }
+
+        public JsonResult GetFilter()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotImplementedException();
         }
 
         public IViewModel GetParams()
