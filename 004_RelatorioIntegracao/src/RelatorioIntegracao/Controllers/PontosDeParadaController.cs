@@ -124,7 +124,7 @@ namespace RelatorioIntegracao.Controllers
                     filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
                 }
 
-                filtro.AddFiltro("chegada", datainicio, datafim, "entre");
+                filtro.AddFiltro("chegada", datainicio, datafim + " 23:59:59", "entre");
                 filtro.AddFiltro("veiculo", veiculos, string.Empty, "selecionar");
                 filtro.AddFiltro("referencia", referencias, string.Empty, "selecionar");
 
@@ -240,7 +240,7 @@ namespace RelatorioIntegracao.Controllers
             {
                 Filtro filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
 
-                filtro.AddFiltro("chegada", datainicio, datafim, "entre");
+                filtro.AddFiltro("chegada", datainicio, datafim + " 23:59:59", "entre");
                 filtro.AddFiltro("veiculo", veiculos, string.Empty, "selecionar");
                 filtro.AddFiltro("referencia", referencias, string.Empty, "selecionar");
 

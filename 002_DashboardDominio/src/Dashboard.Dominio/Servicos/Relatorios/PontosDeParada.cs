@@ -28,31 +28,76 @@ using Newtonsoft.Json;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class PontosDeParada : Interfaces.Services
+    public class PontosDeParadaService : Interfaces.Services
     {
         private IRepository<Contexto.Models.PontosParada> repositorio;
         private IRepository<RequisicoesGeocodeDiarias> requisicoesGeocodeDiarias;
         private IFiltro _filtro;
+        private System.Data.Entity.DbContext context;
 
-        public PontosDeParada()
+        public PontosDeParadaService()
         {
         }
 
-        public PontosDeParada(IFiltro filtro)
+        public PontosDeParadaService(IFiltro filtro)
         {
             _filtro = filtro;
         }
 
-        public PontosDeParada(IRepository<Contexto.Models.PontosParada> repo, IFiltro filtro)
+        public PontosDeParadaService(IRepository<Contexto.Models.PontosParada> repo, IFiltro filtro)
         {
             repositorio = repo;
             _filtro = filtro;
         }
 
-        public PontosDeParada(IRepository<Contexto.Models.PontosParada> repo, IRepository<RequisicoesGeocodeDiarias> requisicoesGeocodeDiarias)
+        public PontosDeParadaService(IRepository<Contexto.Models.PontosParada> repo, IRepository<RequisicoesGeocodeDiarias> requisicoesGeocodeDiarias)
         {
             repositorio = repo;
             this.requisicoesGeocodeDiarias = requisicoesGeocodeDiarias;
+        }
+
+        public PontosDeParadaService(IRepository<Contexto.Models.PontosParada> repo, IFiltro filtro, System.Data.Entity.DbContext context)
+        {
+            repositorio = repo;
+            _filtro = filtro;
+            this.context = context;
+        }
+
+        public IBaseViewModel GetParams()
+        {
+            IBaseViewModel retorno = new BaseViewModel();
+            var where = " WHERE 1 = 1";
+            if (_filtro.CampoContemValor("empresas"))
+            {
+                var codigosEmpresas = JsonConvert.DeserializeObject<List<string>>(_filtro.PegarValorCampo("empresas")).Where(e => { int codigoEmpresa; return int.TryParse(e, out codigoEmpresa); }).ToList();
+                if (codigosEmpresas.Count > 0)
+                    where += " AND CODIGOEMPRESA IN (" + String.Join(",", codigosEmpresas) + ")";
+            }
+
+            retorno.dados.Add("Operacoes", Opcoes("SELECT CODIGO, DESCRICAO FROM operacoes" + where + " ORDER BY DESCRICAO"));
+            retorno.dados.Add("referencias", Opcoes("SELECT CODIGO, DESCRICAO FROM referencias" + where + " ORDER BY DESCRICAO"));
+            retorno.dados.Add("veiculos", new List<SelectListItem>());
+            return retorno;
+        }
+
+        public object LoadVeiculos(string tipo_veiculo, string operacoes)
+        {
+            var where = " WHERE v.APAGADO = 'F'";
+            if (tipo_veiculo.ToLower().Equals("todos"))
+                where = " WHERE 1 = 1";
+            else if (tipo_veiculo.ToLower().Equals("apagados"))
+                where = " WHERE v.APAGADO = 'T'";
+
+            var operacoesCod = JsonConvert.DeserializeObject<List<int>>(operacoes);
+            where += operacoesCod.Count > 0 ? " AND vo.CODIGOOPERACOES IN (" + String.Join(",", operacoesCod) + ")" : " AND 1 = 2";
+
+            return new Dictionary<string, List<SelectListItem>> { { "veiculos", Opcoes("SELECT DISTINCT v.CODIGO, CONCAT(v.IDENTIFICADOR, ' - ', v.DESCRICAO) DESCRICAO" +
+                " FROM veiculos v LEFT JOIN veiculos_operacoes vo ON vo.CODIGOVEICULO = v.CODIGO" + where + " ORDER BY DESCRICAO") } };
+        }
+
+        private List<SelectListItem> Opcoes(string sql)
+        {
+            return context.Database.SqlQuery<TabelaSelectGenerico>(sql).ToList().Select(x => new SelectListItem { Text = x.descricao, Value = x.codigo }).ToList();
         }
 
         public Interfaces.IViewModel GetData(bool export = false)
@@ -433,7 +478,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 				var veiculo = _filtro.PegarValorCampo("veiculo");
 				if (tipoVeiculo.Equals("selecionar"))
 				{
-					var veiculoArray = veiculo.Split(',').ToList();
+					var veiculoArray = veiculo.Split(',').Select(v => Convert.ToInt32(v)).ToList();
 					specs = specs.And(EspecificacaoPontosDeParada.ListaCodigoVeiculos(veiculoArray));
 				}
 			}
@@ -492,6 +537,15 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 		}
 
 		public void setTotalWidth(int width)
+        {
+        }
+
+        public Interfaces.IViewModel GetDataDetalhamento()
+        {
+            return null;
+        }
+
+        public void setGraphID(string id)
         {
         }
 

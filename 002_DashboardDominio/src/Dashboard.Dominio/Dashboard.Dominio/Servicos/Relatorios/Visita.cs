@@ -15,21 +15,21 @@ using Newtonsoft.Json;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class Visita : Interfaces.Services
+    public class VisitaService : Interfaces.Services
     {
         IRepository<Contexto.Models.Visitas> repositorio;
         private IFiltro _filtro;
 
-        public Visita()
+        public VisitaService()
         {
         }
 
-        public Visita(IFiltro filtro)
+        public VisitaService(IFiltro filtro)
         {
             _filtro = filtro;
         }
 
-        public Visita(IRepository<Contexto.Models.Visitas> repo, IFiltro filtro)
+        public VisitaService(IRepository<Contexto.Models.Visitas> repo, IFiltro filtro)
         {
             this.repositorio = repo;
             this._filtro = filtro;

@@ -19,7 +19,7 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<Visitas> EntradaIgual(DateTime chegada)
         {
-            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Day.Equals(chegada.Day) && x.data_entrada.Month.Equals(chegada.Month) && x.data_entrada.Year.Equals(chegada.Year));
+            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Value.Day.Equals(chegada.Day) && x.data_entrada.Value.Month.Equals(chegada.Month) && x.data_entrada.Value.Year.Equals(chegada.Year));
         }
 
         public static IEspecificacao<Visitas> EntradaEntre(DateTime inicio, DateTime fim)
@@ -30,13 +30,13 @@ namespace Dashboard.Dominio.Specifications.Relatorios
         public static IEspecificacao<Visitas> EntradaHoje()
         {
             var hoje = DateTime.Now;
-            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Day.Equals(hoje.Day) && x.data_entrada.Month.Equals(hoje.Month) && x.data_entrada.Year.Equals(hoje.Year));
+            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Value.Day.Equals(hoje.Day) && x.data_entrada.Value.Month.Equals(hoje.Month) && x.data_entrada.Value.Year.Equals(hoje.Year));
         }
 
         public static IEspecificacao<Visitas> EntradaOntem()
         {
             var ontem = DateTime.Now.AddDays(-1);
-            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Day.Equals(ontem.Day) && x.data_entrada.Month.Equals(ontem.Month) && x.data_entrada.Year.Equals(ontem.Year));
+            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Value.Day.Equals(ontem.Day) && x.data_entrada.Value.Month.Equals(ontem.Month) && x.data_entrada.Value.Year.Equals(ontem.Year));
         }
 
         public static IEspecificacao<Visitas> EntradaSemana()
@@ -48,12 +48,12 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<Visitas> EntradaMes()
         {
-            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Year.Equals(DateTime.Now.Year) && x.data_entrada.Month.Equals(DateTime.Now.Month));
+            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Value.Year.Equals(DateTime.Now.Year) && x.data_entrada.Value.Month.Equals(DateTime.Now.Month));
         }
 
         public static IEspecificacao<Visitas> EntradaAno()
         {
-            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Year.Equals(DateTime.Now.Year));
+            return new EspecificacaoBase<Visitas>(x => x.data_entrada.Value.Year.Equals(DateTime.Now.Year));
         }
 
         public static IEspecificacao<Visitas> DataUltimos(int dias)
@@ -64,7 +64,7 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<Visitas> SaidaIgual(DateTime chegada)
         {
-            return new EspecificacaoBase<Visitas>(x => x.data_saida.Day.Equals(chegada.Day) && x.data_saida.Month.Equals(chegada.Month) && x.data_saida.Year.Equals(chegada.Year));
+            return new EspecificacaoBase<Visitas>(x => x.data_saida.Value.Day.Equals(chegada.Day) && x.data_saida.Value.Month.Equals(chegada.Month) && x.data_saida.Value.Year.Equals(chegada.Year));
         }
 
         public static IEspecificacao<Visitas> SaidaEntre(DateTime inicio, DateTime fim)
@@ -75,13 +75,13 @@ namespace Dashboard.Dominio.Specifications.Relatorios
         public static IEspecificacao<Visitas> SaidaHoje()
         {
             var hoje = DateTime.Now;
-            return new EspecificacaoBase<Visitas>(x => x.data_saida.Day.Equals(hoje.Day) && x.data_saida.Month.Equals(hoje.Month) && x.data_saida.Year.Equals(hoje.Year));
+            return new EspecificacaoBase<Visitas>(x => x.data_saida.Value.Day.Equals(hoje.Day) && x.data_saida.Value.Month.Equals(hoje.Month) && x.data_saida.Value.Year.Equals(hoje.Year));
         }
 
         public static IEspecificacao<Visitas> SaidaOntem()
         {
             var ontem = DateTime.Now.AddDays(-1);
-            return new EspecificacaoBase<Visitas>(x => x.data_saida.Day.Equals(ontem.Day) && x.data_saida.Month.Equals(ontem.Month) && x.data_saida.Year.Equals(ontem.Year));
+            return new EspecificacaoBase<Visitas>(x => x.data_saida.Value.Day.Equals(ontem.Day) && x.data_saida.Value.Month.Equals(ontem.Month) && x.data_saida.Value.Year.Equals(ontem.Year));
         }
 
         public static IEspecificacao<Visitas> SaidaSemana()
@@ -93,12 +93,12 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<Visitas> SaidaMes()
         {
-            return new EspecificacaoBase<Visitas>(x => x.data_saida.Year.Equals(DateTime.Now.Year) && x.data_saida.Month.Equals(DateTime.Now.Month));
+            return new EspecificacaoBase<Visitas>(x => x.data_saida.Value.Year.Equals(DateTime.Now.Year) && x.data_saida.Value.Month.Equals(DateTime.Now.Month));
         }
 
         public static IEspecificacao<Visitas> SaidaAno()
         {
-            return new EspecificacaoBase<Visitas>(x => x.data_saida.Year.Equals(DateTime.Now.Year));
+            return new EspecificacaoBase<Visitas>(x => x.data_saida.Value.Year.Equals(DateTime.Now.Year));
         }
 
         public static IEspecificacao<Visitas> DataUltimosSaida(int dias)

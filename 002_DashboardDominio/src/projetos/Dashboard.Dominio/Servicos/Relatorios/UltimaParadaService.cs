@@ -72,9 +72,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         CssClass = CssClass + " trPersonalBorda1"
                     };
 
-                    gridRowData.AddCell(new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = System.Web.HttpUtility.HtmlEncode(dto.Veiculos.identificador) });
-                    gridRowData.AddCell(new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = System.Web.HttpUtility.HtmlEncode(dto.Veiculos.descricao) });
-                    gridRowData.AddCell(new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = System.Web.HttpUtility.HtmlEncode(dto.Veiculos.placa) });
+                    gridRowData.AddCell(new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = dto.Veiculos.identificador });
+                    gridRowData.AddCell(new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = dto.Veiculos.descricao });
+                    gridRowData.AddCell(new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = dto.Veiculos.placa });
                     gridRowData.AddCell(new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = dto.datahora.ToString() });
                     gridRowData.AddCell(new Dashboard.Dominio.Components.Grid.GridTd()
                     {
@@ -122,8 +122,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
             PDF pdf = new PDF(listHtmlString);
 
-            pdf.setFileName("Acumulado de Passageiros");
-            pdf.setHeader("Acumulado de Passageiros");
+            pdf.setFileName("VeiculosUltimaParada");
+            pdf.setHeader("Relatório de Última Parada de Veículos");
             pdf.AddCss(@"td {
                             padding-right: 5px;
                             padding-left: 5px;
@@ -256,6 +256,19 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             }
 
             return spec;
+        }
+
+        public void setTotalWidth(int width)
+        {
+        }
+
+        public Dashboard.Dominio.Interfaces.IViewModel GetDataDetalhamento()
+        {
+            return null;
+        }
+
+        public void setGraphID(string id)
+        {
         }
     }
 }

@@ -12,7 +12,6 @@ using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Specifications.Relatorios;
 using Dashboard.Dominio.ViewModel;
 using Newtonsoft.Json;
-using ITable = Dashboard.Dominio.Components.Grid.Interfaces.ITable;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
@@ -66,7 +65,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 string HeaderName = "Veículo: " + vei.codigo + " - " + vei.descricao + " Placa: " + vei.placa + " Identificador: " + vei.identificador;
                 
-                Grid gridCustom = new Grid() { CssClass = "tablePersonalBorda", width = "100%" };
+                Grid.Grid gridCustom = new Grid.Grid() { CssClass = "tablePersonalBorda", width = "100%" };
                 gridCustom.gridName = HeaderName;
 
                 var header1 = new GridRow(new List<ICell>()
@@ -116,7 +115,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                     List<ICell> CellCliRef = new List<ICell>();
 
-                    CellCliRef.Add(new GridTd() { InnerHtml = HttpUtility.HtmlEncode(TipoCliRef + ": " + DescriCliRef + " - " + Endereco) });
+                    CellCliRef.Add(new GridTd() { InnerHtml = TipoCliRef + ": " + DescriCliRef + " - " + Endereco });
                     CellCliRef.Add(new GridTd() { InnerHtml = visitClie.data_entrada.ToString() });
                     CellCliRef.Add(new GridTd() { InnerHtml = visitClie.data_saida.ToString() });
                     CellCliRef.Add(new GridTd() { InnerHtml = $"{PermanenciaC.ToString().Replace(".", " dia(s) ")}" });
