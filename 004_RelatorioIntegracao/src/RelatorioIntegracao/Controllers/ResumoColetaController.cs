@@ -47,7 +47,7 @@ namespace RelatorioIntegracao.Controllers
                     }
 
                     Services _Service = new ResumoColetaService(Data, Filtro);
-                    Result = _Service.GetData(false);
+                    Result = (IBaseViewModel)_Service.GetData(false);
                     Result.id = id;
                     Result.width = width;
                     Result.height = height;

@@ -52,7 +52,7 @@ namespace RelatorioIntegracao.Controllers
                 data.DashboardTitle = titulo;
                 data.FontColor = fontColor;
                 data.BackgroundColor = backgroundColor;
-                data.Title = "Contestação Analítico";
+                data.Title = "Resumo de Coleta Mensal";
                 data.Empresas = HttpUtility.HtmlDecode(Empresas);
                 data.Position = Position;
                 data.Requisicao = Util.GetRequisicaoInterna;

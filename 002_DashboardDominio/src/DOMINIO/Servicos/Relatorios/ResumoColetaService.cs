@@ -237,24 +237,6 @@ SELECT s.DIS_COLETA, o.DESCRICAO NOMEOPERACAO, sr.* FROM setores_realizados sr
                     setorCodigos = new List<int>() { };
 
                 }
-                producao += (item.Producao_Total == null ? 0 : item.Producao_Total.Value / 1000f);
-                viagens += (item.Quantidade_Total_Viagens == null ? 0 : item.Quantidade_Total_Viagens.Value);
-                km_producao += (item.Km_Produtivo_Total == null ? 0 : (float)item.Km_Produtivo_Total.Value);
-                km_total += (item.Km_Total == null ? 0 : (float)item.Km_Total.Value);
-                tempo_producao += (item.Tempo_Produtivo_Total == null ? 0 : item.Tempo_Produtivo_Total.Value);
-                tempo_total += (item.Tempo_Total == null ? 0 : item.Tempo_Total.Value);
-                consumoTotal += (item.Consumo_Total == null ? 0 : item.Consumo_Total.Value);
-                if (!setorCodigos.Contains(item.CodigoSetor))
-                {
-                    setorCodigos.Add(item.CodigoSetor);
-                }
-                if (item.CodigoVeiculo != null)
-                {
-                    if (!veiculos.Contains(item.CodigoVeiculo.Value))
-                    {
-                        veiculos.Add(item.CodigoVeiculo.Value);
-                    }
-                }
 
 
 
@@ -310,6 +292,24 @@ SELECT s.DIS_COLETA, o.DESCRICAO NOMEOPERACAO, sr.* FROM setores_realizados sr
                     veiculos = new List<int>() { };
                     consumoTotal = 0;
                     setorCodigos = new List<int>() { };
+                }
+                producao += (item.Producao_Total == null ? 0 : item.Producao_Total.Value / 1000f);
+                viagens += (item.Quantidade_Total_Viagens == null ? 0 : item.Quantidade_Total_Viagens.Value);
+                km_producao += (item.Km_Produtivo_Total == null ? 0 : (float)item.Km_Produtivo_Total.Value);
+                km_total += (item.Km_Total == null ? 0 : (float)item.Km_Total.Value);
+                tempo_producao += (item.Tempo_Produtivo_Total == null ? 0 : item.Tempo_Produtivo_Total.Value);
+                tempo_total += (item.Tempo_Total == null ? 0 : item.Tempo_Total.Value);
+                consumoTotal += (item.Consumo_Total == null ? 0 : item.Consumo_Total.Value);
+                if (!setorCodigos.Contains(item.CodigoSetor))
+                {
+                    setorCodigos.Add(item.CodigoSetor);
+                }
+                if (item.CodigoVeiculo != null)
+                {
+                    if (!veiculos.Contains(item.CodigoVeiculo.Value))
+                    {
+                        veiculos.Add(item.CodigoVeiculo.Value);
+                    }
                 }
             }
             kmServido = 0;
@@ -615,5 +615,37 @@ SELECT s.DIS_COLETA, o.DESCRICAO NOMEOPERACAO, sr.* FROM setores_realizados sr
         {
             get; set;
         }
+    }
+
+    class setoresRealizadosResumo
+    {
+        public int CodigoSetor { get; set; }
+        public int CodigoOperacao { get; set; }
+        public int? CodigoVeiculo { get; set; }
+        public DateTime Data_Execucao { get; set; }
+        public int? Dis_Coleta { get; set; }
+        public string NomeOperacao { get; set; }
+        public string NomeGrupo { get; set; }
+        public string NomeSetor { get; set; }
+        public int? Producao_Total { get; set; }
+        public int? Quantidade_Total_Viagens { get; set; }
+        public decimal? Km_Produtivo_Total { get; set; }
+        public decimal? Km_Total { get; set; }
+        public int? Tempo_Produtivo_Total { get; set; }
+        public int? Tempo_Total { get; set; }
+        public int? Consumo_Total { get; set; }
+    }
+
+    class setoresAgenda
+    {
+        public int CodigoSetor { get; set; }
+        public float DisColeta { get; set; }
+        public bool Segunda { get; set; }
+        public bool Terca { get; set; }
+        public bool Quarta { get; set; }
+        public bool Quinta { get; set; }
+        public bool Sexta { get; set; }
+        public bool Sabado { get; set; }
+        public bool Domingo { get; set; }
     }
 }

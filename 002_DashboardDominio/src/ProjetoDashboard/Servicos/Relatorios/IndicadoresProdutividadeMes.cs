@@ -18,7 +18,7 @@ using System.Web.Mvc;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class IndicadoresProdutividadeMes : Services
+    public class IndicadoresProdutividadeMesService : Services
     {
         #region Fields
 
@@ -28,10 +28,10 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
         #endregion
         #region Constructor
-        public IndicadoresProdutividadeMes()
+        public IndicadoresProdutividadeMesService()
         {}
 
-        public IndicadoresProdutividadeMes(IRepository<ResumoMensalIndicadoresColeta> repo, IRepository<Contexto.Models.Setores> setores, IFiltro filtro)
+        public IndicadoresProdutividadeMesService(IRepository<ResumoMensalIndicadoresColeta> repo, IRepository<Contexto.Models.Setores> setores, IFiltro filtro)
         {
             _repositorio = repo;
             _setores = setores;
@@ -547,6 +547,24 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
 
         #endregion
+
+        public JsonResult GetFilter()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void setTotalWidth(int width)
+        {
+        }
+
+        public void setGraphID(string id)
+        {
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotImplementedException();
+        }
 
         private List<ResumoMensalIndicadoresColeta> FilterResumos(DateTime dateTo, DateTime dateFrom)
         {

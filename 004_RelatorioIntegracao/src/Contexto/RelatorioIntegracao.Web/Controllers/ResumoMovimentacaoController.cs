@@ -160,7 +160,7 @@ namespace RelatorioIntegracao.Controllers
                 var reportService = new ResumoMovimentacaoService(context, filtro);
                 reportService.setTotalWidth(width.Value);
 
-                viewModel = reportService.GetData(false);
+                viewModel = (IBaseViewModel)reportService.GetData(false);
 
                 if (viewModel != null)
                 {

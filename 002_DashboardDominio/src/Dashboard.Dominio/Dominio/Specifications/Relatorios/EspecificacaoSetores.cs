@@ -18,7 +18,7 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<Setores> ListaEmpresas(List<int> empresas)
         {
-            return new EspecificacaoBase<Setores>(x => empresas.Contains(x.codigoempresa));
+            return new EspecificacaoBase<Setores>(x => empresas.Contains(x.codigoempresa.Value));
         }
 
         public static IEspecificacao<Setores> Codigos(List<int> codigos)

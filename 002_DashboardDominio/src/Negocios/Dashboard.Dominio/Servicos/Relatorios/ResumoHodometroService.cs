@@ -291,31 +291,4 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         }
     }
 
-    public class DadosResumoIndicadores
-    {
-        public int ProducaoTotal { get; set; }
-
-        public int TempoTotal { get; set; }
-        public int TempoProdutivo { get; set; }
-        public int TempoImprodutivo { get; set; }
-
-        public float KmTotal { get; set; }
-        public float KmProdutiva { get; set; }
-        public float KmImprodutiva { get; set; }
-
-        public int QuantidadeDeViagens { get; set; }
-        public float CargaMedia { get; set; }
-
-        public float VelocidadeMediaProdutiva { get; set; }
-        public float VelocidadeMediaImprodutiva { get; set; }
-
-        public float TomKM { get; set; }
-        public float TomHora { get; set; }
-
-        public int TotalHorasExtras { get; set; }
-
-        public float TempoProdutivoTempoTotal { get; set; }
-        public float KmProdutivaKmTotal { get; set; }
-    }
-
 }

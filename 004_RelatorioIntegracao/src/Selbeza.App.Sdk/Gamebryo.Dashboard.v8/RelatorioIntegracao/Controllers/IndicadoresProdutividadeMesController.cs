@@ -63,7 +63,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
 
-                IBaseViewModel model = new IndicadoresProdutividadeMesService(new Dashboard.Dominio.Repository<ResumoMensalIndicadoresColeta>(Conexao),
+                IBaseViewModel model = (IBaseViewModel)new IndicadoresProdutividadeMesService(new Dashboard.Dominio.Repository<ResumoMensalIndicadoresColeta>(Conexao),
                                                                               new Dashboard.Dominio.Repository<Setores>(Conexao),
                                                                               filtro).GetParams();
 
@@ -147,7 +147,7 @@ namespace RelatorioIntegracao.Controllers
                     Conexao = new ContextEntity("ConnectionEntity");
                 }
 
-                model = new IndicadoresProdutividadeMesService(new Dashboard.Dominio.Repository<ResumoMensalIndicadoresColeta>(Conexao),
+                model = (IBaseViewModel)new IndicadoresProdutividadeMesService(new Dashboard.Dominio.Repository<ResumoMensalIndicadoresColeta>(Conexao),
                                                                new Dashboard.Dominio.Repository<Setores>(Conexao),
                                                                filtro).GetData();
 
