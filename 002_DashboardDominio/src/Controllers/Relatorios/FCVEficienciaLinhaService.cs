@@ -91,7 +91,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                     titulo = (string)pageModels.dados["Titulo"];
 
-                    var listFCVEficiencia = (List<Models.FCVEficienciaLinha>)pageModels.dados["listFCVEficiencia"];
+                    var listFCVEficiencia = (List<FCVEficienciaLinha>)pageModels.dados["listFCVEficiencia"];
 
                     var dataI = filtro.PegarValorCampo("data");
                     var dataF = filtro.PegarValor2Campo("data");
@@ -242,7 +242,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
             var dtSqlWhere = WhereDataExecucao(true);
 
-            var List = context.Database.SqlQuery<Models.FCVEficienciaLinha>(@"SELECT lt.DATA_EXECUCAO, ltt.IDENTIFICADOR_LINHA, ltt.DESCRICAO_LINHA, ltt.HORA_REALIZADA_SAIDA, ltt.SAIDA_ANULADA, 
+            var List = context.Database.SqlQuery<FCVEficienciaLinha>(@"SELECT lt.DATA_EXECUCAO, ltt.IDENTIFICADOR_LINHA, ltt.DESCRICAO_LINHA, ltt.HORA_REALIZADA_SAIDA, ltt.SAIDA_ANULADA, 
                                                                                               ltt1.CODIGO, ltt1.HORA_REALIZADA_CHEGADA, ltt1.CHEGADA_ANULADA 
                                                                                        FROM linhas_tabelas lt 
                                                                                        JOIN linhas_terminais ltt on ltt.CODIGO_PAI = lt.CODIGO
@@ -250,7 +250,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                                                                        WHERE " + dtSqlWhere + @" and ltt.IDENTIFICADOR_LINHA <> '09997' and ltt.IDENTIFICADOR_LINHA not like '%ESP%'
                                                                                        ORDER BY 2,1,4").ToList();
 
-            var gd = new Components.Grid.Grid() { gridName = "Relatorio Eficiencia das FCV", 
+            var gd = new Grid.Grid() { gridName = "Relatorio Eficiencia das FCV", 
                                                        CssClass = "tablePersonalBorda" };
             gd.addAttributes("width","100%");
             var row = new GridRow();

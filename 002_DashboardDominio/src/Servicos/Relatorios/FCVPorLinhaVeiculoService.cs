@@ -289,6 +289,20 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             this.totalWidth = width - 25;
         }
 
+        public IViewModel GetDataDetalhamento()
+        {
+            return null;
+        }
+
+        public JsonResult GetFilter()
+        {
+            return null;
+        }
+
+        public void setGraphID(string id)
+        {
+        }
+
         public IBaseViewModel GetParams()
         {
             IBaseViewModel result = new BaseViewModel();

@@ -12,14 +12,14 @@ using Grid;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class PassageirosPorVeiculo : Dashboard.Dominio.Interfaces.Services
+    public class PassageirosPorVeiculoService : Dashboard.Dominio.Interfaces.Services
     {
         private Dashboard.Dominio.Interfaces.IRepository<ApcEventos> repositorio;
         private Dashboard.Dominio.Interfaces.IFiltro _filtro;
-        public PassageirosPorVeiculo()
+        public PassageirosPorVeiculoService()
         {
         }
-        public PassageirosPorVeiculo(Dashboard.Dominio.Interfaces.IRepository<ApcEventos> repo,IFiltro filtro)
+        public PassageirosPorVeiculoService(Dashboard.Dominio.Interfaces.IRepository<ApcEventos> repo,IFiltro filtro)
         {
             repositorio = repo;
             _filtro = filtro;
@@ -346,5 +346,15 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         }
 
         public void setTotalWidth(int width) { }
+
+        public void setGraphID(string id)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

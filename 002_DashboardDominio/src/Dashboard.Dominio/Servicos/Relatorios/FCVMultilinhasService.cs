@@ -215,7 +215,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     listFCVMultilinhasDetalhado.RemoveAll(x => x.CODIGO == FCVProcessar);
                 }
 
-                Dashboard.Dominio.Components.Grid.Grid myGridFCVMultilinhas = new Dashboard.Dominio.Components.Grid.Grid();
+                Grid.Grid myGridFCVMultilinhas = new Grid.Grid();
 
                 string gridName = "";
                 bool isFirstTimeGrid = true;
@@ -225,7 +225,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                     if (isFirstTimeGrid)
                     {
-                        myGridFCVMultilinhas = new Dashboard.Dominio.Components.Grid.Grid();
+                        myGridFCVMultilinhas = new Grid.Grid();
                         myGridFCVMultilinhas.CssClass = "tablePersonalBorda";
                         myGridFCVMultilinhas.addAttributes("width", "100%");
 

@@ -200,7 +200,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                                                                             LEFT JOIN linhas_terminais ltt1 ON ltt1.CODIGO = ltt.PK_PROXIMO
                                                                                             WHERE  " + dataSqlWhere + @" 
                                                                                             ORDER BY ltt.IDENTIFICADOR_LINHA, lt.DATA_EXECUCAO, ltt.HORA_PREVISTA_SAIDA", parametros.ToArray()).ToList();
-            Grid g = new Grid();
+            Grid.Grid g = new Grid.Grid();
             g.gridName = "Pontualidade Linha/Veiculo";
             g.CssClass = "tablePersonalBorda";
             g.addAttributes("width", "100%");

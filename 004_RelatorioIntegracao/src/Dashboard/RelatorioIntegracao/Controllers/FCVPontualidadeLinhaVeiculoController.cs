@@ -146,7 +146,7 @@ namespace RelatorioIntegracao.Controllers
                 // -OBTENDO A VIEWMODEL E SE INCLUINDO OS FILTROS
                 var Service = new FCVPontualidadeLinhaVeiculoService(contexto, filtros);
                 Service.setTotalWidth((int)width);
-                obj = Service.GetData(false);
+                obj = (IBaseViewModel)Service.GetData(false);
 
                 if (obj != null)
                 {

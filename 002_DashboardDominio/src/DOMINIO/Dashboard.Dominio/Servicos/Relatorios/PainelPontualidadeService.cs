@@ -605,6 +605,26 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             this.width = width;
         }
 
+        public string GeneratePDF()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GenerateExcel()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotSupportedException();
+        }
+
         private IEspecificacao<LinhasTerminais> getEspecificationsLinhasTerminais()
         {
             IEspecificacao<LinhasTerminais> specification = EspecificacaoLinhasTerminais.LinhasIniciadasNaoCanceladas();

@@ -22,19 +22,19 @@ using System.Net.Sockets;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class PassageirosPorFCV : Services
+    public class PassageirosPorFCVService : Services
     {
         private IRepository<ApcEventos> repositorio;
         private IRepository<LinhasTerminais> LinhasTerminais;
         private IRepository<RequisicoesGeocodeDiarias> requisicoesGeocodeDiarias;
         private IFiltro _filtro;
 
-        public PassageirosPorFCV()
+        public PassageirosPorFCVService()
         {
 
         }
 
-        public PassageirosPorFCV(
+        public PassageirosPorFCVService(
             IRepository<ApcEventos> repo,
             IRepository<LinhasTerminais> linhasTerminais,
             IFiltro filtro
@@ -45,7 +45,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             _filtro = filtro;
         }
 
-        public PassageirosPorFCV(
+        public PassageirosPorFCVService(
             IRepository<LinhasTerminais> linhasTerminais,
             IFiltro filtro
         )
@@ -54,7 +54,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             _filtro = filtro;
         }
 
-        public PassageirosPorFCV(
+        public PassageirosPorFCVService(
             IRepository<ApcEventos> repo,
             IRepository<RequisicoesGeocodeDiarias> requisicoesGeocodeDiarias)
         {
@@ -537,6 +537,25 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         }
         #endregion
 
+        public JsonResult GetFilter()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void setTotalWidth(int width)
+        {
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotSupportedException();
+        }
+
         private IEspecificacao<ApcEventos> getEspecifications()
         {
             IEspecificacao<ApcEventos> especificacao = EspecificacaoApcEventos.CodigoVeiculoNotNull();
@@ -767,7 +786,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             {
                 Geocode geocode = new Geocode(latitude, longitude);
                 GoogleGeoCodeResponse response = geocode.getAddressResponse();
-                if (response.status.Equals("OK"))
+                if ("OK".Equals(response.status))
                 {
                     //posso utilizar o servico
                     foreach (GoogleGeoCodeAddressComponent component in response.results[0].address_components)

@@ -468,6 +468,31 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
         }
 
+        public JsonResult GetFilter()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GeneratePDF()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GenerateExcel()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Interfaces.IViewModel GetDataDetalhamento()
+        {
+            throw new NotSupportedException();
+        }
+
         public IBaseViewModel GetParams()
         {
             IBaseViewModel r = new BaseViewModel();

@@ -261,7 +261,7 @@ namespace RelatorioIntegracao.Controllers
                     Conexao = new ContextEntity("ConnectionEntity");
                 }
 
-                model = new PassageirosPorFCVService(new Dashboard.Dominio.Repository<ApcEventos>(Conexao),
+                model = (IBaseViewModel)new PassageirosPorFCVService(new Dashboard.Dominio.Repository<ApcEventos>(Conexao),
                                              new Dashboard.Dominio.Repository<LinhasTerminais>(Conexao),
                                              filtro).GetData();
 
