@@ -63,9 +63,12 @@ namespace RelatorioIntegracao.Tests.Relatorios
                 "&tipo=tipo_veiculo&tipodata=hoje&horainicio=00:00&horafim=23:59&diaSemana=%5B%5D&variacao=10&tpVariacao=maior" +
                 "&subtipo1=" + Uri.EscapeDataString("[\"ONIBUS" + e + "\",\"MICRO" + e + "\"]") + "&subtipo3=" + Uri.EscapeDataString("[\"" + e + "1\"]")));
 
-            var xls = Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(Path.Combine(site.WebRoot, new Uri(url).AbsolutePath.TrimStart('/'))));
-            Assert.Contains("Tipo do Veiculo: ONIBUS" + e, xls);
-            Assert.DoesNotContain("MICRO" + e, xls);
+            var arquivo = Path.Combine(site.WebRoot, new Uri(url).AbsolutePath.TrimStart('/'));
+            var planilha = new NPOI.HSSF.UserModel.HSSFWorkbook(File.OpenRead(arquivo)).GetSheetAt(0);
+            var celulas = string.Join("|", Enumerable.Range(0, planilha.LastRowNum + 1).Select(planilha.GetRow).Where(l => l != null)
+                .SelectMany(l => l.Cells).Select(c => c.ToString()));
+            Assert.Contains("Tipo do Veiculo: ONIBUS" + e, celulas);
+            Assert.DoesNotContain("MICRO" + e, celulas);
         }
 
         private object GetData(string tipo, string subtipo1, string subtipo3)
