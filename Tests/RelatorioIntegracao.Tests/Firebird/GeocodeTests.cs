@@ -8,6 +8,7 @@ namespace RelatorioIntegracao.Tests.Firebird
 {
     // The PontosDeHistorico report (BuildAssemblies copy): positions from HISTORICO_DASHBOARD in Firebird, each one's address
     // asked of the MapLink stand-in by the report's GetAddress helper over its socket protocol.
+    [Collection("PontosDeHistorico")]
     public class GeocodeTests : IClassFixture<MapLinkServer>, IDisposable
     {
         readonly FirebirdDatabase db = new FirebirdDatabase();
@@ -25,7 +26,7 @@ namespace RelatorioIntegracao.Tests.Firebird
             var filtro = new Filtro();
             filtro.AddFiltro("veiculo", db.Codigo(1).ToString(), null, Filtro.OPERADOR_IGUAL);
             filtro.AddFiltro("data", dia.ToString("yyyy-MM-dd HH:mm:ss"), dia.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"), Filtro.OPERADOR_ENTRE);
-            var relatorio = new PontosDeHistorico(filtro) { Georeferenciar = true };
+            var relatorio = new PontosDeHistoricoMotoristaService(filtro) { Georeferenciar = true };
 
             var grid = ((PagesBaseViewModel)relatorio.GetData()).getGrids().Single();
             var html = grid.getHtml().ToHtmlString();

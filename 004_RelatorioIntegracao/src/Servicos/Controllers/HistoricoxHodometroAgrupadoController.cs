@@ -191,7 +191,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var service = new Dashboard.Dominio.Servicos.Relatorios.HistoricoxHodometroAgrupadoService(context, filtro);
                 service.setTotalWidth(width.Value);
-                model = service.GetData(false);
+                model = (Dashboard.Dominio.Interfaces.IBaseViewModel)service.GetData(false);
                 if (model != null)
                 {
                     model.id = id;
@@ -204,7 +204,7 @@ namespace RelatorioIntegracao.Controllers
                     model.DashboardTitle = titulo;
                     model.FontColor = fontColor;
                     model.BackgroundColor = backgroundColor;
-                    model.Title = "FCV Eficiência de Linha";
+                    model.Title = "Historico x Hodometro Agrupado";
                     model.Empresas = HttpUtility.HtmlDecode(Empresas);
                     model.Position = Position;
                     model.Requisicao = requisicao;

@@ -20,7 +20,7 @@ using System.Web;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class PontosDeHistorico : Interfaces.Services
+    public class PontosDeHistoricoMotoristaService : Interfaces.Services
     {
         private readonly IFiltro _filtro;
         private readonly IRepository<ConfiguracaoMineracao> _repositorio;
@@ -30,12 +30,12 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public bool Georeferenciar { get; set; }
         
 
-        public PontosDeHistorico(IFiltro filtro, IRepository<ConfiguracaoMineracao> repositorio) {
+        public PontosDeHistoricoMotoristaService(IFiltro filtro, IRepository<ConfiguracaoMineracao> repositorio) {
             _repositorio = repositorio;
             _filtro = filtro;
         }
 
-        public PontosDeHistorico(IFiltro filtro) {
+        public PontosDeHistoricoMotoristaService(IFiltro filtro) {
             _filtro = filtro;
         }
 

@@ -113,7 +113,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 int CODIGOSETOR = -1;
                 string titleNomeSetor = "";
                 decimal total;
-                Grid.Interfaces.IRow grow1 = null;
+                IRow grow1 = null;
                 string classCss = "";
                 foreach (HistoricoxHodometro item in Registros)
                 {
@@ -124,11 +124,11 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         {
                             /*Exibe o Total*/
                             total = (mediaP.Equals(decimal.Zero) ? decimal.Zero : Convert.ToDecimal(mediaV) / Convert.ToDecimal(mediaP) - 1) * 100;
-                            grow1 = new Grid.GridRow() { CssClass = "trPersonalBorda1 trHeader" };
-                            grow1.AddCell(new Grid.GridTd() { InnerHtml = "Total", Align = "right" });
-                            grow1.AddCell(new Grid.GridTd() { InnerHtml = mediaV.ToString("#0.000"), Align = "right" });
-                            grow1.AddCell(new Grid.GridTd() { InnerHtml = mediaP.ToString("#0.000"), Align = "right" });
-                            grow1.AddCell(new Grid.GridTd() { InnerHtml = total.ToString("N") + "%", Align = "right" });
+                            grow1 = new GridRow() { CssClass = "trPersonalBorda1 trHeader" };
+                            grow1.AddCell(new GridTd() { InnerHtml = "Total", Align = "right" });
+                            grow1.AddCell(new GridTd() { InnerHtml = mediaV.ToString("#0.000"), Align = "right" });
+                            grow1.AddCell(new GridTd() { InnerHtml = mediaP.ToString("#0.000"), Align = "right" });
+                            grow1.AddCell(new GridTd() { InnerHtml = total.ToString("N") + "%", Align = "right" });
                             grid.addFooter(grow1);
 
                             gridTable = new BaseViewModel(grid);
@@ -144,16 +144,16 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         grid.gridName = titleNomeSetor;
 
                         /* Insere um cabeçalho com a identificação do veículo */
-                        Grid.Interfaces.IRow gHeader1 = new Grid.GridRow();
-                        gHeader1.AddCell(new Grid.GridTd() { InnerHtml = "Veículo: " + item.IDENTIFICADOR + " " + item.DESCRICAO + " (" + item.PLACA + ")", Align = "center", ColSpan = 4 });
+                        IRow gHeader1 = new GridRow();
+                        gHeader1.AddCell(new GridTd() { InnerHtml = "Veículo: " + item.IDENTIFICADOR + " " + item.DESCRICAO + " (" + item.PLACA + ")", Align = "center", ColSpan = 4 });
                         grid.addHeader(gHeader1);
 
                         /* Insere um cabeçalho referente a legenda das colunas */
-                        gHeader1 = new Grid.GridRow();
-                        gHeader1.AddCell(new Grid.GridTd() { InnerHtml = "Data", Align = "center" });
-                        gHeader1.AddCell(new Grid.GridTd() { InnerHtml = "Hodômetro", Align = "center" });
-                        gHeader1.AddCell(new Grid.GridTd() { InnerHtml = "Histórico(km)", Align = "center" });
-                        gHeader1.AddCell(new Grid.GridTd() { InnerHtml = "Diferença", Align = "center" });
+                        gHeader1 = new GridRow();
+                        gHeader1.AddCell(new GridTd() { InnerHtml = "Data", Align = "center" });
+                        gHeader1.AddCell(new GridTd() { InnerHtml = "Hodômetro", Align = "center" });
+                        gHeader1.AddCell(new GridTd() { InnerHtml = "Histórico(km)", Align = "center" });
+                        gHeader1.AddCell(new GridTd() { InnerHtml = "Diferença", Align = "center" });
 
                         grid.addHeader(gHeader1);
                         mediaV = 0; mediaP = 0;
@@ -169,11 +169,11 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     decimal diferencaPercentual = 0;
                     diferencaPercentual = km.Equals(decimal.Zero) ? decimal.Zero : (vDistanciaPercorrida / km - 1) * 100;
 
-                    Grid.Interfaces.IRow grow3 = new Grid.GridRow() { CssClass = classCss + " trPersonalBorda1" };
-                    grow3.AddCell(new Grid.GridTd() { InnerHtml = item.DATA.ToShortDateString(), Align = "center" });
-                    grow3.AddCell(new Grid.GridTd() { InnerHtml = vDistanciaPercorrida.ToString("#0.000"), Align = "right" });
-                    grow3.AddCell(new Grid.GridTd() { InnerHtml = km.ToString("#0.000"), Align = "right" });
-                    grow3.AddCell(new Grid.GridTd() { InnerHtml = diferencaPercentual.ToString("N") + "%", Align = "right" });
+                    IRow grow3 = new GridRow() { CssClass = classCss + " trPersonalBorda1" };
+                    grow3.AddCell(new GridTd() { InnerHtml = item.DATA.ToShortDateString(), Align = "center" });
+                    grow3.AddCell(new GridTd() { InnerHtml = vDistanciaPercorrida.ToString("#0.000"), Align = "right" });
+                    grow3.AddCell(new GridTd() { InnerHtml = km.ToString("#0.000"), Align = "right" });
+                    grow3.AddCell(new GridTd() { InnerHtml = diferencaPercentual.ToString("N") + "%", Align = "right" });
                     grid.addRow(grow3);
 
                     mediaV += vDistanciaPercorrida;
@@ -184,11 +184,11 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 /*Exibe o Total do último veículo*/
                 total = 0;
                 total = (mediaP.Equals(decimal.Zero) ? decimal.Zero : Convert.ToDecimal(mediaV) / Convert.ToDecimal(mediaP) - 1) * 100;
-                grow1 = new Grid.GridRow() { CssClass = "trPersonalBorda1 trHeader" };
-                grow1.AddCell(new Grid.GridTd() { InnerHtml = "Total", Align = "right" });
-                grow1.AddCell(new Grid.GridTd() { InnerHtml = mediaV.ToString("#0.000"), Align = "right" });
-                grow1.AddCell(new Grid.GridTd() { InnerHtml = mediaP.ToString("#0.000"), Align = "right" });
-                grow1.AddCell(new Grid.GridTd() { InnerHtml = total.ToString("N") + "%", Align = "right" });
+                grow1 = new GridRow() { CssClass = "trPersonalBorda1 trHeader" };
+                grow1.AddCell(new GridTd() { InnerHtml = "Total", Align = "right" });
+                grow1.AddCell(new GridTd() { InnerHtml = mediaV.ToString("#0.000"), Align = "right" });
+                grow1.AddCell(new GridTd() { InnerHtml = mediaP.ToString("#0.000"), Align = "right" });
+                grow1.AddCell(new GridTd() { InnerHtml = total.ToString("N") + "%", Align = "right" });
                 grid.addFooter(grow1);
 
                 gridTable = new BaseViewModel(grid);

@@ -150,6 +150,7 @@ namespace Dashboard.Dominio.Components
 
             // Close file
             document.Close();
+            FilePointer.Close();
 
         }
 

@@ -141,7 +141,7 @@ namespace RelatorioIntegracao.Controllers
                     model.DashboardTitle = titulo;
                     model.FontColor = fontColor;
                     model.BackgroundColor = backgroundColor;
-                    model.Title = "RPM x Tempo";
+                    model.Title = "Resumo Hodometro Mensal";
                     model.Empresas = HttpUtility.HtmlDecode(Empresas);
                     model.Position = Position;
 
@@ -165,28 +165,18 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
-        public JsonResult ExportExcel(string firebird = "", string mysql = "", string tipo = "", string datainicio = "", string datafim = "", string tipodata = "", string horainicio = "", string horafim = "", string diaSemana = "",string agrupamento = "", string requisicao = "", float? variacao = null, string tpVariacao = "", float? media = null, string tpMedia = "", string subtipo1 = "", string subtipo2 = "",string subtipo3 = "" , string Empresas = "")
+        public JsonResult ExportExcel(string firebird = "", string mysql = "", string data = "", string Empresas = "",string veiculos="", string requisicao = "")
         {
             try
             {
                 var filtro = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
                     filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), String.Empty, "lista");
-                filtro.AddFiltro("tipo", tipo, String.Empty, "igual", "Tipo");
-                filtro.AddFiltro("agrupamento", agrupamento, String.Empty, "igual", "Agrupamento");
-                filtro.AddFiltro("data", datainicio, datafim, tipodata, "Data");
-                filtro.AddFiltro("diaSemana", diaSemana, string.Empty, "lista", "Dia Semana");
-                filtro.AddFiltro("hora", horainicio, horafim, "entre", "Hora");
-                
-                filtro.AddFiltro("subtipo1", subtipo1, string.Empty, "lista", "SubTipo1");
-                filtro.AddFiltro("subtipo2", subtipo2, string.Empty, "lista", "SubTipo2");
-
-                filtro.AddFiltro("subtipo3", subtipo3, string.Empty, "lista", "SubTipo3");
-                filtro.AddFiltro("variacao", variacao.ToString(), string.Empty, tpVariacao, "Variação");
-                filtro.AddFiltro("media", media.ToString(), string.Empty, tpMedia, "Média");
+                filtro.AddFiltro("data", data, String.Empty, "igual");
+                filtro.AddFiltro("veiculos", veiculos, String.Empty, "lista");
 
                 var config = new ContextConfigService();
-                var service = new ConsumoService(config.ConfigMySql(mysql), filtro);
+                var service = new ResumoHodometroService(config.ConfigMySql(mysql), filtro);
 
                 return new JsonResult() { JsonRequestBehavior = JsonRequestBehavior.AllowGet, Data = service.GenerateExcel() };
             }

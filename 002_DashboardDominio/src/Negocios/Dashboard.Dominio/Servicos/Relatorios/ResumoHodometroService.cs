@@ -289,6 +289,29 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             entidade.Add("veiculos", veiculos);
             return entidade;
         }
+
+        public string GenerateExcel()
+        {
+            var elements = (IBaseViewModel)GetData(true);
+            Components.Excel excel = new Components.Excel(elements, "RelatorioHodometro", "", true, filtro);
+            excel.GenerateExcel();
+            return excel.GetUrlPath();
+        }
+
+        public JsonResult GetFilter()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotImplementedException();
+        }
     }
 
     public class DadosResumoIndicadores
