@@ -71,7 +71,10 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
         public string GenerateExcel()
         {
-            throw new NotImplementedException();
+            Excel excel = new Excel((IBaseViewModel)GetData(true), "Ranking GCEPT");
+            excel.GenerateExcel();
+
+            return excel.GetUrlPath(Requisicao);
         }
 
         public string GeneratePDF()
@@ -248,12 +251,14 @@ thead tr {
             {
                 CodigoAlarme = x.codigoalarme,
                 CodigoMotorista = x.codigo_motorista,
-                Quantidade = x.quantidade
+                Quantidade = x.quantidade,
+                Duracao = x.duracao
             }).GroupBy(x => new { x.CodigoAlarme, x.CodigoMotorista }).Select(x => new AlarmesAux
             {
                 CodigoMotorista = x.Key.CodigoMotorista,
                 CodigoAlarme = x.Key.CodigoAlarme,
-                Quantidade = x.Sum(y => y.Quantidade)
+                Quantidade = x.Sum(y => y.Quantidade),
+                Duracao = x.Sum(y => y.Duracao)
             }).ToList();
 
             List<MotoristasAux> iMotoristas = MotoristasRepository.List(x => new MotoristasAux

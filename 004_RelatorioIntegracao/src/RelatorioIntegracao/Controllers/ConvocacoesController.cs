@@ -139,7 +139,7 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("tiporelatorio", tiporelatorio, "", "igual", "");
                 
                 var service = new ConvocacoesService(new ContextConfigService().ConfigMySql(mysql), filtro);
-                model = service.GetData(false);
+                model = (IBaseViewModel)service.GetData(false);
 
                 model.id = id;
                 model.width = width;
@@ -197,7 +197,7 @@ namespace RelatorioIntegracao.Controllers
                 var filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
 
                 var context = new ContextConfigService().ConfigMySql(mysql);
-                var service = new PontosDeHistoricoService(filtro, new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.ConfiguracaoMineracao>(context));
+                var service = new ConvocacoesService(context, filtro);
                 return Json(service.GenerateExcel(), JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)

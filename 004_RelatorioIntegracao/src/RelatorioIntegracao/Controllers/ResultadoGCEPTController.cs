@@ -63,7 +63,7 @@ namespace RelatorioIntegracao.Controllers
 
                 Filtro.AddFiltro("data", "", "", "hoje");
 
-                IBaseViewModel data = this.GetService(mysql, firebird, Filtro).GetParams();
+                IBaseViewModel data = (IBaseViewModel)this.GetService(mysql, firebird, Filtro).GetParams();
                            Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
                 data.id = id;
                 data.width = width;
@@ -127,7 +127,7 @@ namespace RelatorioIntegracao.Controllers
                     Data = new ContextEntity("ConnectionEntity");
                 }
 
-                Result = new GCEPTPeriodosService(new Repository<GCEPTPeriodos>(Data), new Repository<TelemetriaHrom>(Data), new Repository<AlarmesHromTelemetria>(Data),
+                Result = (IBaseViewModel)new GCEPTPeriodosService(new Repository<GCEPTPeriodos>(Data), new Repository<TelemetriaHrom>(Data), new Repository<AlarmesHromTelemetria>(Data),
                                                   new Repository<Motoristas>(Data), new Repository<DescricaoAlarmesOperacao>(Data), new Repository<GCEPTCriterioDesempate>(Data),
                                                   Filtro).GetData(false);
 

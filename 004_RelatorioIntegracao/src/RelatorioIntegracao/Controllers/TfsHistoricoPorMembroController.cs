@@ -37,7 +37,7 @@ namespace RelatorioIntegracao.Controllers
                                   new ContextEntity("ConnectionEntity");
                     var service = new HistoricoPorMembroService(new Repository<TfsProjetos>(context), filtro);
                     service.setTotalWidth((int)width);
-                    model = service.GetData();
+                    model = (IBaseViewModel)service.GetData();
                     
                     model.id = id;
                     model.width = width;

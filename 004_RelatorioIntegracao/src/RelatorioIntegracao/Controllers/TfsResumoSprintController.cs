@@ -36,7 +36,7 @@ namespace RelatorioIntegracao.Controllers
                                   new ContextEntity("ConnectionEntity");
                     var service = new ResumoSprintService(new Repository<TfsSprint>(context), filtro);
                     service.setTotalWidth((int)width);
-                    model = service.GetData();
+                    model = (IBaseViewModel)service.GetData();
 
                     model.id = id;
                     model.width = width;

@@ -18,7 +18,7 @@ using System.Data;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class DetalhadoMembroEquipe : Services
+    public class DetalhadoMembroEquipeService : Services
     {
         #region Atributos
 
@@ -33,10 +33,10 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
         #region Construtores
 
-        public DetalhadoMembroEquipe()
+        public DetalhadoMembroEquipeService()
         { }
 
-        public DetalhadoMembroEquipe(IRepository<TfsSprint> repo, IFiltro filtro)
+        public DetalhadoMembroEquipeService(IRepository<TfsSprint> repo, IFiltro filtro)
         {
             this.repositorio = repo;
             this._filtro = filtro;
@@ -373,7 +373,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             return new PagesBaseViewModel(pages);
         }
 
-        public DetalhadoMembroEquipe(IRepository<TfsSprint> repo, IFiltro filtro, ControllerBase controller)
+        public DetalhadoMembroEquipeService(IRepository<TfsSprint> repo, IFiltro filtro, ControllerBase controller)
         {
             this.repositorio = repo;
             this._filtro = filtro;
@@ -532,6 +532,15 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public string GenerateExcel()
         {
             return "";
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            return null;
+        }
+
+        public void setGraphID(string id)
+        {
         }
         #endregion Export and Json Filter
 

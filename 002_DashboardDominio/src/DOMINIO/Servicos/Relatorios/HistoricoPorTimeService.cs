@@ -379,6 +379,16 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             return "";
         }
 
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotImplementedException();
+        }
+
         #endregion
 
         #region Metodos Privados

@@ -532,6 +532,21 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
         }
 
+        public string GenerateExcel()
+        {
+            throw new NotSupportedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotSupportedException();
+        }
+
         private IEspecificacao<TfsSprint> getEspecifications()
         {
             IEspecificacao<TfsSprint> retorno = EspecificacaoSprint.CodigoNotNull();

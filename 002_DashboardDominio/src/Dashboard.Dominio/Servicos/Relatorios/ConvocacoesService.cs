@@ -653,7 +653,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public string GenerateExcel()
         {
             IBaseViewModel page = (IBaseViewModel)GetData(true);
-            Components.Excel ex = new Excel(page, "HistoricoXHodometroAgrupado", "", true, _filtro, GetFilter(), false);
+            Components.Excel ex = new Excel(page, "Relatório Convocações", "", true, _filtro, GetFilter(), false);
             ex.GenerateExcel();
 
             return ex.GetUrlPath();
