@@ -46,7 +46,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
                 TelemetriaPorHoraService telemetriaPorHoraService = new TelemetriaPorHoraService(new Repository<Operacoes>(dbContext),new Repository<TelemetriaHro>(dbContext),new Repository<ConfiguracoesTelemetria>(dbContext), filtro);
-                IBaseViewModel model = telemetriaPorHoraService.GetParams();
+                IBaseViewModel model = (IBaseViewModel)telemetriaPorHoraService.GetParams();
 
                 Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
                 model.id = id;
@@ -59,7 +59,7 @@ namespace RelatorioIntegracao.Controllers
                 model.DashboardTitle = titulo;
                 model.FontColor = fontColor;
                 model.BackgroundColor = backgroundColor;
-                model.Title = "Passageiros por FCV";
+                model.Title = "Telemetria Por Hora";
                 model.Empresas = Empresas;
                 model.Position = Position;
                 model.Requisicao = Util.GetRequisicaoInterna;
@@ -133,7 +133,7 @@ namespace RelatorioIntegracao.Controllers
                 service.pontos = pontos;
                 service.agrupado = agrupado;
 
-                IBaseViewModel model = service.GetData(false);
+                IBaseViewModel model = (IBaseViewModel)service.GetData(false);
                 if (model != null)
                 {
                     model.id = id;
@@ -146,7 +146,7 @@ namespace RelatorioIntegracao.Controllers
                     model.DashboardTitle = titulo;
                     model.FontColor = fontColor;
                     model.BackgroundColor = backgroundColor;
-                    model.Title = "Passageiros Por FCV";
+                    model.Title = "Telemetria Por Hora";
                     model.Empresas = Empresas;
                     model.Position = Position;
                     model.Requisicao = requisicao;

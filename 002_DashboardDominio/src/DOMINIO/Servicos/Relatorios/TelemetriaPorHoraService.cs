@@ -9,7 +9,12 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 {
 public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Services
 {    
-	private Dashboard.Dominio.Interfaces.IViewModel GetDataAnalitico(bool export) {
+	private Dashboard.Dominio.Interfaces.IViewModel GetDataSintetico(bool export) {
+            // Sintético: the analytic pages summed over the vehicles of each agrupador (and over its operations when agrupado)
+            return GetDataAnalitico(export, true);
+	}
+
+	private Dashboard.Dominio.Interfaces.IViewModel GetDataAnalitico(bool export, bool sintetico = false) {
             List<Dashboard.Dominio.Interfaces.IBaseViewModel> paginas = new List<Dashboard.Dominio.Interfaces.IBaseViewModel>();
             string tipoAgrupamento = _filtro.PegarValorCampo("tipo");
             DateTime periodoInicio = Convert.ToDateTime(_filtro.PegarValorCampo("data"));
@@ -117,8 +122,8 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                                                                                                         WHERE " + getWhereTelemetriaHrom()));
                 var motoristasList = motoristas.List().ToList();
                 foreach (var item in telemetriaList) {
-                	item.descricaoagrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).nome;
-                	item.codigo_agrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
+                	item.descricaoagrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).nome;
+                	item.codigo_agrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
                 }
 
             	var dataInicio = "2000-01-01";
@@ -155,7 +160,7 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                                                                                                                             FROM alarmes_hrom_telemetria aht
                                                                                                                             LEFT JOIN descricaoalarmesoperacao dao ON dao.codigo = aht.codigoalarme
                                                                                                                             WHERE " + getWhereAlarmesHrom(), dataInicio, dataFim));
-                foreach (var item in alarmes) item.codigo_agrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
+                foreach (var item in alarmes) item.codigo_agrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
             }
             else if (tipoAgrupamento.Equals(TIPO_AGRUPAMENTO1))
             {
@@ -262,10 +267,11 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                 alarmes.AddRange(alarmesHroa2Telemetria.Find(getEspecificationsAlarmesHroa2Telemetria(), proj2));
             }
 
-            var resultList = telemetriaList.GroupBy(x => new { x.codigo_veiculo, x.codigo_agrupador, x.operacao }).Select(x => new TelemetriaAux
+            var resultList = telemetriaList.GroupBy(x => new { codigo_veiculo = sintetico ? null : x.codigo_veiculo, x.codigo_agrupador, operacao = (sintetico && agrupado) ? null : x.operacao }).Select(x => new TelemetriaAux
                                                                                                     {
                                                                                                         operacao = x.First().operacao,
-                                                                                                        codigo_veiculo = x.Key.codigo_veiculo,
+                                                                                                        codigo_veiculo = x.Key.codigo_veiculo ?? x.First().codigo_veiculo,
+                                                                                                        qtde_veiculos = x.Select(g => g.codigo_veiculo).Distinct().Count(),
                                                                                                         codigo_agrupador = x.Key.codigo_agrupador,
                                                                                                         datainicio = x.Min(g => g.dataHora),
                                                                                                         datafinal = x.Max(g => g.dataHora),
@@ -300,7 +306,7 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                                                                                                         faixagiro5 = x.Sum(g => g.faixagiro5),
                                                                                                     }).OrderBy(x => x.codigo_agrupador).ThenBy(x => x.operacao).ToList();
             
-            var resultListAlarmes = alarmes.GroupBy(x => new { x.codigo_veiculo, x.codigo_agrupador, x.codigo_alarme, x.operacao }).Select(x => new AlarmesAux()
+            var resultListAlarmes = alarmes.GroupBy(x => new { codigo_veiculo = sintetico ? 0 : x.codigo_veiculo, x.codigo_agrupador, x.codigo_alarme, x.operacao }).Select(x => new AlarmesAux()
                                         {
                                             descricao = x.First().descricao,
                                             operacao = x.Key.operacao,
@@ -367,8 +373,8 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                 dados.freioPe = registro.qtde_freio_pe.Value;
                 dados.tempoDentroFaixaVerde = (int)registro.tempodentrofaixaverde;
                 dados.tempoFaixaVerde = (int)registro.tempofaixaverde;
-                dados.tipo_relatorio = TIPO_RELATORIO_ANALITICO;
-                dados.totalveiculos = 1;
+                dados.tipo_relatorio = sintetico ? TIPO_RELATORIO_SINTETICO : TIPO_RELATORIO_ANALITICO;
+                dados.totalveiculos = sintetico ? registro.qtde_veiculos.Value : 1;
                 dados.tempototal = (registro.tempototal == 0) ? 1 : (int)registro.tempototal;
                 dados.tempomovimento = (registro.tempo_movimento == 0) ? 1 : (int)registro.tempo_movimento;
                 dados.tempofaixaverde = (registro.tempofaixaverde == 0) ? 1 : (int)registro.tempofaixaverde;
@@ -585,8 +591,16 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                 graph_tempo_giro.Exporting.enabled = false;
                 charts.Add("tempo_giro", graph_tempo_giro);
 
-                foreach (var alarm in resultListAlarmes.Where(x => x.codigo_agrupador.Equals(registro.codigo_agrupador) && x.operacao.Equals(registro.operacao.Value) && x.codigo_veiculo.Equals(registro.codigo_veiculo.Value)))
+                foreach (var alarm in resultListAlarmes.Where(x => x.codigo_agrupador.Equals(registro.codigo_agrupador) && ((sintetico && agrupado) || x.operacao.Equals(registro.operacao.Value)) && (sintetico || x.codigo_veiculo.Equals(registro.codigo_veiculo.Value))).OrderBy(x => x.operacao))
                 {
+                    if (sintetico && agrupado)
+                    {
+                        var telemetriaOperacao = telemetriaList.Where(x => x.codigo_agrupador == registro.codigo_agrupador && x.operacao == alarm.operacao).ToList();
+                        alarm.descricaoOperacao = listaOperacoes.Where(x => x.codigo.Equals(alarm.operacao)).Select(x => x.descricao).FirstOrDefault();
+                        alarm.tempoFaixaVerdeOperacao = (decimal)telemetriaOperacao.Sum(x => x.tempofaixaverde);
+                        alarm.tempoDentroFaixaVerdeOperacao = (decimal)telemetriaOperacao.Sum(x => x.tempodentrofaixaverde);
+                        alarm.eficienciaMotorista = (alarm.tempoFaixaVerdeOperacao > 0) ? alarm.tempoDentroFaixaVerdeOperacao * 100 / alarm.tempoFaixaVerdeOperacao : 0;
+                    }
                     if (alarm.permitido == null) alarm.permitido = decimal.Zero;
                     if (alarm.toleranciaquantidade == "T")
                     {
@@ -627,7 +641,7 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
             Dashboard.Dominio.Interfaces.IViewModel viewModel = new Dashboard.Dominio.ViewModel.PagesBaseViewModel(paginas);
             viewModel.ultimaPagina = ultima;
             if (this.page != null) viewModel.indexPagina = (int)this.page;
-            viewModel.dados.Add("Titulo", "Telemetria Por Hora - Analítico");
+            viewModel.dados.Add("Titulo", sintetico ? "Telemetria Por Hora - Sintético" : "Telemetria Por Hora - Analítico");
             viewModel.dados.Add("operacoes", operadores);
             return viewModel;
         }

@@ -15,7 +15,7 @@ using Dashboard.Dominio.Components.Grid;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
-    public class Macros : Services
+    public class MacrosService : Services
     {
         private readonly IFiltro _filtro;
         private readonly IRepository<Operacoes> _operacoes;
@@ -26,10 +26,12 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         private readonly IRepository<TabelasRepositorio> _tabelasRepositorio;
         private readonly IRepository<GruposControleVeiculos> _gruposControleVeiculos;
         private readonly IRepository<VinculacaoUsuarioGiseyes> _vinculacaoUsuarioGiseyes;
+        private readonly System.Data.Entity.DbContext _context;
 
-        public Macros(IRepository<TabelasRepositorio> tabelasRepositorio, IRepository<Motoristas> motoristas, IRepository<Coletores> coletores, IRepository<SetoresRealizados> setoresRealizados, IRepository<Configuracoes> configuracoes, IRepository<Operacoes> operacoes, IRepository<GruposControleVeiculos> gruposControleVeiculos, IRepository<VinculacaoUsuarioGiseyes> vinculacaoUsuarioGiseyes, IFiltro filtro)
+        public MacrosService(IRepository<TabelasRepositorio> tabelasRepositorio, IRepository<Motoristas> motoristas, IRepository<Coletores> coletores, IRepository<SetoresRealizados> setoresRealizados, IRepository<Configuracoes> configuracoes, IRepository<Operacoes> operacoes, IRepository<GruposControleVeiculos> gruposControleVeiculos, IRepository<VinculacaoUsuarioGiseyes> vinculacaoUsuarioGiseyes, IFiltro filtro, System.Data.Entity.DbContext context)
         {
             _filtro = filtro;
+            _context = context;
 
             _operacoes = operacoes;
             _coletores = coletores;
@@ -345,7 +347,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             if (apontamento.Veiculos.codigoempresa != null)
             {
                 apontamento.descricao_valorvalido = _coletores.List()
-                                                        .Where(x => x.matricula != null && x.codigoempresa.Value == apontamento.Veiculos.codigoempresa.Value && x.matricula.Equals(apontamento.valor))
+                                                        .Where(x => x.matricula != null && x.codigoempresa == apontamento.Veiculos.codigoempresa.Value && x.matricula.Equals(apontamento.valor))
                                                         .Select(x => x.nome)?.FirstOrDefault() ?? "Coletor não encontrado";
             }
             else
@@ -359,7 +361,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             if (apontamento.Veiculos.codigoempresa != null)
             {
                 apontamento.descricao_valorvalido = _motoristas.List()
-                                                            .Where(x => x.matricula != null && x.codigoempresa.Value == apontamento.Veiculos.codigoempresa.Value && x.matricula.Equals(apontamento.valor))
+                                                            .Where(x => x.matricula != null && x.codigoempresa == apontamento.Veiculos.codigoempresa.Value && x.matricula.Equals(apontamento.valor))
                                                             .Select(x => x.nome).FirstOrDefault() ?? "Motorista não encontrado";
             }
             else

@@ -467,13 +467,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                     foreach (var item in listTelemetria)
                     {
-                        item.descricaoagrupador = listaMotoristas.FirstOrDefault(x => x.nome.Equals(item.descricaoagrupador)).nome;
-                        item.codigo_agrupador = listaMotoristas.FirstOrDefault(x => x.nome.Equals(item.codigo_agrupador)).matricula;
+                        item.descricaoagrupador = listaMotoristas.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).nome;
+                        item.codigo_agrupador = listaMotoristas.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
                     }
 
                     foreach (var item in listAlarmes)
                     {
-                        item.codigo_agrupador = listaMotoristas.FirstOrDefault(x => x.matricula.Equals(item.codigo_agrupador)).matricula;
+                        item.codigo_agrupador = listaMotoristas.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
                     }
 
                 }
@@ -1114,15 +1114,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             if (ranking_sintetico.Equals(false))
             {
                 listTelemetria = listTelemetria.Where(
-                    a => !table.Equals("qa_alarme_ranking")
-                    && filtro.dataInicio <= a.dataHora
+                    a => filtro.dataInicio <= a.dataHora
                     && filtro.dataFim >= a.dataHora).ToList();
             }
             else
             {
                 var motoristasAgrupados = listTelemetria.GroupBy(a => a.descricaoagrupador).Select(b => b.First()).Where(
-                    a => !table.Equals("qa_alarme_ranking")
-                    && filtro.dataInicio <= a.dataHora
+                    a => filtro.dataInicio <= a.dataHora
                     && filtro.dataFim >= a.dataHora).Select(a => a.descricaoagrupador).ToList();
 
                 listTelemetria.RemoveAll(a => !motoristasAgrupados.Contains(a.descricaoagrupador));
@@ -1263,7 +1261,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                     if (tipo.Equals(TIPO_MOTORISTA))
                     {
-                        IRow rowp1 = new GridRow(new List<ICell>()
+                        GridRow rowp1 = new GridRow(new List<ICell>()
                     {
                         new GridTd(){InnerHtml= "Posição",Align="center", CssClass = "sort seta-cima"},
                         new GridTd(){InnerHtml= "RFID",Align="center", CssClass = "sort"},
@@ -1279,7 +1277,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     }
                     else if (tipo.Equals(TIPO_VEICULO))
                     {
-                        IRow rowp1 = new GridRow(new List<ICell>()
+                        GridRow rowp1 = new GridRow(new List<ICell>()
                     {
                         new GridTd(){InnerHtml= "Posição",Align="center", CssClass = "sort seta-cima"},
                         new GridTd(){InnerHtml= "Identificador",Align="center", CssClass = "sort"},
@@ -1295,7 +1293,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     }
                     else
                     {
-                        IRow rowp1 = new GridRow(new List<ICell>()
+                        GridRow rowp1 = new GridRow(new List<ICell>()
                     {
                         new GridTd(){InnerHtml= "Posição",Align="center", CssClass = "sort seta-cima"},
                         new GridTd(){InnerHtml= "Identificador",Align="center", CssClass = "sort"},
@@ -1452,7 +1450,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 if (tipo.Equals(TIPO_MOTORISTA))
                 {
-                    IRow rowp1 = new GridRow(new List<ICell>()
+                    GridRow rowp1 = new GridRow(new List<ICell>()
                     {
                         new GridTd(){InnerHtml= "Posição",Align="center", CssClass = "sort seta-cima"},
                         new GridTd(){InnerHtml= "RFID",Align="center", CssClass = "sort"},
@@ -1468,7 +1466,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 }
                 else if (tipo.Equals(TIPO_VEICULO))
                 {
-                    IRow rowp1 = new GridRow(new List<ICell>()
+                    GridRow rowp1 = new GridRow(new List<ICell>()
                     {
                         new GridTd(){InnerHtml= "Posição",Align="center", CssClass = "sort seta-cima"},
                         new GridTd(){InnerHtml= "Identificador",Align="center", CssClass = "sort"},
@@ -1483,7 +1481,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 }
                 else
                 {
-                    IRow rowp1 = new GridRow(new List<ICell>()
+                    GridRow rowp1 = new GridRow(new List<ICell>()
                     {
                         new GridTd(){InnerHtml= "Posição",Align="center", CssClass = "sort seta-cima"},
                         new GridTd(){InnerHtml= "Identificador",Align="center", CssClass = "sort"},

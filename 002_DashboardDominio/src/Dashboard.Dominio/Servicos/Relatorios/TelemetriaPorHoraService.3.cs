@@ -176,6 +176,21 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             totalWidth = width - 25;
         }
 
+        public JsonResult GetFilter()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotImplementedException();
+        }
+
         public string GeneratePDF()
         {
             string body = String.Empty;

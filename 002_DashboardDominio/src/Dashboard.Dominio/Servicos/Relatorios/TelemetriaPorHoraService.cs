@@ -1,5 +1,4 @@
 using Dapper;
-using System.Linq.Dynamic;
 using System.Web;
 using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Interfaces;

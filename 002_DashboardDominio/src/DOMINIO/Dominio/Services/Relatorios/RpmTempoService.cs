@@ -1006,6 +1006,26 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             totalWidth = width - 25;
         }
 
+        public string GenerateExcel()
+        {
+            throw new NotImplementedException();
+        }
+
+        public JsonResult GetFilter()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotImplementedException();
+        }
+
         public IViewModel GetParams()
         {
             var model = new BaseViewModel();
@@ -1089,7 +1109,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 subTipo = finalMotoristas.Select(x => new SelectListItem
                 {
                     Text = "Matrícula " + x.matricula + " - " + x.nome + " - RFID " + x.codigo,
-                    Value = x.codigo
+                    Value = x.codigo + "|" + x.matricula + "|" + x.codigoempresa
                 }).ToList();
             }
 

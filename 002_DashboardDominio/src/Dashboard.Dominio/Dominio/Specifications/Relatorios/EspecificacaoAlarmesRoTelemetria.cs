@@ -14,7 +14,7 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<AlarmesRoTelemetria> ListaEmpresas(List<int> empresas)
         {
-            return new EspecificacaoBase<AlarmesRoTelemetria>(x => empresas.Contains(x.codigoempresa));
+            return new EspecificacaoBase<AlarmesRoTelemetria>(x => empresas.Contains((int)x.codigoempresa));
         }
 
         public static IEspecificacao<AlarmesRoTelemetria> DataEntre(DateTime dataInicio, DateTime dataFim)

@@ -14,7 +14,7 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<AlarmesRoa1Telemetria> ListaEmpresas(List<int> empresas)
         {
-            return new EspecificacaoBase<AlarmesRoa1Telemetria>(x => empresas.Contains(x.codigoempresa));
+            return new EspecificacaoBase<AlarmesRoa1Telemetria>(x => empresas.Contains((int)x.codigoempresa));
         }
 
         public static IEspecificacao<AlarmesRoa1Telemetria> DataEntre(DateTime dataInicio, DateTime dataFim)

@@ -14,7 +14,7 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<AlarmesRoa2Telemetria> ListaEmpresas(List<int> empresas)
         {
-            return new EspecificacaoBase<AlarmesRoa2Telemetria>(x => empresas.Contains(x.codigoempresa));
+            return new EspecificacaoBase<AlarmesRoa2Telemetria>(x => empresas.Contains((int)x.codigoempresa));
         }
 
         public static IEspecificacao<AlarmesRoa2Telemetria> DataEntre(DateTime dataInicio, DateTime dataFim)

@@ -14,7 +14,7 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<AlarmesRomTelemetria> ListaEmpresas(List<int> empresas)
         {
-            return new EspecificacaoBase<AlarmesRomTelemetria>(x => empresas.Contains(x.codigoempresa));
+            return new EspecificacaoBase<AlarmesRomTelemetria>(x => empresas.Contains((int)x.codigoempresa));
         }
 
         public static IEspecificacao<AlarmesRomTelemetria> DataEntre(DateTime dataInicio, DateTime dataFim)
