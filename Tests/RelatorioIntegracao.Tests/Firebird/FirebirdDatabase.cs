@@ -32,7 +32,7 @@ namespace RelatorioIntegracao.Tests.Firebird
         {
             var tabelas = new Dictionary<string, string>
             {
-                { "HISTORICO", "CODIGO_VEICULO" }, { "USUARIOS_GIS_VEICULOS", "CODIGO_VEICULO" }, { "VEICULOS", "CODIGO" },
+                { "HISTORICO", "CODIGO_VEICULO" }, { "TELEMETRIA_MINUTO", "CODIGO_VEICULO" }, { "USUARIOS_GIS_VEICULOS", "CODIGO_VEICULO" }, { "VEICULOS", "CODIGO" },
                 { "SETORESROTAS_TRECHOS", "CODIGO_ROTA" }, { "SETORESROTAS", "CODIGO" }, { "SETORES", "CODIGO" }, { "MACROSETORES", "CODIGO" },
             };
             foreach (var t in tabelas)
