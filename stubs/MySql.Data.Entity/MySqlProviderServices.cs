@@ -5,6 +5,9 @@
 // MariaDB's dialect and it runs as a MySqlCommand with the same parameter names (@p__linq__0, @0, ...).
 // String concatenation (Edm.Concat) is printed by the SQL Server generator as "a + b", which MariaDB reads as a numeric
 // sum (silently 0), so it is first replaced in the command tree by a call to MDB_CONCAT, printed as CONCAT(...).
+// The same provider is registered for "FirebirdSql.Data.FirebirdClient" (FirebirdClient 10.3.4), for the reports that reach
+// Firebird through ContextEntity("ConnectionEntityFirebird"): it gives EF the same manifest, and their raw SQL
+// (Database.SqlQuery) runs as it is on the FbConnection. No job runs LINQ on Firebird: its command trees are not translated.
 using System.Data.Common;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;

@@ -11,6 +11,9 @@ namespace RelatorioIntegracao.Tests.Firebird
     {
         public static string ConnectionString { get { return ConfigurationManager.AppSettings["CONNECTION_STRING_FIREBIRD_ATUAL"]; } }
 
+        // the `firebird=` parameter the dashboard sends for this database
+        public const string Parametro = "127.0.0.1/3050,/var/lib/firebird/3.0/data/dashboard.fdb,SYSDBA,masterkey";
+
         public readonly int Marca = (1000 + (Guid.NewGuid().GetHashCode() & 0x7fffffff) % 2000000) * 1000;
 
         public int Codigo(int n) { return Marca + n; }
@@ -33,6 +36,8 @@ namespace RelatorioIntegracao.Tests.Firebird
             var tabelas = new Dictionary<string, string>
             {
                 { "HISTORICO", "CODIGO_VEICULO" }, { "USUARIOS_GIS_VEICULOS", "CODIGO_VEICULO" }, { "VEICULOS", "CODIGO" },
+                { "SETORES_ROTAS_PACMAN", "CODIGOTRECHO" }, { "SETORES_ROTAS_TRECHOS", "CODIGOROTA" }, { "SETORES_CUMPRIMENTO_PACMAN", "CODIGOCUMPRIMENTO" },
+                { "SETORES_CUMPRIMENTO", "CODIGO" }, { "RASTREAMENTO_HISTORICO", "CODIGOVEICULO" },
                 { "SETORESROTAS_TRECHOS", "CODIGO_ROTA" }, { "SETORESROTAS", "CODIGO" }, { "SETORES", "CODIGO" }, { "MACROSETORES", "CODIGO" },
             };
             foreach (var t in tabelas)

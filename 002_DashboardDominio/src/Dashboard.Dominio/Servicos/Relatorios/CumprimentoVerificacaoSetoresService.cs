@@ -235,6 +235,19 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             return pdf.GetUrlPath();
         }
 
+        public void setTotalWidth(int width)
+        {
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            return null;
+        }
+
+        public void setGraphID(string id)
+        {
+        }
+
         public string GenerateExcel()
         {
             var viewModel = (IBaseViewModel)GetData(true);

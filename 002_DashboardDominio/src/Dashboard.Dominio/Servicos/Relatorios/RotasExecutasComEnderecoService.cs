@@ -23,7 +23,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
         public RotasExecutasComEnderecoService(Filtro filtro, string firebird, string mysql)
         {
-            var configContext = new Services.ContextConfigService();
+            var configContext = new ContextConfigService();
             this.filtro = filtro;
             this.firebird = firebird;
             this.mysql = mysql;

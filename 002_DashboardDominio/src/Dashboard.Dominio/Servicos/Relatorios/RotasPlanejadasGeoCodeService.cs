@@ -37,7 +37,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
         }
 
-        public RotasPlanejadasGeoCodeService(Filtro filtro, string connectionString)
+        public RotasPlanejadasGeoCodeService(IFiltro filtro, string connectionString)
         {
             ContextConfigService ctxSrv = new ContextConfigService();
             _filtro = filtro;
@@ -62,8 +62,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 })
                 .Select(c => int.Parse(c).ToString()));
 
-            string sql = $@"SELECT sr.codigo, ms.descricao descmacrosetor, s.descricao descsetor, sr.descricao, srt.sequencia, srt.rua, srt.transversal_inicio,
-                                     srt.transversal_fim, srt.distancia, rti.descricao, srt.tipo, srp.latitude, srp.longitude
+            string sql = $@"SELECT sr.codigo codigorota, ms.descricao descmacrosetor, s.descricao descsetor, sr.descricao, srt.sequencia, srt.rua, srt.transversal_inicio,
+                                     srt.transversal_fim, srt.distancia, rti.descricao instrucao, srt.tipo, srp.latitude, srp.longitude
                                 FROM setores_rotas sr
                                 LEFT JOIN setores s ON s.codigo = sr.codigosetor
                                 LEFT JOIN macrosetores ms ON ms.codigo = s.codigomacrosetor
@@ -285,6 +285,21 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public void setTotalWidth(int width)
         {
             TotalWidth = width - 25;
+        }
+
+        public void setGraphID(string id)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotSupportedException();
+        }
+
+        public JsonResult GetFilter()
+        {
+            throw new NotSupportedException();
         }
 
         public string GenerateExcel()

@@ -247,6 +247,22 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         }
 
         public void setTotalWidth(int width) => TotalWidth = (width - 25);
+
+        public void setGraphID(string id)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IViewModel GetDataDetalhamento()
+        {
+            throw new NotSupportedException();
+        }
+
+        public JsonResult GetFilter()
+        {
+            throw new NotSupportedException();
+        }
+
         public string GenerateExcel()
         {
             var icount = (IBaseViewModel)GetData(true);

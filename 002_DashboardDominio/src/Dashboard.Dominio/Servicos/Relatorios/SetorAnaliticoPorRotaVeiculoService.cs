@@ -7,10 +7,11 @@ using System.Web.Mvc;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.ViewModel;
 using Dashboard.Dominio.Components;
-using Grid = Dashboard.Dominio.Components.Grid;
 
 namespace Dashboard.Dominio.Servicos.Relatorios
 {
+    using Grid = Dashboard.Dominio.Components.Grid;
+
     public class SetorAnaliticoPorRotaVeiculoService : Interfaces.Services
     {
 
@@ -104,7 +105,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                                                                             LEFT JOIN veiculos v ON v.CODIGO = sr.CODIGOVEICULO
                                                                                             LEFT JOIN setores s ON s.CODIGO = sr.CODIGOSETOR
                                                                                             WHERE " + wherePadrao, parametros.ToArray()).ToList();
-            Grid.Grid grid = new Grid.Grid();
+            global::Grid.Grid grid = new global::Grid.Grid();
             grid.gridName = "Analítico de Setores por Viagem";
             grid.CssClass = "tableAllBorders";
             grid.addAttributes("width", "100%");

@@ -149,7 +149,7 @@ namespace RelatorioIntegracao.Controllers
             {
                 var filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
                 var context = new ContextConfigService().ConfigFirebird(firebird);
-                var reportService = new RotasPlanejadasGeoCodeService(filtro, context.Database.Connection.ConnectionString);
+                var reportService = new RotasPlanejadasGeoCodeService(filtro, firebird);
 
                 return new JsonResult
                 {
@@ -173,7 +173,7 @@ namespace RelatorioIntegracao.Controllers
             {
                 var filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
                 var context = new ContextConfigService().ConfigFirebird(firebird);
-                var reportService = new RotasPlanejadasGeoCodeService(filtro,context.Database.Connection.ConnectionString);
+                var reportService = new RotasPlanejadasGeoCodeService(filtro,firebird);
 
                 return new JsonResult
                 {

@@ -75,7 +75,7 @@ namespace RelatorioIntegracao.Controllers {
 				filtro.AddFiltro( "setoresrotas" , setoresrotas , null , "lista" );
 
 				var context = new ContextConfigService().ConfigFirebird( firebird );
-				IBaseViewModel view = new RotasPlanejadasService( filtro , context.Database.Connection.ConnectionString ) {Page = page}.GetData(false);
+				IBaseViewModel view = ( IBaseViewModel )new RotasPlanejadasService( filtro , context.Database.Connection.ConnectionString ) {Page = page}.GetData(false);
 
 				view.id = id;
 				view.width = width;

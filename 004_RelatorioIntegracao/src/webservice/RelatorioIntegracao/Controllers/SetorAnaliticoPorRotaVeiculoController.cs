@@ -57,7 +57,7 @@ namespace RelatorioIntegracao.Controllers
                 view.DashboardTitle = titulo;
                 view.FontColor = fontColor;
                 view.BackgroundColor = backgroundColor;
-                view.Title = "RPM x Tempo";
+                view.Title = "Rotas Analítico por Veículo";
                 view.Empresas = HttpUtility.HtmlDecode(Empresas);
                 view.Position = Position;
                 view.Requisicao = Util.GetRequisicaoInterna;
