@@ -19,6 +19,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
             while (!File.Exists(Path.Combine(pasta.FullName, "run", "start.sh")))
                 pasta = pasta.Parent;
             Raiz = pasta.FullName;
+            Firebird.MapLinkServer.Iniciar();   // the tests' MapLink holds its port, the one run/start.sh would start gives way
             Executar("");
         }
 
