@@ -26,8 +26,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
                     ({0}1, {0}1, {0}, {0}1, 'Terça', 'M1', '2025-03-04 07:00', '2025-03-04 08:00', '2025-03-04', 0, 0, 0, 0, 0, 0, 0, 0);", Empresa));
 
             var filtros = "[{\"CAMPO\":\"data\",\"OPERADOR\":\"entre\",\"VALOR1\":\"2025-03-03\",\"VALOR2\":\"2025-03-03 23:59:59\",\"NOME\":\"\"}]";
-            // (the service HTML-encodes the cells' text, which the grid encodes again)
-            var html = WebUtility.HtmlDecode(WebUtility.HtmlDecode(Coletas.Html(new CumprimentoVerificacaoSetoresController().Index(mysql: Banco.Mysql, filtros: filtros, Empresas: "[" + Empresa + "]"))));
+            var html = WebUtility.HtmlDecode(Coletas.Html(new CumprimentoVerificacaoSetoresController().Index(mysql: Banco.Mysql, filtros: filtros, Empresas: "[" + Empresa + "]")));
 
             Assert.Contains("<td>Setor A " + Empresa + "</td><td>SA</td><td>NORTE</td><td>Coleta " + Empresa + "</td><td>VT1-" + Empresa + "</td><td>Segunda</td>", html);
             Assert.Contains("<td class=\"cellMotorista\">José " + Empresa + ", Motorista não encontrado</td><td>" + new DateTime(2025, 3, 3, 7, 0, 0) + "</td><td>" + new DateTime(2025, 3, 3, 9, 30, 0) +

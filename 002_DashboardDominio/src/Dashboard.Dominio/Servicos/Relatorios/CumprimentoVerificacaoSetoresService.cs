@@ -87,13 +87,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
         private void PreencheLinha(GridRow row, SetoresRealizados setor, List<int> listaEmpresas)
         {
-            row.AddCell(new GridTd { InnerHtml = System.Web.HttpUtility.HtmlEncode(setor.Setores.descricao) });
-            row.AddCell(new GridTd { InnerHtml = System.Web.HttpUtility.HtmlEncode(setor.Setores.apelido) });
-            row.AddCell(new GridTd { InnerHtml = System.Web.HttpUtility.HtmlEncode(setor.Setores.macro_setor) });
-            row.AddCell(new GridTd { InnerHtml = (setor.Operacoes == null) ? string.Empty : System.Web.HttpUtility.HtmlEncode(setor.Operacoes.descricao) });
-            row.AddCell(new GridTd { InnerHtml = System.Web.HttpUtility.HtmlEncode(setor.Veiculos.identificador) });
-            row.AddCell(new GridTd { InnerHtml = System.Web.HttpUtility.HtmlEncode(setor.agenda) });
-            row.AddCell(new GridTd { InnerHtml = System.Web.HttpUtility.HtmlEncode(CarregarMotorista(setor.motorista, setor.codigoempresa, listaEmpresas)), CssClass = "cellMotorista" });
+            row.AddCell(new GridTd { InnerHtml = setor.Setores.descricao });
+            row.AddCell(new GridTd { InnerHtml = setor.Setores.apelido });
+            row.AddCell(new GridTd { InnerHtml = setor.Setores.macro_setor });
+            row.AddCell(new GridTd { InnerHtml = (setor.Operacoes == null) ? string.Empty : setor.Operacoes.descricao });
+            row.AddCell(new GridTd { InnerHtml = setor.Veiculos.identificador });
+            row.AddCell(new GridTd { InnerHtml = setor.agenda });
+            row.AddCell(new GridTd { InnerHtml = CarregarMotorista(setor.motorista, setor.codigoempresa, listaEmpresas), CssClass = "cellMotorista" });
             row.AddCell(new GridTd { InnerHtml = setor.datahora_inicio.ToString() });
             row.AddCell(new GridTd { InnerHtml = setor.datahora_fim.HasValue ? setor.datahora_fim.ToString() : "00:00:00" });
             var datahora = (setor.datahora_fim ?? DateTime.Now) - setor.datahora_inicio;
