@@ -3,6 +3,7 @@
 // end of that SELECT, CAST/CONVERT types, DATEPART/DATEADD/DATEDIFF, LEN, CHARINDEX, SysDateTime(), MDB_CONCAT -> CONCAT,
 // INSERT -> INSERT INTO, and the identity read-back after an INSERT (@@ROWCOUNT, scope_identity()) as a second statement.
 // Skip/Take paging comes as row_number() OVER (...), which MariaDB runs as it is. CROSS/OUTER APPLY has no MariaDB form.
+// A correlated derived table in FROM (EF's Any inside Any), which MariaDB refuses, is inlined: see InlineCorrelated.
 // The text is cut into tokens and nested into parenthesised groups, so each rewrite sees whole function calls and SELECT levels.
 using System;
 using System.Collections.Generic;
@@ -26,6 +27,7 @@ namespace MySql.Data.Entity
         {
             int pos = 0;
             var root = Parse(Tokenize(tsql), ref pos);
+            InlineCorrelated(root);
             Rewrite(root, "INSERT".Equals(root.OfType<string>().FirstOrDefault(t => t != " "), StringComparison.OrdinalIgnoreCase));
             return Join(root);
         }
@@ -97,6 +99,70 @@ namespace MySql.Data.Entity
         {
             do i++; while (i < g.Count && " ".Equals(g[i]));
             return i;
+        }
+
+        static readonly string[] Clauses = { "GROUP", "ORDER", "HAVING", "UNION", "INTERSECT", "EXCEPT" };
+
+        static bool Is(object x, string word)
+        {
+            return word.Equals(x as string, StringComparison.OrdinalIgnoreCase);
+        }
+
+        static IEnumerable<object> Tokens(Group g)
+        {
+            return g.SelectMany(x => x is Group ? Tokens((Group)x) : new[] { x }).Where(x => !" ".Equals(x));
+        }
+
+        // FROM (SELECT a.x AS y, ... FROM t AS a [WHERE c]) AS p, where the inner SELECT refers to an alias it does not define
+        // ("Unknown column" on MariaDB), becomes FROM t AS a, with c ANDed into the enclosing WHERE and p.y read as a.x.
+        static void InlineCorrelated(Group g)
+        {
+            foreach (var child in g.OfType<Group>()) InlineCorrelated(child);
+            for (int i = 0; i < g.Count; i++)
+            {
+                var d = g[i] as Group;
+                int asAt = NextItem(g, i), nameAt = NextItem(g, asAt);
+                if (d == null || nameAt >= g.Count || !Is(g[asAt], "AS") || !Is(g.Take(i).LastOrDefault(x => !" ".Equals(x)), "FROM")) continue;
+                var w = d.Where(x => !" ".Equals(x)).ToList();
+                int from = w.FindIndex(x => Is(x, "FROM"));
+                if (from < 6 || from % 6 != 0 || !Is(w[0], "SELECT") || w.Count < from + 4 || w[from + 1] is Group || !Is(w[from + 2], "AS")
+                    || w.Count > from + 4 && !Is(w[from + 4], "WHERE")
+                    || w.Any(x => Clauses.Concat(new[] { "DISTINCT", "TOP" }).Any(k => Is(x, k)))
+                    || Enumerable.Range(0, from / 6).Select(n => 6 * n + 1).Any(k => !".".Equals(w[k + 1]) || !Is(w[k + 3], "AS") || k + 5 < from && !",".Equals(w[k + 5])))
+                    continue;
+                var tokens = Tokens(d).ToList();
+                if (!tokens.Where((t, k) => k + 1 < tokens.Count && ".".Equals(tokens[k + 1])).Except(tokens.Where((t, k) => k > 0 && Is(tokens[k - 1], "AS"))).Any())
+                    continue;
+                var columns = Enumerable.Range(0, from / 6).ToDictionary(n => w[6 * n + 5], n => w.GetRange(6 * n + 1, 3));
+                var cond = new Group();
+                if (w.Count > from + 4) cond.AddRange(d.Skip(d.IndexOf(w[from + 4]) + 1));
+                Rename(g, g[nameAt], columns);
+                g.RemoveRange(i, nameAt - i + 1);
+                g.InsertRange(i, new[] { w[from + 1], " ", "AS", " ", w[from + 3] });
+                if (cond.Count == 0) continue;
+                int end = g.FindIndex(i, x => Clauses.Any(k => Is(x, k)));
+                if (end < 0) end = g.Count;
+                int where = g.FindIndex(i, end - i, x => Is(x, "WHERE"));
+                if (where < 0) { g.InsertRange(end, new object[] { " WHERE ", cond, " " }); continue; }
+                var rest = new Group();
+                rest.AddRange(g.GetRange(where + 1, end - where - 1));
+                g.RemoveRange(where + 1, end - where - 1);
+                g.InsertRange(where + 1, new object[] { " ", cond, " AND ", rest, " " });
+            }
+        }
+
+        static void Rename(Group g, object name, Dictionary<object, List<object>> columns)
+        {
+            for (int i = 0; i < g.Count; i++)
+            {
+                if (g[i] is Group) Rename((Group)g[i], name, columns);
+                else if (name.Equals(g[i]) && i + 2 < g.Count && ".".Equals(g[i + 1]))
+                {
+                    var column = columns[g[i + 2]];
+                    g.RemoveRange(i, 3);
+                    g.InsertRange(i, column);
+                }
+            }
         }
 
         static void Rewrite(Group g, bool insert)

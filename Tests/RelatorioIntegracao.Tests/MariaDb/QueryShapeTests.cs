@@ -164,6 +164,28 @@ namespace RelatorioIntegracao.Tests.MariaDb
             Assert.Equal(2, repo.Find(DaEmpresa()).Count(x => DbFunctions.AddHours(x.datahora_inicio, 2) > limite));
         }
 
+        [Fact]
+        public void AnyInsideAnyOverNavigations()
+        {
+            Func<string, TfsPessoas> pessoa = nome => new TfsPessoas { nome = nome + " " + empresa };
+            Func<TfsPessoas[], TfsSprint> sprint = ps => new TfsSprint { nome = "S", datainicio = Dia, datafim = Dia,
+                TfsPessoaSprint = ps.Select(p => new TfsPessoaSprint { Pessoa = p }).ToList() };
+            TfsPessoas ana = pessoa("Ana"), bruno = pessoa("Bruno");
+            var repo = Repo<TfsProjetos>();
+            repo.Insert(new TfsProjetos { nome = "A " + empresa, TfsSprints = new List<TfsSprint> { sprint(new[] { bruno }), sprint(new[] { ana, bruno }) } });
+            repo.Insert(new TfsProjetos { nome = "B " + empresa, TfsSprints = new List<TfsSprint> { sprint(new[] { bruno }) } });
+            repo.Insert(new TfsProjetos { nome = "C " + empresa, TfsSprints = new List<TfsSprint> { sprint(new TfsPessoas[0]) } });
+            repo.SaveChanges();
+            var marcados = EspecificacaoProjetos.ContemNome(" " + empresa);
+            Func<Dashboard.Dominio.Interfaces.IEspecificacao<TfsProjetos>, string[]> nomes = spec =>
+                Repo<TfsProjetos>().Find(marcados.And(spec)).Select(x => x.nome).OrderBy(x => x).ToArray().Select(x => x.Split(' ')[0]).ToArray();
+
+            Assert.Equal(new[] { "A" }, nomes(EspecificacaoProjetos.PessoaIgual(" ANA " + empresa)));
+            Assert.Equal(new[] { "A" }, nomes(EspecificacaoProjetos.PessoaDiferente("Bruno " + empresa)));
+            Assert.Equal(new[] { "A", "B" }, nomes(EspecificacaoProjetos.ContemPessoa("bruno")));
+            Assert.Equal(new[] { "A", "B" }, nomes(EspecificacaoProjetos.ListaPessoas(new List<string> { "x", "bruno " + empresa })));
+        }
+
         class PlacaTotal { public string placa { get; set; } public long n { get; set; } public decimal km { get; set; } }
 
         [Fact]
