@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Web.Mvc;
 using Dashboard.Dominio.Interfaces;
 using Newtonsoft.Json;
@@ -46,10 +48,14 @@ namespace RelatorioIntegracao.Tests.Relatorios
         }
 
         [Fact]
-        public void ExportPdfWritesTheGridIntoAPdfUnderTheSite()
+        public void ThePagesPdfLinkExportsThePagesRowsOnly()
         {
-            var url = JsonConvert.DeserializeObject<string>(site.Get("OperacionalSintetico/ExportPdf?mysql=" + Banco.Mysql +
-                "&Empresas=%5B" + empresa + "%5D&filtros=" + Uri.EscapeDataString(Hoje)));
+            Banco.Executar(string.Format("INSERT INTO operacoes (descricao, codigoempresa) VALUES ('Outra {0}', {0}); SET @op = LAST_INSERT_ID();" +
+                "INSERT INTO setores_realizados (codigosetor, codigooperacao, codigoempresa, codigoveiculo, datahora_inicio, data_execucao) VALUES (1, @op, {0}, 9, NOW(), CURDATE());", empresa + 1));
+            var pagina = site.Get("OperacionalSintetico?mysql=" + Banco.Mysql + "&Empresas=%5B" + empresa + "%5D&filtros=" + Uri.EscapeDataString(Hoje));
+
+            var link = WebUtility.HtmlDecode(Regex.Match(pagina, "<a href=\"([^\"]+)\" class=\"pdf\"").Groups[1].Value);
+            var url = JsonConvert.DeserializeObject<string>(site.Get(new Uri(link).PathAndQuery));
 
             var arquivo = Path.Combine(site.WebRoot, Uri.UnescapeDataString(new Uri(url).AbsolutePath).TrimStart('/'));
             var texto = Process.Start(new ProcessStartInfo("pdftotext", "\"" + arquivo + "\" -") { UseShellExecute = false, RedirectStandardOutput = true })
@@ -57,6 +63,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Contains("Relatório Operacional Sintético", texto);
             Assert.Contains("Coleta " + empresa + " - 2 Veículos por operação", texto);
             Assert.Contains("NORTE", texto);
+            Assert.DoesNotContain("Outra " + (empresa + 1), texto);
         }
     }
 }
