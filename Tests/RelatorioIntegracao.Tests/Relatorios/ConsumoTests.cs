@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -69,6 +70,18 @@ namespace RelatorioIntegracao.Tests.Relatorios
                 .SelectMany(l => l.Cells).Select(c => c.ToString()));
             Assert.Contains("Tipo do Veiculo: ONIBUS" + e, celulas);
             Assert.DoesNotContain("MICRO" + e, celulas);
+        }
+
+        [Fact]
+        public void TheVehicleReportsListsGoFromTypesToTheirVehiclesToTheLinesThoseVehiclesRan()
+        {
+            var controlador = new ConsumoController();
+            var veiculos = (Dictionary<string, List<SelectListItem>>)controlador.LoadSubTipoVeiculos(mysql: Banco.Mysql, Empresas: "[" + e + "]", tipo: "veiculo",
+                tipodata: "hoje", horainicio: "00:00", horafim: "23:59", diaSemana: "[]", subtipo: "[\"MICRO" + e + "\"]").Data;
+            var linhas = (Dictionary<string, List<SelectListItem>>)controlador.LoadSubTipo(mysql: Banco.Mysql, Empresas: "[" + e + "]", tipo: "veiculo",
+                tipodata: "hoje", horainicio: "00:00", horafim: "23:59", diaSemana: "[]", subtipo: "[\"" + veiculos["subtipo2"].Single().Value + "\"]").Data;
+
+            Assert.Equal(new[] { e + "1" }, linhas["subtipo3"].Select(l => l.Value));
         }
 
         private object GetData(string tipo, string subtipo1, string subtipo3)

@@ -42,6 +42,7 @@ namespace RelatorioIntegracao.Controllers
                 model.firebird = firebird;
                 model.mysql = mysql;
                 model.Empresas = Empresas;
+                model.Title = "Relatório Convocações";
                 model.filtros = filtros;
                 model.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "Convocacoes/ExportPdf";
                 model.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];

@@ -71,6 +71,7 @@ namespace RelatorioIntegracao.Controllers
                 data.firebird = firebird;
                 data.mysql = mysql;
                 data.Empresas = Empresas;
+                data.Title = "Ranking GCEPT";
                 data.filtros = filtros;
                 data.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResultadoGCEPT/ExportPdf";
                 data.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
