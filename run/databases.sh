@@ -1,14 +1,20 @@
 #!/usr/bin/env bash
-# Starts MariaDB unless it is already running, creates the database `dashboard` and its user, and loads the schema
+# Starts MariaDB (lower_case_table_names=1) unless it is already running, creates the database `dashboard` and its user, and loads the schema
 # (001_DashboardContexto/Schema/mariadb.sql).
 # Starts Firebird 3 unless it is already running, sets SYSDBA's password to $FB_PASSWORD (default masterkey: the value
 # Web.config names), creates $FB_DATABASE unless it exists and loads 001_DashboardContexto/Schema/firebird.sql.
 set -e
 cd "$(dirname "$0")/.."
+# Table names are read case-insensitively (lower_case_table_names=1), as on the servers the reports' SQL was written for
+# (`FROM Tarefas`); every table of the schema is lower case. A server running without it is restarted.
+if mysqladmin --protocol=socket ping >/dev/null 2>&1 && [ "$(mysql --protocol=socket -Nse 'SELECT @@lower_case_table_names')" != 1 ]; then
+    mysqladmin --protocol=socket shutdown
+    for i in $(seq 1 30); do mysqladmin --protocol=socket ping >/dev/null 2>&1 || break; sleep 1; done
+fi
 if ! mysqladmin --protocol=socket ping >/dev/null 2>&1; then
     mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld
     [ -d /var/lib/mysql/mysql ] || mariadb-install-db --user=mysql >/dev/null
-    nohup mysqld_safe --user=mysql --bind-address=127.0.0.1 >/tmp/mariadb.log 2>&1 &
+    nohup mysqld_safe --user=mysql --bind-address=127.0.0.1 --lower-case-table-names=1 >/tmp/mariadb.log 2>&1 &
     for i in $(seq 1 60); do mysqladmin --protocol=socket ping >/dev/null 2>&1 && break; sleep 1; done
 fi
 mysql --protocol=socket -e "CREATE DATABASE IF NOT EXISTS dashboard CHARACTER SET utf8mb4;

@@ -1,18 +1,24 @@
-using System.Web.Mvc;
-using RelatorioIntegracao.Controllers;
+using System.Net;
+using RelatorioIntegracao.Tests.Relatorios;
 using Xunit;
 
 namespace RelatorioIntegracao.Tests
 {
+    [Collection("Site")]
     public class ErrorControllerTests
     {
-        [Fact]
-        public void ErrorAnswersWithItsOwnViews()
-        {
-            var controller = new ErrorController();
+        private readonly Site site;
 
-            Assert.IsType<ViewResult>(controller.Index());
-            Assert.IsType<ViewResult>(controller._404());
+        public ErrorControllerTests(Site site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void AnUnknownAddressShowsTheNotFoundView()
+        {
+            Assert.Contains("<title>Relatório indisponível</title>", site.Get("NaoExiste"));
+            Assert.Contains("<title>Relatório indisponível</title>", site.Get("Visitas/NaoExiste"));
         }
     }
 }

@@ -1,3 +1,7 @@
+using System.Linq;
+using System.Web.Mvc;
+using Dashboard.Contexto.Data;
+using Newtonsoft.Json.Linq;
 using RelatorioIntegracao.Controllers;
 using Xunit;
 
@@ -22,6 +26,16 @@ namespace RelatorioIntegracao.Tests.Relatorios
             var detalhe = Selveren.Grid(new TarefasTempoRealController().Detalhamento(filtros: s.Filtro(), eixoX: "Agora", legenda: "FINALIZADA"));
             Assert.Contains("<td>AGENDADA</td><td>7</td>", detalhe);
             Assert.DoesNotContain("<td>AGENDADA</td><td>9</td>", detalhe);
+        }
+
+        [Fact]
+        public void TheStatusSqlOfTheFilterJsonReadsTheTasksTable()
+        {
+            Banco.Executar(s.Cadastros() + s.Tarefa("NOW()"));
+            var filtros = JArray.FromObject(((JsonResult)new TarefasTempoRealController().Index(id: "1")).Data);
+
+            using (var contexto = new ContextEntity("ConnectionEntity"))
+                Assert.Contains("AGENDADA", contexto.Database.SqlQuery<string>((string)filtros.Single(f => (string)f["CAMPO"] == "status")["FILTRAR"]).ToList());
         }
     }
 }
