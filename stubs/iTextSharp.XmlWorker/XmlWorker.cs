@@ -2,11 +2,14 @@
 // for the iTextSharp 4.1.6 API of iTextSharp.LGPLv2.Core. Only what Components/PDF.cs calls: the pipeline
 // (CSS resolver -> HTML -> PDF writer) is built as there, and XMLParser.Parse hands the HTML on to
 // iTextSharp.LGPLv2.Core's HtmlWorker, with the CSS given to StyleAttrCSSResolver.AddCss as its StyleSheet,
-// and adds each element it yields to the Document of the PdfWriterPipeline.
+// and adds each element it yields to the Document of the PdfWriterPipeline. The tables are first given the shape a
+// browser gives them (HtmlAgilityPack), where HtmlWorker's part from it.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using HtmlAgilityPack;
 using iTextSharp.text;
 using iTextSharp.text.html.simpleparser;
 using iTextSharp.text.pdf;
@@ -75,6 +78,7 @@ namespace iTextSharp.tool.xml.parser
             // comments, scripts and style blocks are not content
             html = Regex.Replace(html, "<!--.*?-->|<script[^>]*>.*?</script>|<style[^>]*>.*?</style>", "",
                 RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            html = AsABrowserShowsTables(html);
 
             float width = document.PageSize.Width - document.LeftMargin - document.RightMargin;
             float height = document.PageSize.Height - document.TopMargin - document.BottomMargin;
@@ -83,6 +87,64 @@ namespace iTextSharp.tool.xml.parser
                 FitImages(element, width, height);
                 document.Add(element);
             }
+        }
+
+        // HtmlWorker fills a table's rows as PdfPTable does: a row shorter than the table takes the next row's first cells,
+        // and a rowspan runs on past its row group. A browser ends a rowspan with its row group (thead, tbody, tfoot, or a
+        // run of rows directly under the table) and leaves a short row's last columns empty: the tables get that shape.
+        private static string AsABrowserShowsTables(string html)
+        {
+            var documento = new HtmlDocument();
+            documento.LoadHtml(html);
+            foreach (var tabela in documento.DocumentNode.Descendants("table").ToList())
+            {
+                var grupos = new List<List<HtmlNode>>();
+                List<HtmlNode> soltas = null;
+                foreach (var filho in tabela.ChildNodes)
+                {
+                    if (filho.Name == "tr")
+                    {
+                        if (soltas == null)
+                            grupos.Add(soltas = new List<HtmlNode>());
+                        soltas.Add(filho);
+                    }
+                    else if (filho.Name == "thead" || filho.Name == "tbody" || filho.Name == "tfoot")
+                    {
+                        grupos.Add(filho.ChildNodes.Where(n => n.Name == "tr").ToList());
+                        soltas = null;
+                    }
+                }
+                // the columns each row takes, its own cells' and those of rowspans from the rows above
+                var larguras = new List<KeyValuePair<HtmlNode, int>>();
+                foreach (var linhas in grupos)
+                {
+                    var ocupadas = new Dictionary<int, int>();   // column -> rows it is still taken, this one included
+                    for (int i = 0; i < linhas.Count; i++)
+                    {
+                        int coluna = 0;
+                        foreach (var celula in linhas[i].ChildNodes.Where(n => n.Name == "td" || n.Name == "th"))
+                        {
+                            while (ocupadas.ContainsKey(coluna) && ocupadas[coluna] > 0)
+                                coluna++;
+                            int colspan = Math.Max(1, celula.GetAttributeValue("colspan", 1));
+                            int rowspan = Math.Max(1, celula.GetAttributeValue("rowspan", 1));
+                            if (rowspan > linhas.Count - i)
+                                celula.SetAttributeValue("rowspan", (rowspan = linhas.Count - i).ToString());
+                            for (int c = coluna; c < coluna + colspan; c++)
+                                ocupadas[c] = rowspan;
+                            coluna += colspan;
+                        }
+                        larguras.Add(new KeyValuePair<HtmlNode, int>(linhas[i], ocupadas.Count(o => o.Value > 0)));
+                        foreach (var c in ocupadas.Keys.ToList())
+                            ocupadas[c]--;
+                    }
+                }
+                int colunas = larguras.Count > 0 ? larguras.Max(l => l.Value) : 0;
+                foreach (var linha in larguras)
+                    for (int c = linha.Value; c < colunas; c++)
+                        linha.Key.AppendChild(HtmlNode.CreateNode("<td></td>"));
+            }
+            return documento.DocumentNode.OuterHtml;
         }
 
         // An image wider or taller than the page (a chart drawn 900 px wide) is scaled down to fit, else it is lost;

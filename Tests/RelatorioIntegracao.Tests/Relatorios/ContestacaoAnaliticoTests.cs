@@ -18,7 +18,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
         {
             var html = Grid("[]");
             Assert.Contains(">03-03-2031</td><td align=\"Center\" rowspan=\"1\">C01</td><td align=\"Left\" rowspan=\"1\">AG1</td><td align=\"Left\" rowspan=\"1\">Centro " + empresa
-                + "</td><td align=\"Center\" rowspan=\"1\">V" + empresa + "</td><td align=\"Left\" rowspan=\"1\">M1 Joao</td><td align=\"Left\">Ponto nao coletado</td><td align=\"Left\">Fiscal " + empresa
+                + "</td><td align=\"Center\" rowspan=\"1\">V" + empresa + "</td><td align=\"Left\" rowspan=\"1\">M1 Joao</td><td align=\"Left\">Ponto n&#227;o coletado</td><td align=\"Left\">Fiscal " + empresa
                 + "</td><td align=\"Center\">03-03-2031 10:00:00</td><td align=\"Left\">Rua fechada</td><td align=\"Left\">Rua bloqueada</td><td align=\"Left\">Encarregado " + empresa
                 + "</td><td align=\"Center\">03-03-2031 15:30:00</td><td align=\"Left\">Rota aprovada.</td><td align=\"Left\">Fiscal " + empresa + "</td><td align=\"Center\">04-03-2031 09:00:00</td>", html);
             Assert.Contains(">04-03-2031</td><td align=\"Center\" rowspan=\"1\">B02<", html);

@@ -31,7 +31,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
                     (@s1, @op1, {0}, 'AG1', @v, '2031-03-05 07:00', '2031-03-05', 0, 'M1');
                 INSERT INTO contestacao (CODIGO_USUARIO, CODIGO_SETOR, DATA_COLETA, DATA_CADASTRO, STATUS_CONTESTACAO) VALUES (@u1, @s1, '2031-03-03', '2031-03-03 10:00', 3); SET @c1 = LAST_INSERT_ID();
                 INSERT INTO contestacao (CODIGO_USUARIO, CODIGO_SETOR, DATA_COLETA, DATA_CADASTRO, STATUS_CONTESTACAO) VALUES (@u1, @s2, '2031-03-04', '2031-03-04 11:00', 1); SET @c2 = LAST_INSERT_ID();
-                INSERT INTO contestacao_historico (CODIGO_CONTESTACAO, DATA_CADASTRO, CODIGO_USUARIO, JUSTIFICATIVA, OBSERVACAO, RESPONSAVEL) VALUES (@c1, '2031-03-03 10:00', @u1, NULL, 'Ponto nao coletado', 'T');
+                INSERT INTO contestacao_historico (CODIGO_CONTESTACAO, DATA_CADASTRO, CODIGO_USUARIO, JUSTIFICATIVA, OBSERVACAO, RESPONSAVEL) VALUES (@c1, '2031-03-03 10:00', @u1, NULL, 'Ponto não coletado', 'T');
                 INSERT INTO contestacao_historico (CODIGO_CONTESTACAO, DATA_CADASTRO, CODIGO_USUARIO, JUSTIFICATIVA, OBSERVACAO, RESPONSAVEL) VALUES (@c1, '2031-03-03 15:30', @u2, @aj, 'Rua fechada', 'M'); SET @h2 = LAST_INSERT_ID();
                 INSERT INTO contestacao_historico (CODIGO_CONTESTACAO, DATA_CADASTRO, CODIGO_USUARIO, JUSTIFICATIVA, OBSERVACAO, RESPONSAVEL) VALUES
                     (@c1, '2031-03-04 09:00', @u1, NULL, 'Aceito', 'T'), (@c2, '2031-03-04 11:00', @u1, NULL, 'Lixo na calcada', 'T');

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Web.Mvc;
+using Dashboard.Contexto.Models;
 using Dashboard.Dominio.Interfaces;
 using RelatorioIntegracao.Controllers;
 using RelatorioIntegracao.Tests.Firebird;
@@ -43,6 +45,8 @@ namespace RelatorioIntegracao.Tests.Relatorios
             var html = WebUtility.HtmlDecode(paginas[0].getGridHtml().ToHtmlString());
             Assert.Contains("<td align=\"center\">1</td><td>Rua A</td><td align=\"Right\">300m</td><td align=\"Left\">Siga em frente</td><td align=\"center\">Coleta</td>", html);
             Assert.Contains("<td align=\"center\">2</td><td>Avenida Paulista, 1578</td><td align=\"Right\">700m</td><td align=\"Left\">Vire à direita</td><td align=\"center\">Deslocamento</td>", html);
+            // the rows the PDF prints keep the street MapLink named
+            Assert.Equal("Avenida Paulista, 1578", ((List<SetoresRotasTrechosFirebird>)paginas[0].dados["DadosRota"])[1].Rua);
         }
     }
 }

@@ -10,7 +10,9 @@ namespace RelatorioIntegracao.Tests.Relatorios
     // the PDF and Excel exports write under the web root through HttpContext.
     public class Site : IDisposable
     {
-        public static readonly int Porta = int.Parse(Environment.GetEnvironmentVariable("TEST_SITE_PORT") ?? "18080");
+        // the port of the site's own address (Web.config's URL_APLICACAO), which the exports name in the files they write
+        // (IndicadoresProdutividadeMes prints its icons from there); a site started there by run/start.sh gives way
+        public static readonly int Porta = int.Parse(Environment.GetEnvironmentVariable("TEST_SITE_PORT") ?? "8080");
         public readonly string Raiz;
 
         public Site()

@@ -26,5 +26,14 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.DoesNotContain("A" + s.M, detalhe);
             Assert.DoesNotContain("D" + s.M, detalhe);
         }
+
+        [Fact]
+        public void ShowsTimesOfMoreThanADayInWholeHours()
+        {
+            Banco.Executar(s.Cadastros() + s.Demanda("A" + s.M, "NOW()", tempo: "90000") + s.Demanda("B" + s.M, "NOW()", tempo: "104400"));
+
+            Assert.Contains("<td>TODOS OS SERVI&#199;OS</td><td>27:00:00</td>", Selveren.Grid(new TempoMedioFechamentoDemandasController().Index(mysql: Banco.Mysql, filtros: s.Filtro())));
+            Assert.Contains("<td>25:00:00</td>", Selveren.Grid(new TempoMedioFechamentoDemandasController().Detalhamento(id: s.M.ToString(), filtros: s.Filtro())));
+        }
     }
 }

@@ -24,5 +24,14 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Contains("<td>00:00:30</td><td>3</td>", detalhe);
             Assert.DoesNotContain("<td>00:01:00</td>", detalhe);
         }
+
+        [Fact]
+        public void ShowsTimesOfMoreThanADayInWholeHours()
+        {
+            Banco.Executar(s.Cadastros() + s.Tarefa("NOW()", tempo: 90000) + s.Tarefa("NOW()", tempo: 104400));
+
+            Assert.Contains("<td>TODAS AS EQUIPES</td><td>27:00:00</td>", Selveren.Grid(new TempoMedioFechamentoTarefasController().Index(mysql: Banco.Mysql, filtros: s.Filtro())));
+            Assert.Contains("<td>25:00:00</td>", Selveren.Grid(new TempoMedioFechamentoTarefasController().Detalhamento(id: s.M.ToString(), filtros: s.Filtro())));
+        }
     }
 }

@@ -420,17 +420,17 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 });
                 gridRow.AddCell(new GridTd
                 {
-                    InnerHtml = HttpUtility.HtmlEncode(string.IsNullOrEmpty(item.ApelidoSetor) ? "" : item.ApelidoSetor),
+                    InnerHtml = string.IsNullOrEmpty(item.ApelidoSetor) ? "" : item.ApelidoSetor,
                     Align = "Center"
                 });
                 gridRow.AddCell(new GridTd
                 {
-                    InnerHtml = HttpUtility.HtmlEncode(string.IsNullOrEmpty(item.Agenda) ? "" : item.Agenda),
+                    InnerHtml = string.IsNullOrEmpty(item.Agenda) ? "" : item.Agenda,
                     Align = "Left"
                 });
                 gridRow.AddCell(new GridTd
                 {
-                    InnerHtml = HttpUtility.HtmlEncode(string.IsNullOrEmpty(item.DescricaoSetor) ? "" : item.DescricaoSetor),
+                    InnerHtml = string.IsNullOrEmpty(item.DescricaoSetor) ? "" : item.DescricaoSetor,
                     Align = "Left"
                 });
 
@@ -441,12 +441,12 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         gridRow.AddCell(new GridTd
                         {
-                            InnerHtml = HttpUtility.HtmlEncode(string.IsNullOrEmpty(lstMotorista[i].Observacao) ? "" : lstMotorista[i].Observacao),
+                            InnerHtml = string.IsNullOrEmpty(lstMotorista[i].Observacao) ? "" : lstMotorista[i].Observacao,
                             Align = "Left"
                         });
                         gridRow.AddCell(new GridTd
                         {
-                            InnerHtml = HttpUtility.HtmlEncode(string.IsNullOrEmpty(lstMotorista[i].NomeUsuario) ? "" : lstMotorista[i].NomeUsuario),
+                            InnerHtml = string.IsNullOrEmpty(lstMotorista[i].NomeUsuario) ? "" : lstMotorista[i].NomeUsuario,
                             Align = "Left"
                         });
                     }
@@ -468,12 +468,12 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         gridRow.AddCell(new GridTd
                         {
-                            InnerHtml = HttpUtility.HtmlEncode(string.IsNullOrEmpty(lstSupervisor[i].Observacao) ? "" : lstSupervisor[i].Observacao),
+                            InnerHtml = string.IsNullOrEmpty(lstSupervisor[i].Observacao) ? "" : lstSupervisor[i].Observacao,
                             Align = "Left"
                         });
                         gridRow.AddCell(new GridTd
                         {
-                            InnerHtml = HttpUtility.HtmlEncode(string.IsNullOrEmpty(lstSupervisor[i].NomeUsuario) ? "" : lstSupervisor[i].NomeUsuario),
+                            InnerHtml = string.IsNullOrEmpty(lstSupervisor[i].NomeUsuario) ? "" : lstSupervisor[i].NomeUsuario,
                             Align = "Left"
                         });
                     }
@@ -500,12 +500,12 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         });
                         gridRow.AddCell(new GridTd
                         {
-                            InnerHtml = HttpUtility.HtmlEncode(string.IsNullOrEmpty(lstSintesePlanejamento[i].NomeUsuario) ? "" : lstSintesePlanejamento[i].NomeUsuario),
+                            InnerHtml = string.IsNullOrEmpty(lstSintesePlanejamento[i].NomeUsuario) ? "" : lstSintesePlanejamento[i].NomeUsuario,
                             Align = "Left"
                         });
                         gridRow.AddCell(new GridTd
                         {
-                            InnerHtml = HttpUtility.HtmlEncode(string.IsNullOrEmpty(lstSintesePlanejamento[i].Observacao) ? "" : lstSintesePlanejamento[i].Observacao),
+                            InnerHtml = string.IsNullOrEmpty(lstSintesePlanejamento[i].Observacao) ? "" : lstSintesePlanejamento[i].Observacao,
                             Align = "Left"
                         });
                     }

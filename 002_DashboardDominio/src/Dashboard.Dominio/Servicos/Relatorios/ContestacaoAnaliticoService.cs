@@ -384,18 +384,18 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     maxRows = listContestacaoHistoricoMotorista.Count;
 
                 gridRow.AddCell(new GridTd() { InnerHtml = ((DateTime)item.Data_Coleta).ToString("dd-MM-yyyy"), Align = "Left", RowSpan = maxRows });
-                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.ApelidoSetor) ? "" : HttpUtility.HtmlEncode(item.ApelidoSetor)), Align = "Center", RowSpan = maxRows });
-                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.Agenda) ? "" : HttpUtility.HtmlEncode(item.Agenda)), Align = "Left", RowSpan = maxRows });
-                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.DescricaoSetor) ? "" : HttpUtility.HtmlEncode(item.DescricaoSetor)), Align = "Left", RowSpan = maxRows });
-                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.IdentificadorVeiculo) ? "" : HttpUtility.HtmlEncode(item.IdentificadorVeiculo)), Align = "Center", RowSpan = maxRows });
-                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.Motorista) ? "" : HttpUtility.HtmlEncode(item.Motorista)) + (String.IsNullOrEmpty(item.NomeMotorista) ? "" : " " + HttpUtility.HtmlEncode(item.NomeMotorista)), Align = "Left", RowSpan = maxRows });
+                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.ApelidoSetor) ? "" : item.ApelidoSetor), Align = "Center", RowSpan = maxRows });
+                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.Agenda) ? "" : item.Agenda), Align = "Left", RowSpan = maxRows });
+                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.DescricaoSetor) ? "" : item.DescricaoSetor), Align = "Left", RowSpan = maxRows });
+                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.IdentificadorVeiculo) ? "" : item.IdentificadorVeiculo), Align = "Center", RowSpan = maxRows });
+                gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(item.Motorista) ? "" : item.Motorista) + (String.IsNullOrEmpty(item.NomeMotorista) ? "" : " " + item.NomeMotorista), Align = "Left", RowSpan = maxRows });
 
                 for (i = 0; i < maxRows; i++)
                 {
                     if (listContestacaoHistoricoGestor.Count > i)
                     {
-                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoGestor[i].Observacao) ? "" : HttpUtility.HtmlEncode(listContestacaoHistoricoGestor[i].Observacao)), Align = "Left" });
-                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoGestor[i].NomeUsuario) ? "" : HttpUtility.HtmlEncode(listContestacaoHistoricoGestor[i].NomeUsuario)), Align = "Left" });
+                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoGestor[i].Observacao) ? "" : listContestacaoHistoricoGestor[i].Observacao), Align = "Left" });
+                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoGestor[i].NomeUsuario) ? "" : listContestacaoHistoricoGestor[i].NomeUsuario), Align = "Left" });
                         gridRow.AddCell(new GridTd() { InnerHtml = listContestacaoHistoricoGestor[i].Data_Cadastro.ToString("dd-MM-yyyy HH:mm:ss"), Align = "Center" });
                     }
                     else
@@ -408,9 +408,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                     if (listContestacaoHistoricoMotorista.Count > i)
                     {
-                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoMotorista[i].Observacao) ? "" : HttpUtility.HtmlEncode(listContestacaoHistoricoMotorista[i].Observacao)), Align = "Left" });
-                        gridRow.AddCell(new GridTd() { InnerHtml = (listContestacaoHistoricoMotorista[i].DescricaoJustificativa == null ? "" : HttpUtility.HtmlEncode(listContestacaoHistoricoMotorista[i].DescricaoJustificativa)), Align = "Left" });
-                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoMotorista[i].NomeUsuario) ? "" : HttpUtility.HtmlEncode(listContestacaoHistoricoMotorista[i].NomeUsuario)), Align = "Left" });
+                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoMotorista[i].Observacao) ? "" : listContestacaoHistoricoMotorista[i].Observacao), Align = "Left" });
+                        gridRow.AddCell(new GridTd() { InnerHtml = (listContestacaoHistoricoMotorista[i].DescricaoJustificativa == null ? "" : listContestacaoHistoricoMotorista[i].DescricaoJustificativa), Align = "Left" });
+                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoMotorista[i].NomeUsuario) ? "" : listContestacaoHistoricoMotorista[i].NomeUsuario), Align = "Left" });
                         gridRow.AddCell(new GridTd() { InnerHtml = listContestacaoHistoricoMotorista[i].Data_Cadastro.ToString("dd-MM-yyyy HH:mm:ss"), Align = "Center" });
                     }
                     else
@@ -424,7 +424,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     if (listContestacaoHistoricoAuxiliar.Count > i)
                     {
                         gridRow.AddCell(new GridTd() { InnerHtml = status[(int)item.Status_Contestacao], Align = "Left" });
-                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoAuxiliar[i].NomeUsuario) ? "" : HttpUtility.HtmlEncode(listContestacaoHistoricoAuxiliar[i].NomeUsuario)), Align = "Left" });
+                        gridRow.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listContestacaoHistoricoAuxiliar[i].NomeUsuario) ? "" : listContestacaoHistoricoAuxiliar[i].NomeUsuario), Align = "Left" });
                         gridRow.AddCell(new GridTd() { InnerHtml = listContestacaoHistoricoAuxiliar[i].Data_Cadastro.ToString("dd-MM-yyyy HH:mm:ss"), Align = "Center" });
                     }
                     else

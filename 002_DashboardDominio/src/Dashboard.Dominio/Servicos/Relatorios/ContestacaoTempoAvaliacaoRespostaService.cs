@@ -359,9 +359,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 }
 
                 row.AddCell(new GridTd() { RowSpan = ultimoId, InnerHtml = item.Data_Coleta.Value.ToString("dd/MM/yyyy"), Align = "Left" });
-                row.AddCell(new GridTd() { RowSpan = ultimoId, InnerHtml = (String.IsNullOrEmpty(item.ApelidoSetor) ? "" : HttpUtility.HtmlEncode(item.ApelidoSetor)), Align = "Center" });
-                row.AddCell(new GridTd() { RowSpan = ultimoId, InnerHtml = (String.IsNullOrEmpty(item.Agenda) ? "" : HttpUtility.HtmlEncode(item.Agenda)), Align = "Left" });
-                row.AddCell(new GridTd() { RowSpan = ultimoId, InnerHtml = (String.IsNullOrEmpty(item.DescricaoSetor) ? "" : HttpUtility.HtmlEncode(item.DescricaoSetor)), Align = "Left" });
+                row.AddCell(new GridTd() { RowSpan = ultimoId, InnerHtml = (String.IsNullOrEmpty(item.ApelidoSetor) ? "" : item.ApelidoSetor), Align = "Center" });
+                row.AddCell(new GridTd() { RowSpan = ultimoId, InnerHtml = (String.IsNullOrEmpty(item.Agenda) ? "" : item.Agenda), Align = "Left" });
+                row.AddCell(new GridTd() { RowSpan = ultimoId, InnerHtml = (String.IsNullOrEmpty(item.DescricaoSetor) ? "" : item.DescricaoSetor), Align = "Left" });
 
                 i = 0;
 
@@ -394,9 +394,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 {
                     if (listaCliente.Count > j)
                     {
-                        row.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listaCliente[j].NomeUsuario) ? "" : HttpUtility.HtmlEncode(listaCliente[j].NomeUsuario)), Align = "Left" });
+                        row.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listaCliente[j].NomeUsuario) ? "" : listaCliente[j].NomeUsuario), Align = "Left" });
                         row.AddCell(new GridTd() { InnerHtml = listaCliente[j].Data_Cadastro.ToString("dd-MM-yyyy HH:mm:ss"), Align = "Center" });
-                        row.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listaCliente[j].Observacao) ? "" : HttpUtility.HtmlEncode(listaCliente[j].Observacao)), Align = "Left" });
+                        row.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listaCliente[j].Observacao) ? "" : listaCliente[j].Observacao), Align = "Left" });
                     }
                     else
                     {
@@ -415,9 +415,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         }
                         
 
-                        row.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listaTrans[j].NomeUsuario) ? "" : HttpUtility.HtmlEncode(listaTrans[j].NomeUsuario)), Align = "Left" });
+                        row.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listaTrans[j].NomeUsuario) ? "" : listaTrans[j].NomeUsuario), Align = "Left" });
                         row.AddCell(new GridTd() { InnerHtml = listaTrans[j].Data_Cadastro.ToString("dd-MM-yyyy HH:mm:ss"), Align = "Center" });
-                        row.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listaTrans[j].Observacao) ? "" : HttpUtility.HtmlEncode(listaTrans[j].Observacao)), Align = "Left" });
+                        row.AddCell(new GridTd() { InnerHtml = (String.IsNullOrEmpty(listaTrans[j].Observacao) ? "" : listaTrans[j].Observacao), Align = "Left" });
 
                         row.AddCell(new GridTd() { InnerHtml = (Int32)ts.TotalHours + ":" + (ts.Minutes >= 10 ? ts.Minutes + "" : "0" + ts.Minutes), Align = "center" });
                     }

@@ -121,7 +121,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                             Endereco endereco = GeocodeService.Instance.GetAddress(lat, lng);
 
-                            rua = endereco?.Rua + ", " + endereco?.Numero;
+                            row.Rua = rua = endereco?.Rua + ", " + endereco?.Numero;
                         }
 
                         grdrow.AddCell(new Dominio.Components.Grid.GridTd() { InnerHtml = row.Sequencia, Align = "center" });

@@ -47,7 +47,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 var totalHours = report.Sum(x => x.totalTempo).Value;
                 var totalRegisters = report.Sum(x => x.totalRegistros);
-                var totalBySubTypeService = TimeSpan.FromSeconds(totalHours / totalRegisters).ToString(@"hh\:mm\:ss");
+                var totalBySubTypeService = Util.Horas(TimeSpan.FromSeconds(totalHours / totalRegisters));
                 var currentRowEvent = new GridEvents() { click = "openNewReport()" };
                 currentRowEvent.jsFunctionData.Add("urlRelatorio", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TempoMedioFechamentoDemandas/Detalhamento");
                 currentRowEvent.jsFunctionData.Add("filtros", _filtro.SerializarFiltro());
@@ -79,7 +79,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                             },
                             new GridTd()
                             {
-                            InnerHtml =  TimeSpan.FromSeconds(item.totalTempo.Value/item.totalRegistros).ToString(@"hh\:mm\:ss")
+                            InnerHtml =  Util.Horas(TimeSpan.FromSeconds(item.totalTempo.Value/item.totalRegistros))
                             }
                         }) { CssClass = ordenacao + " trPersonalBorda1", gridEvents = currentRowEvent });
 
@@ -163,7 +163,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                             },
                              new GridTd()
                             {
-                                InnerHtml =  TimeSpan.FromSeconds(item.tempo_total.Value).ToString(@"hh\:mm\:ss")
+                                InnerHtml =  Util.Horas(TimeSpan.FromSeconds(item.tempo_total.Value))
                             },
                         })
                     {

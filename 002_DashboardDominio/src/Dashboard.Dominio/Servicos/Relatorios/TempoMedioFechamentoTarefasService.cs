@@ -51,7 +51,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 int totalTempo = collection.Sum(x => x.totalTempo);
                 int totalRegistros = collection.Sum(x => x.totalRegistros);
 
-                string mediaTempo = TimeSpan.FromSeconds(totalTempo / totalRegistros).ToString(@"hh\:mm\:ss");
+                string mediaTempo = Util.Horas(TimeSpan.FromSeconds(totalTempo / totalRegistros));
 
                 GridEvents events = new GridEvents() { click = "openNewReport()" };
                 events.jsFunctionData.Add("urlRelatorio", String.Concat(WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna], "TempoMedioFechamentoTarefas/Detalhamento"));
@@ -72,7 +72,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                     gridFinal.addRow(new Dashboard.Dominio.Components.Grid.GridRow(new List<Dashboard.Dominio.Components.Grid.Interfaces.ICell>() {
                                 new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = item.descricao },
-                                new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = TimeSpan.FromSeconds(item.totalTempo / item.totalRegistros).ToString(@"hh\:mm\:ss") }
+                                new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = Util.Horas(TimeSpan.FromSeconds(item.totalTempo / item.totalRegistros)) }
                             }) { CssClass = rowTone + " trPersonalBorda1", gridEvents = events });
 
                     rowTone = string.IsNullOrEmpty(rowTone) ? "trPersonalCinza" : string.Empty;
@@ -113,7 +113,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                     new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = item.data_hora_fim.ToString() },
                                     new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = item.Fiscal != null ? item.Fiscal.nome : string.Empty },
                                     new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = item.status },
-                                    new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = TimeSpan.FromSeconds(item.tempo_total).ToString(@"hh\:mm\:ss") },
+                                    new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = Util.Horas(TimeSpan.FromSeconds(item.tempo_total)) },
                                     new Dashboard.Dominio.Components.Grid.GridTd() { InnerHtml = item.qtd_fotos.ToString() }
                                 }) { CssClass = rowTone + " trPersonalBorda1" });
 

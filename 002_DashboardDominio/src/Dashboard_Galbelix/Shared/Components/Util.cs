@@ -105,5 +105,11 @@ namespace Dashboard.Dominio.Components
             byte[] textAsBytes = encoding.GetBytes(text);
             return System.Convert.ToBase64String(textAsBytes);
         }
+
+        // whole hours: a time of more than a day shows as 27:00:00 (hh would drop the days)
+        public static string Horas(TimeSpan tempo)
+        {
+            return string.Format("{0:00}:{1:00}:{2:00}", (int)tempo.TotalHours, tempo.Minutes, tempo.Seconds);
+        }
     }
 }

@@ -111,7 +111,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                 "                                LEFT JOIN linhas_terminais ltt ON ltt.CODIGO_PAI = lt.CODIGO\r\n" +
                                 "                                LEFT JOIN veiculos v ON v.CODIGO = ltt.CODIGO_VEICULO_SAIDA\r\n" +
                                 "                               WHERE " + filterDate + " AND " + filterVeiculo + " AND " + filterID_Linha + "\r\n" +
-                                "                               ORDER BY lt.DATA_EXECUCAO, lt.CODIGO, ltt.IDENTIFICADOR_LINHA";
+                                "                               ORDER BY lt.DATA_EXECUCAO, lt.CODIGO, ltt.IDENTIFICADOR_LINHA, ltt.HORA_PREVISTA_SAIDA";
 
             List<KMVivoMoto> listaKM = context.Database.SqlQuery<KMVivoMoto>(filter, parametros.ToArray()).ToList();
 
