@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Web.Mvc;
 using Newtonsoft.Json;
@@ -53,11 +51,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
             var filtros = "?mysql=" + Banco.Mysql + "&datainicio=" + Contestacoes.Inicio + "&datafim=" + Contestacoes.Fim + "&empresasRelatorio=" +
                 Uri.EscapeDataString(Contestacoes.Lista(empresa)) + "&setores=%5B%5D&operacoes=%5B%5D&tipoAvaliacao=%5B%5D";
             site.Get("ContestacaoResumoAvaliacao/ExportPdf" + filtros);
-            var url = JsonConvert.DeserializeObject<string>(site.Get("ContestacaoSintetico/ExportPdf" + filtros));
-
-            var arquivo = Path.Combine(site.WebRoot, Uri.UnescapeDataString(url.Substring(url.IndexOf("/Files/"))).TrimStart('/'));
-            var texto = Process.Start(new ProcessStartInfo("pdftotext", "-layout \"" + arquivo + "\" -") { UseShellExecute = false, RedirectStandardOutput = true })
-                .StandardOutput.ReadToEnd();
+            var texto = site.TextoDoPdf("ContestacaoSintetico/ExportPdf" + filtros, "-layout");
             Assert.Contains("Contestação - Resumo", texto);
             Assert.Matches(@"Rota aprovada\.\s+1", texto);
         }

@@ -1,11 +1,8 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Web.Mvc;
 using Dashboard.Dominio.Interfaces;
-using Newtonsoft.Json;
 using RelatorioIntegracao.Controllers;
 using Xunit;
 
@@ -55,11 +52,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
             var pagina = site.Get("OperacionalSintetico?mysql=" + Banco.Mysql + "&Empresas=%5B" + empresa + "%5D&filtros=" + Uri.EscapeDataString(Hoje));
 
             var link = WebUtility.HtmlDecode(Regex.Match(pagina, "<a href=\"([^\"]+)\" class=\"pdf\"").Groups[1].Value);
-            var url = JsonConvert.DeserializeObject<string>(site.Get(new Uri(link).PathAndQuery));
-
-            var arquivo = Path.Combine(site.WebRoot, Uri.UnescapeDataString(new Uri(url).AbsolutePath).TrimStart('/'));
-            var texto = Process.Start(new ProcessStartInfo("pdftotext", "\"" + arquivo + "\" -") { UseShellExecute = false, RedirectStandardOutput = true })
-                .StandardOutput.ReadToEnd();
+            var texto = site.TextoDoPdf(new Uri(link).PathAndQuery);
             Assert.Contains("Relatório Operacional Sintético", texto);
             Assert.Contains("Coleta " + empresa + " - 2 Veículos por operação", texto);
             Assert.Contains("NORTE", texto);

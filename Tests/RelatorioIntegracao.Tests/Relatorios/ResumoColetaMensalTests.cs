@@ -1,7 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
-using Newtonsoft.Json;
 using RelatorioIntegracao.Controllers;
 using Xunit;
 
@@ -32,12 +28,8 @@ namespace RelatorioIntegracao.Tests.Relatorios
         [Fact]
         public void ExportPdfWritesTheMonthlySummaryOfTheChosenOperations()
         {
-            var url = JsonConvert.DeserializeObject<string>(site.Get("ResumoColetaMensal/ExportPdf?mysql=" + Banco.Mysql + "&Empresas=" + coletas.Empresas +
-                "&datainicio=01/01/2025&datafim=31/12/2025&tipofiltro=operacao&lista=" + coletas.Codigo(1)));
-
-            var arquivo = Path.Combine(site.WebRoot, Uri.UnescapeDataString(new Uri(url).AbsolutePath).TrimStart('/'));
-            var texto = Process.Start(new ProcessStartInfo("pdftotext", "\"" + arquivo + "\" -") { UseShellExecute = false, RedirectStandardOutput = true })
-                .StandardOutput.ReadToEnd();
+            var texto = site.TextoDoPdf("ResumoColetaMensal/ExportPdf?mysql=" + Banco.Mysql + "&Empresas=" + coletas.Empresas +
+                "&datainicio=01/01/2025&datafim=31/12/2025&tipofiltro=operacao&lista=" + coletas.Codigo(1));
             Assert.Contains("Resumo de Coleta Mensal", texto);
             Assert.Contains("Domiciliar " + coletas.Empresa, texto);
             Assert.DoesNotContain("Seletiva", texto);

@@ -33,6 +33,15 @@ namespace RelatorioIntegracao.Tests.Relatorios
                 return cliente.DownloadString("http://127.0.0.1:" + Porta + "/" + caminho.TrimStart('/'));
         }
 
+        // The text of the PDF an export action wrote under the site (the action answers its address), as pdftotext reads it.
+        public string TextoDoPdf(string exportacao, string opcoes = "")
+        {
+            var url = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(Get(exportacao));
+            var arquivo = Path.Combine(WebRoot, Uri.UnescapeDataString(new Uri(new Uri("http://127.0.0.1/"), url).AbsolutePath).TrimStart('/'));
+            return Process.Start(new ProcessStartInfo("pdftotext", opcoes + " \"" + arquivo + "\" -") { UseShellExecute = false, RedirectStandardOutput = true })
+                .StandardOutput.ReadToEnd();
+        }
+
         public void Dispose()
         {
             Executar("stop");

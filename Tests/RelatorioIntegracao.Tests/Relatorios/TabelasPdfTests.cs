@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace RelatorioIntegracao.Tests.Relatorios
@@ -28,9 +25,9 @@ namespace RelatorioIntegracao.Tests.Relatorios
                 "&empresasRelatorio=" + Uri.EscapeDataString(Contestacoes.Lista(empresa)) + "&setores=%5B%5D&tipoAvaliacao=%5B%5D";
 
             // a spacer row of 2 of the table's 3 columns, then a rowspan of 3 rows
-            Assert.Matches(@"Não Avaliadas +1\n", Texto("ContestacaoResumoAvaliacao" + parametros));
+            Assert.Matches(@"Não Avaliadas +1\n", site.TextoDoPdf("ContestacaoResumoAvaliacao" + parametros, "-layout"));
             // B02's contestation has no final evaluation: 8 of the table's 11 cells
-            Assert.Matches("04-03-2031 +B02 +AG2 +Bairro " + empresa, Texto("ContestacaoAnaliticoPrefeitura" + parametros));
+            Assert.Matches("04-03-2031 +B02 +AG2 +Bairro " + empresa, site.TextoDoPdf("ContestacaoAnaliticoPrefeitura" + parametros, "-layout"));
         }
 
         [Fact]
@@ -45,15 +42,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
 
             // the header cells span 2 rows of the one-row thead
             var link = WebUtility.HtmlDecode(Regex.Match(pagina, "<a href=\"([^\"]+)\" class=\"pdf\"").Groups[1].Value);
-            Assert.Matches(@"Produção Total \(ton\) +120 +100\s", Texto(new Uri(link).PathAndQuery));
-        }
-
-        private string Texto(string exportacao)
-        {
-            var url = JsonConvert.DeserializeObject<string>(site.Get(exportacao));
-            var arquivo = Path.Combine(site.WebRoot, Uri.UnescapeDataString(new Uri(new Uri("http://127.0.0.1/"), url).AbsolutePath).TrimStart('/'));
-            return Process.Start(new ProcessStartInfo("pdftotext", "-layout \"" + arquivo + "\" -") { UseShellExecute = false, RedirectStandardOutput = true })
-                .StandardOutput.ReadToEnd();
+            Assert.Matches(@"Produção Total \(ton\) +120 +100\s", site.TextoDoPdf(new Uri(link).PathAndQuery, "-layout"));
         }
     }
 }
