@@ -18,7 +18,7 @@ namespace Dashboard.Contexto.Models
         {
             get
             {
-                if (!apagado.Equals("T")) return _descricao;
+                if (!"T".Equals(apagado)) return _descricao;
                 else return _descricao + " *Apagado";
             }
             set
@@ -30,7 +30,7 @@ namespace Dashboard.Contexto.Models
         {
             get
             {
-                if (!apagado.Equals("T")) return _apelido;
+                if (!"T".Equals(apagado)) return _apelido;
                 else return _apelido + " *Apagado";
             }
             set
