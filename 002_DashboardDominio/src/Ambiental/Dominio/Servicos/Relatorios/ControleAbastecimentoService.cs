@@ -164,7 +164,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                             ControleAbastecimento controleAbastecimento = null;
                             List<ControleAbastecimento> ControleAbastecimentosPercorridos = listControleAbastecimento.FindAll(x => x.CodigoVeiculo == listControleAbastecimentoProcessar[i].CODIGOVEICULO);
-                            if (listControleAbastecimentoProcessar[i].DESCRICAO_CAMPO.Trim().ToUpper().Equals("LITROS"))
+                            if (listControleAbastecimentoProcessar[i].DESCRICAO_CAMPO.Trim().ToUpper().Contains("LITROS"))
                             {
                                 foreach (var controleAbasteciomentoPercorridos in ControleAbastecimentosPercorridos)
                                 {
