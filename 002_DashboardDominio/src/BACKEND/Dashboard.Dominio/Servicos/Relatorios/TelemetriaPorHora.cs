@@ -147,7 +147,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 {
                     var view = listaRetorno.Where(v => v.operacao == alarme.operacao && v.codigo_agrupador == alarme.codigo_agrupador && v.codigo_veiculo == alarme.codigo_veiculo).FirstOrDefault(); 
                        
-                    AddInformacoesAlarmesPorVeiculoConsolidado(alarme, ref view);
+                    if (view != null)
+                        AddInformacoesAlarmesPorVeiculoConsolidado(alarme, ref view);
                 }
             }
             else
@@ -158,6 +159,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                        {
                                            x.First().descricao,
                                            operacao = x.Key.operacao,
+                                           toleranciaduracao = (int?)null,
                                            descricaoOperacao = x.First().descricaoOperacao,
                                            codigo_agrupador = x.Key.codigo_agrupador,
                                            codigo_alarme = x.Key.codigo_alarme,
@@ -187,7 +189,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             var listaVelocidades = ListarFaixaVelocidade(codigocliente, parametros.conta);
             var listaRetorno = new List<TelemetriaAux>();
             
-            var dadosTelemetria = ListarTelemetriaPorOperacaoConsolidado(parametros, codigocliente, dataInicio, dataFim, 4);
+            var dadosTelemetria = ListarTelemetriaPorOperacaoConsolidado(parametros, codigocliente, dataInicio, dataFim, codigoModelo);
 
             if (check != null && check == "1")
             {
@@ -305,7 +307,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 {
                     var view = listaRetorno.Where(v => v.operacao == alarme.operacao && v.codigo_agrupador == alarme.codigo_agrupador).FirstOrDefault();
 
-                    AddInformacoesAlarmesPorOperacaoConsolidado(alarme, ref view);
+                    if (view != null)
+                        AddInformacoesAlarmesPorOperacaoConsolidado(alarme, ref view);
                 }
             }
             else
@@ -316,6 +319,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                        {
                                            x.First().descricao,
                                            operacao = 0,
+                                           toleranciaduracao = (int?)null,
                                            descricaoOperacao = x.First().descricaoOperacao,
                                            codigo_agrupador = x.Key.codigo_agrupador,
                                            codigo_alarme = x.Key.codigo_alarme,
@@ -562,7 +566,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                           "	 SUM(IF(m.operacao = 2, m.velocidademaxima, 0)) as velocidademaxima1manobra, " +
                           "	 SUM(m.tempoparado) as tempo_parado,                                  " +
                           "	 SUM(m.tempomotorparado) as tempo_motor_parado,                       " +
-                          "    0 AS operacao,                                                " +
+                          "    o.codigo AS operacao,                                                " +
                           "    o.descricao AS descricaooperacao,                                    " +
             
                           //Grupo equipamento
@@ -662,15 +666,15 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 		                                        SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.variacao_mais3, 0)) variacao_mais3,
                                         		SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.variacao_menos3, 0)) variacao_menos3,
 	                                        -- Faixa Velocidade
-                                            SUM(IF(@operacao = m.operacao, m.faixagiro1, 0)) faixagiro1,
-                                            SUM(IF(@operacao = m.operacao, m.faixagiro2, 0)) faixagiro2,
-                                            SUM(IF(@operacao = m.operacao, m.faixagiro3, 0)) faixagiro3,
-                                            SUM(IF(@operacao = m.operacao, m.faixagiro4, 0)) faixagiro4,
-                                            SUM(IF(@operacao = m.operacao, m.faixagiro5, 0)) faixagiro5,
-                                            SUM(IF(@operacao = m.operacao, m.tempofaixaverde, 0)) tempofaixaverde,
-                                            SUM(IF(@operacao = m.operacao, m.tempototal, 0)) tempototal,
-                                            SUM(IF(@operacao = m.operacao, m.tempofaixavermelha, 0)) tempofaixavermelha,
-                                            SUM(IF(@operacao = m.operacao, m.tempo_faixa_verde, 0)) tempodentrofaixaverde
+                                            SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.faixagiro1, 0)) faixagiro1,
+                                            SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.faixagiro2, 0)) faixagiro2,
+                                            SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.faixagiro3, 0)) faixagiro3,
+                                            SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.faixagiro4, 0)) faixagiro4,
+                                            SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.faixagiro5, 0)) faixagiro5,
+                                            SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.tempofaixaverde, 0)) tempofaixaverde,
+                                            SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.tempototal, 0)) tempototal,
+                                            SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.tempofaixavermelha, 0)) tempofaixavermelha,
+                                            SUM(IF(IFNULL(o.codigo, 0) = m.operacao, m.tempo_faixa_verde, 0)) tempodentrofaixaverde
                                         
                                         FROM
                                         	visoes_simplificado m
