@@ -77,9 +77,10 @@ namespace Dashboard.Dominio.Servicos.Relatorios {
                         int operacao = Convert.ToInt32(_filtro.PegarValorCampo("operacao"));
                         OperacoesVinculacoesTabelas vinculoTabelaBusca = filhos.Select(x => {
                             return x.VinculacoesTabelas.OperacoesVinculacoesTabelas.FirstOrDefault(o => o.codigo_operacoes.Equals(operacao));
-                        }).FirstOrDefault();
+                        }).FirstOrDefault(v => v != null);
                         List<String> codigosFilhos = filhos.Select(x => x.codigo).Distinct().ToList();
-                        if (vinculoTabelaBusca.campo_telemetria.Equals(1)) {
+                        if (vinculoTabelaBusca == null) {
+                        } else if (vinculoTabelaBusca.campo_telemetria.Equals(1)) {
                             Expression<Func<TelemetriaHro, VeiculoAux>> select = x => new VeiculoAux {
                                 codigo = (int)x.codigo_veiculo,
                                 identificador = x.Veiculo.identificador,
