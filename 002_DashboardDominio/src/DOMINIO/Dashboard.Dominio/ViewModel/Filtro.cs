@@ -182,7 +182,7 @@ namespace Dashboard.Dominio.ViewModel
         public string PegarNomeOperador(string filtro)
         {
             string opSelected = PegarTipoFiltro(filtro);
-            if (NOMES_OPERADORES.ContainsKey(opSelected))
+            if (opSelected != null && NOMES_OPERADORES.ContainsKey(opSelected))
                 return NOMES_OPERADORES[opSelected];
             return string.Empty;
         }
