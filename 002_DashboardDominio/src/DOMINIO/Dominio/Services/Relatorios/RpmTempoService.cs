@@ -415,7 +415,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 }
                 else
                 {
-                    var queryTH = telemetriaHro.Find<TelemetriaAux>(getEspecifications(registros), x =>
+                    var queryTH = telemetriaHro.Find<TelemetriaAux>(getEspecifications(new List<TelemetriaAux>()), x =>
                         new TelemetriaAux
                         {
                             operacao = x.codigo_operacao,
@@ -455,7 +455,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                             tempopedalacel5 = x.tempopedalacel5
                         });
 
-                    registros.AddRange(queryTH);
+                    registros.AddRange(queryTH.ToList().Where(t => !registros.Any(r => r.codigo_veiculo == t.codigo_veiculo && r.dataHora == t.dataHora)).ToList());
                 }
             }
 
