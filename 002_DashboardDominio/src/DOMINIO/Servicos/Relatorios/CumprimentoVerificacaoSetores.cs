@@ -155,7 +155,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             string man = string.Empty;
             if (motorista != null)
             {
-                var listaMotoristas = motoristas.List().Where(x => x.matricula != null && listaEmpresas.Contains(x.codigoempresa)).ToList();
+                var listaMotoristas = motoristas.List().Where(x => x.matricula != null && (listaEmpresas.Count == 0 || listaEmpresas.Contains(x.codigoempresa))).ToList();
 
                 List<string> lista = new List<string>();
                 string[] idMotorista = motorista.Split(',');
