@@ -209,7 +209,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                             }
 
                             return false;
-                        }).Sum(wi => wi.pontosperdidos.Value).ToString("N"));
+                        }).Sum(wi => wi.pontosperdidos.GetValueOrDefault()).ToString("N"));
                         gridDevolucoes.Add(gridRowDevolucoes);
 
                         xSprints.Add(pessoaSprint.Sprint.sprint_release + "/" + pessoaSprint.Sprint.nome);
@@ -240,7 +240,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                     }
 
                                     return false;
-                                }).Sum(wi => wi.pontosperdidos.Value));
+                                }).Sum(wi => wi.pontosperdidos.GetValueOrDefault()));
                     }
 
                     Grid.Grid gridTestes = new Grid.Grid();
