@@ -165,7 +165,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         var rowGridDevolvido = new List<string>();
                         rowGridDevolvido.Add(pessoaSprint.Sprint.sprint_release + "/" + pessoaSprint.Sprint.nome);
                         rowGridDevolvido.Add(pessoaSprint.Sprint.TfsWorkitem.Where(wi => wi.codigopessoa != null && wi.codigopessoa.Equals(codigopessoa) && (wi.devolvido.Equals(1))).Count().ToString());
-                        rowGridDevolvido.Add(pessoaSprint.Sprint.TfsWorkitem.Where(wi => wi.codigopessoa != null && wi.codigopessoa.Equals(codigopessoa) && (wi.devolvido.Equals(1))).Sum(wi => wi.pontosperdidos.Value).ToString("N"));
+                        rowGridDevolvido.Add(pessoaSprint.Sprint.TfsWorkitem.Where(wi => wi.codigopessoa != null && wi.codigopessoa.Equals(codigopessoa) && (wi.devolvido.Equals(1))).Sum(wi => wi.pontosperdidos.GetValueOrDefault()).ToString("N"));
                         datasetGridDevolvidos.Add(rowGridDevolvido);
 
                         #endregion
@@ -181,7 +181,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         #region Graph TotalPontos X TotalDevolvidos
 
                         datasetSeriesDevolucoesGrafico.Add(pessoaSprint.Sprint.TfsWorkitem.Where(wi => wi.codigopessoa != null && wi.codigopessoa.Equals(codigopessoa) && wi.devolvido.Equals(1)).Count());
-                        datasetSeriesPontosPerdidosGrafico.Add(pessoaSprint.Sprint.TfsWorkitem.Where(wi => wi.codigopessoa != null && wi.codigopessoa.Equals(codigopessoa) && wi.devolvido.Equals(1)).Sum(wi => wi.pontosperdidos.Value));
+                        datasetSeriesPontosPerdidosGrafico.Add(pessoaSprint.Sprint.TfsWorkitem.Where(wi => wi.codigopessoa != null && wi.codigopessoa.Equals(codigopessoa) && wi.devolvido.Equals(1)).Sum(wi => wi.pontosperdidos.GetValueOrDefault()));
 
                         #endregion
                     }
