@@ -58,6 +58,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     long hodometro = 0;
                     foreach (TabelasRepositorio dados in tabelasRepositorio.List(x => x.chave_estrangeira.Equals(setorRealizado.chave_estrangeira)).OrderBy(x => x.codigoveiculo).ThenBy(x => x.datahora))
                     {
+                        if (!dados.hodometro.HasValue)
+                            continue;
                         if((dados.tipo_flag_valorvalido != null) && dados.tipo_flag_valorvalido.Trim().ToLower().Equals("col"))
                         {
                             stOpen = true;
