@@ -376,7 +376,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 var listaGraficos = new Dictionary<string, JQChart>();
 
                 //CALCULOS PARA FAIXAS DE GIRO:
-                decimal totalGiro = registro.faixagiro1.Value + registro.faixagiro2.Value + registro.faixagiro3.Value + registro.faixagiro4.Value;
+                decimal totalGiro = registro.faixagiro1.Value + registro.faixagiro2.Value + registro.faixagiro3.Value + registro.faixagiro4.Value + registro.faixagiro5.Value;
                 if (totalGiro > 0)
                 {
                     decimal somaPonderadaGiro = 750m * (decimal)registro.faixagiro1
@@ -755,7 +755,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                            totalGiro.Equals(0) ? 0 : 100*(decimal) registro.faixagiro1/totalGiro,
                                            totalGiro.Equals(0) ? 0 : 100*(decimal) registro.faixagiro2/totalGiro,
                                            totalGiro.Equals(0) ? 0 : 100*(decimal) registro.faixagiro3/totalGiro,
-                                           totalGiro.Equals(0) ? 0 : 100*(decimal) registro.faixagiro4/totalGiro
+                                           totalGiro.Equals(0) ? 0 : 100*(decimal) registro.faixagiro4/totalGiro,
+                                           totalGiro.Equals(0) ? 0 : 100*(decimal) registro.faixagiro5/totalGiro
                                        };
 
                 graphTemGiro.Series = new List<ChartSeriesSettings>()
@@ -814,7 +815,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
 
                         //excedido
-                        itemAlarme.excedido = (decimal) (itemAlarme.quantidade_vezes - (int) itemAlarme.permitido);
+                        itemAlarme.excedido = (decimal) (itemAlarme.quantidade_vezes - Convert.ToInt32((itemAlarme.permitido*(decimal) (int) registro.tempototal)/new decimal(100)));
 
                         if (itemAlarme.excedido < 0)
                         {
@@ -847,7 +848,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                 (int) itemAlarme.permitido*(int) registro.tempototal/100).ToString(@"hh\:mm\:ss");
 
                         //excedido
-                        itemAlarme.excedido = (decimal) (itemAlarme.duracao - (int) itemAlarme.permitido);
+                        itemAlarme.excedido = (decimal) (itemAlarme.duracao - (int) itemAlarme.permitido*(int) registro.tempototal/100);
 
                         if (itemAlarme.excedido < 0)
                         {
