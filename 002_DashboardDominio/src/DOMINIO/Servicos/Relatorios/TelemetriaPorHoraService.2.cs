@@ -162,7 +162,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 if (!string.IsNullOrEmpty(_filtro.PegarValorCampo("vinculoPai")))
                 {
                     int operacao = Convert.ToInt32(_filtro.PegarValorCampo("operacao"));
-                    OperacoesVinculacoesTabelas opteleme = itemRegistro.Select(x => x.VinculacoesTabelas.OperacoesVinculacoesTabelas.FirstOrDefault(o => o.codigo_operacoes.Equals(operacao))).FirstOrDefault();
+                    OperacoesVinculacoesTabelas opteleme = itemRegistro.Select(x => x.VinculacoesTabelas.OperacoesVinculacoesTabelas.FirstOrDefault(o => o.codigo_operacoes.Equals(operacao))).FirstOrDefault(o => o != null);
+                    if (opteleme == null) { retorno.Add("subtipo", items); return retorno; }
 
                     List<string> codigosFilhos = itemRegistro.Select(x => x.codigo).Distinct().ToList();
 
