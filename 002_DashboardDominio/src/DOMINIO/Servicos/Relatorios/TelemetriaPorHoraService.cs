@@ -122,8 +122,8 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                                                                                                         WHERE " + getWhereTelemetriaHrom()));
                 var motoristasList = motoristas.List().ToList();
                 foreach (var item in telemetriaList) {
-                	item.descricaoagrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).nome;
-                	item.codigo_agrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
+                	item.descricaoagrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim())?.nome;
+                	item.codigo_agrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim())?.matricula ?? item.codigo_agrupador;
                 }
 
             	var dataInicio = "2000-01-01";
@@ -160,7 +160,7 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                                                                                                                             FROM alarmes_hrom_telemetria aht
                                                                                                                             LEFT JOIN descricaoalarmesoperacao dao ON dao.codigo = aht.codigoalarme
                                                                                                                             WHERE " + getWhereAlarmesHrom(), dataInicio, dataFim));
-                foreach (var item in alarmes) item.codigo_agrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
+                foreach (var item in alarmes) item.codigo_agrupador = motoristasList.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim())?.matricula ?? item.codigo_agrupador;
             }
             else if (tipoAgrupamento.Equals(TIPO_AGRUPAMENTO1))
             {
@@ -338,7 +338,7 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                 Dashboard.Dominio.Interfaces.IBaseViewModel pagina = new Dashboard.Dominio.ViewModel.BaseViewModel();
                 TelemetriaViewData dados = new TelemetriaViewData();
                 Dictionary<string, JQChart> charts = new Dictionary<string, JQChart>();
-                var somaGiros = (decimal)registro.faixagiro1 + (decimal)registro.faixagiro2 + (decimal)registro.faixagiro3 + (decimal)registro.faixagiro4;
+                var somaGiros = (decimal)registro.faixagiro1 + (decimal)registro.faixagiro2 + (decimal)registro.faixagiro3 + (decimal)registro.faixagiro4 + (decimal)registro.faixagiro5;
                 if (somaGiros > decimal.Zero)
                 {
                     var pes1 = new decimal(750);
@@ -568,7 +568,8 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                     (somaGiros.Equals(decimal.Zero) ? decimal.Zero : (new decimal(100) * (decimal)registro.faixagiro1 / somaGiros)), 
                     (somaGiros.Equals(decimal.Zero) ? decimal.Zero : (new decimal(100) * (decimal)registro.faixagiro2 / somaGiros)), 
                     (somaGiros.Equals(decimal.Zero) ? decimal.Zero : (new decimal(100) * (decimal)registro.faixagiro3 / somaGiros)), 
-                    (somaGiros.Equals(decimal.Zero) ? decimal.Zero : (new decimal(100) * (decimal)registro.faixagiro4 / somaGiros))
+                    (somaGiros.Equals(decimal.Zero) ? decimal.Zero : (new decimal(100) * (decimal)registro.faixagiro4 / somaGiros)),
+                    (somaGiros.Equals(decimal.Zero) ? decimal.Zero : (new decimal(100) * (decimal)registro.faixagiro5 / somaGiros))
                 };
                 graph_tempo_giro.Series = new List<ChartSeriesSettings>
                 {
@@ -616,7 +617,7 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                     {
                         alarm.registrado = TimeSpan.FromSeconds(alarm.duracao).ToString(@"hh\:mm\:ss");
                         alarm.strPermitido = TimeSpan.FromSeconds((int)(((int)alarm.permitido * registro.tempototal) / 100)).ToString(@"hh\:mm\:ss");
-                        alarm.excedido = alarm.duracao - (int)alarm.permitido;
+                        alarm.excedido = alarm.duracao - (int)(((int)alarm.permitido * registro.tempototal) / 100);
                         if (alarm.excedido < decimal.Zero) alarm.excedido = decimal.Zero;
                         alarm.strExcedido = TimeSpan.FromSeconds((int)alarm.excedido).ToString(@"hh\:mm\:ss");
                         if (alarm.peso == null) alarm.peso = decimal.Zero;
