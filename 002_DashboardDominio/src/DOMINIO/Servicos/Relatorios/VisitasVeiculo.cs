@@ -114,7 +114,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         string clienteRef = item.descricao;
                         string endereco = item.endereco + ", " + item.numero.ToString() + " " + item.cidade + " - " + item.uf;
 
-                        TimeSpan diferenca = item.data_saida.Value - item.data_entrada.Value;
+                        TimeSpan diferenca = (item.data_saida - item.data_entrada) ?? TimeSpan.Zero;
 
                         var row = new GridRow(new List<ICell>
                     {
