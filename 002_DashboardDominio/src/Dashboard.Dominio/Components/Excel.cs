@@ -327,8 +327,12 @@ namespace Dashboard.Dominio.Components
         public void GenerateExcel()
         {
 
+            string nomeArquivo = _fileName;
             if (string.IsNullOrEmpty(_fileName))
+            {
                 _fileName = "Relatório";
+                nomeArquivo = _fileName + "_" + Guid.NewGuid().ToString("N");
+            }
 
             if (string.IsNullOrEmpty(_path))
                 _path = "~/Files/Temp";
@@ -337,7 +341,7 @@ namespace Dashboard.Dominio.Components
             if (!System.IO.Directory.Exists(HttpContext.Current.Server.MapPath(_path)))
                 System.IO.Directory.CreateDirectory(HttpContext.Current.Server.MapPath(_path));
 
-            _filePath = _path + "/" + _fileName + ".xls";
+            _filePath = _path + "/" + nomeArquivo + ".xls";
             _filePathServer = HttpContext.Current.Server.MapPath(_filePath);
 
             //remove caso já exista
