@@ -70,7 +70,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     row.AddCell(new GridTd() { InnerHtml = visita.data_entrada.ToString(), Align = "center" });
                     row.AddCell(new GridTd() { InnerHtml = visita.data_saida.ToString(), Align = "center" });
 
-                    var difTime = visita.data_saida.Value - visita.data_entrada.Value;
+                    var difTime = (visita.data_saida - visita.data_entrada) ?? TimeSpan.Zero;
 
                     row.AddCell(new GridTd() { InnerHtml = difTime.ToString().Replace(".", " dia(s) "), Align = "center" });
                     row.AddCell(new GridTd() { InnerHtml = visita.Veiculos.identificador + " - " + visita.Veiculos.placa, CssClass = colSpanWidth.Equals(1) ? "" : "borderRightStrong", Align = "center" });
