@@ -109,8 +109,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
         }
         public static IEspecificacao<SetoresAtivos> DataSemana()
         {
-            DateTime dataInicio = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek * -1);
-            DateTime dataFim = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek);
+            DateTime dataInicio = DateTime.Today.AddDays((int)DateTime.Today.DayOfWeek * -1);
+            DateTime dataFim = dataInicio.AddDays(7).AddTicks(-1);
             return new EspecificacaoBase<SetoresAtivos>(x => x.data_execucao >= dataInicio && x.data_execucao <= dataFim);
         }
         public static IEspecificacao<SetoresAtivos> DataMes()
