@@ -41,8 +41,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<Visitas> EntradaSemana()
         {
-            var inicioSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek * -1);
-            var fimSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek);
+            var inicioSemana = DateTime.Today.AddDays((int)DateTime.Today.DayOfWeek * -1);
+            var fimSemana = inicioSemana.AddDays(7).AddTicks(-1);
             return new EspecificacaoBase<Visitas>(x => x.data_entrada >= inicioSemana && x.data_entrada <= fimSemana);
         }
 
@@ -86,8 +86,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<Visitas> SaidaSemana()
         {
-            var inicioSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek * -1);
-            var fimSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek);
+            var inicioSemana = DateTime.Today.AddDays((int)DateTime.Today.DayOfWeek * -1);
+            var fimSemana = inicioSemana.AddDays(7).AddTicks(-1);
             return new EspecificacaoBase<Visitas>(x => x.data_saida >= inicioSemana && x.data_saida <= fimSemana);
         }
 
