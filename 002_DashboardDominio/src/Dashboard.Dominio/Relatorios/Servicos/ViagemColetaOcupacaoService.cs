@@ -65,7 +65,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     int soma = viagemData.Sum(x => x.OCUPACAO_FIM - x.OCUPACAO_INICIO);
                     int media = soma / viagemData.Count();
                     int sumCumprimentos = viagemData.Sum(x => x.CUMPRIMENTO_FIM - x.CUMPRIMENTO_INICIO);
-                    int indiceAproveitamento = (soma > 0 && sumCumprimentos > 0) ? soma / sumCumprimentos : 0;
+                    decimal indiceAproveitamento = (soma > 0 && sumCumprimentos > 0) ? Math.Round((decimal)soma / sumCumprimentos, 2) : 0m;
 
                     rowHeaderResumo = new GridRow
                     {
