@@ -86,7 +86,7 @@ namespace Dashboard.Dominio.Servicos.Integrador.Belriro
 
                 foreach (var linha in linhasTerminaisGroup.Where(x => x.codigo_veiculo == registro.codigo_veiculo).OrderBy(x => x.hora_inicio))
                 {
-                    if (linha.data_execucao != registro.data)
+                    if ((linha.data_execucao.HasValue ? linha.data_execucao.Value.Date : (DateTime?)null) != (registro.data.HasValue ? registro.data.Value.Date : (DateTime?)null))
                         continue;
 
                     ExportacaoKmLinhasViewModel linhaViewModel = new ExportacaoKmLinhasViewModel();
