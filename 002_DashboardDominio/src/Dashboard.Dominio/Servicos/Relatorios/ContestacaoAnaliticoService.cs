@@ -318,7 +318,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                                                                      LEFT JOIN veiculos v ON v.CODIGO = sr.CODIGOVEICULO
                                                                                      LEFT JOIN motoristas m ON m.CODIGO = sr.MOTORISTA AND m.CODIGOEMPRESA = s.CODIGOEMPRESA
                                                                                      LEFT JOIN usuarios u ON u.CODIGO = c.CODIGO_USUARIO
-                                                                                     WHERE " + WhereDataExecucaoContestado + " ORDER BY c.DATA_COLETA").ToList();
+                                                                                     WHERE " + WhereDataExecucaoSemPresenca + " ORDER BY c.DATA_COLETA").ToList();
                 foreach (contestacaoDados item in listContestacaoTemp)
                 {
                     if (item.Codigo != null)
