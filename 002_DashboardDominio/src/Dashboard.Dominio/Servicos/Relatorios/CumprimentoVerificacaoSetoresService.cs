@@ -142,7 +142,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             {
                 var motoristasEmpresas = motoristas
                     .List()
-                    .Where(x => x.matricula != null && listaEmpresas.Contains(x.codigoempresa))
+                    .Where(x => x.matricula != null && (listaEmpresas.Count == 0 || listaEmpresas.Contains(x.codigoempresa)))
                     .ToList();
 
                 List<string> nomes = new List<string>();
