@@ -50,7 +50,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             var mesStatus = new Dictionary<string, Dictionary<string, int>>();
             
             DateTime date = DateTime.Now;
-            for (DateTime datea = (date.Month <= 6 ? new DateTime(date.Year, 1, 1) : new DateTime(date.Year, 7, 1)); datea.Month <= date.Month; datea = datea.AddMonths(1))
+            for (DateTime datea = (date.Month <= 6 ? new DateTime(date.Year, 1, 1) : new DateTime(date.Year, 7, 1)); datea.Year == date.Year && datea.Month <= date.Month; datea = datea.AddMonths(1))
             {
                 categoriesString.Add(datea.ToString("MMMM/yyyy").ToUpperInvariant());
 
@@ -151,7 +151,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 if (!quantidadeMes.ContainsKey(status))
                 {
                     Dictionary<string, int> monthQuantity = new Dictionary<string, int>();
-                    for (; dateSemestre.Month <= date.Month; dateSemestre = dateSemestre.AddMonths(1))
+                    for (; dateSemestre.Year == date.Year && dateSemestre.Month <= date.Month; dateSemestre = dateSemestre.AddMonths(1))
                     {
                         monthQuantity.Add(dateSemestre.ToString("MMMM/yyyy").ToUpperInvariant(), 0);
                     }
@@ -172,7 +172,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 if (!quantidadeMes.ContainsKey(status))
                 {
                     Dictionary<string, int> monthQuantity = new Dictionary<string, int>();
-                    for (; dateSemestre.Month <= date.Month; dateSemestre = dateSemestre.AddMonths(1))
+                    for (; dateSemestre.Year == date.Year && dateSemestre.Month <= date.Month; dateSemestre = dateSemestre.AddMonths(1))
                     {
                         monthQuantity.Add(dateSemestre.ToString("MMMM/yyyy").ToUpperInvariant(), 0);
                     }
@@ -193,7 +193,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 if (!quantidadeMes.ContainsKey(status))
                 {
                     Dictionary<string, int> monthQuantity = new Dictionary<string, int>();
-                    for (; dateSemestre.Month <= date.Month; dateSemestre = dateSemestre.AddMonths(1))
+                    for (; dateSemestre.Year == date.Year && dateSemestre.Month <= date.Month; dateSemestre = dateSemestre.AddMonths(1))
                     {
                         monthQuantity.Add(dateSemestre.ToString("MMMM/yyyy").ToUpperInvariant(), 0);
                     }
@@ -216,7 +216,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     if (!quantidadeMes.ContainsKey(apontamento.status))
                     {
                         Dictionary<string, int> monthQuantity = new Dictionary<string, int>();
-                        for (; dateSemestre.Month <= date.Month; dateSemestre = dateSemestre.AddMonths(1))
+                        for (; dateSemestre.Year == date.Year && dateSemestre.Month <= date.Month; dateSemestre = dateSemestre.AddMonths(1))
                         {
                             monthQuantity.Add(dateSemestre.ToString("MMMM/yyyy").ToUpperInvariant(), 0);
                         }
