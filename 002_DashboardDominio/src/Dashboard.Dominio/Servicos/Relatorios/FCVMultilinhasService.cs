@@ -139,6 +139,10 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     valorFiltro2 = _filtro.PegarValor2Campo("linhaorigem");
                     strFiltroFCVMultilinha += " AND ltt.IDENTIFICADOR_LINHA >= " + AdicionarParametro(parametros, valorFiltro1.Trim()) + " AND ltt.IDENTIFICADOR_LINHA <= " + AdicionarParametro(parametros, valorFiltro2.Trim());
                 }
+                else if (tipoFiltro.Equals("contem"))
+                {
+                    strFiltroFCVMultilinha += " AND ltt.IDENTIFICADOR_LINHA LIKE " + AdicionarParametro(parametros, "%" + valorFiltro1.Trim() + "%");
+                }
                 else
                 {
                     List<string> listFiltroLinhaOrigem = valorFiltro1.Split(',').ToList<string>();
