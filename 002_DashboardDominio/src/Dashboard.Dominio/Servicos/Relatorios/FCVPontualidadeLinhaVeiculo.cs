@@ -300,7 +300,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
             string dataAux = data_execucao.ToString("yyyy-MM-dd");
             int pico = 6;
-            int horasaida = hora_prevista_saida.Value.Hour;
+            int horasaida = hora_prevista_saida.HasValue ? hora_prevista_saida.Value.Hour : 0;
             ttAtso = 450;//7,5min
             ttAdto = 90;//1,5min
             tAtso = "07:30";
