@@ -330,7 +330,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
 
             /*Sempre verificar se não esta vindo vazio, pois todos os campos karai e filtro retornaram vazio nos parametros*/
-            if (_filtro.PegarValorCampo("empresas") != null)
+            if (!String.IsNullOrEmpty(_filtro.PegarValorCampo("empresas")))
             {
                 List<string> lstEmpresas = JsonConvert.DeserializeObject<List<string>>(_filtro.PegarValorCampo("empresas"));
                 foreach (string item in lstEmpresas)
