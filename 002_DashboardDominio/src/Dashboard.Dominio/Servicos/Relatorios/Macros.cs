@@ -102,6 +102,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
             foreach (var item in macros.OrderBy(x => x.Identificador).ThenBy(x => x.Placa).ThenBy(x => x.Sessao).ThenBy(x => x.DataHora))
             {
+                string chaveAtual = $"{item.Identificador}{item.Placa}{item.DescricaoMacro}{item.Sessao}";
                 Tuple<bool, string> inserir = ValidaInsercaoMacro(item, nomeMacroTipoAnterior);
                 if (inserir.Item1)
                 {
@@ -109,7 +110,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     macrosInseridas.Add(item);
                 }
 
-                nomeMacroTipoAnterior = $"{item.CodigoVeiculo}{item.DescricaoMacro}{item.Sessao}";
+                nomeMacroTipoAnterior = chaveAtual;
             }
 
             var codigosTransmissoes = macrosInseridas.Select(x => new SelectListItem()
