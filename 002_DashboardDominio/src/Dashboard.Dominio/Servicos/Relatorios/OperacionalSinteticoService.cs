@@ -72,8 +72,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         if (macroSetor != null)
                         {
-                            int setoresAtOp = dataAtivos.Where(x=> x.SetoresRealizados.Setores.macro_setor.Equals(macroSetor) && x.codigosetor_realizado.Equals(x.SetoresRealizados.codigo)).GroupBy(x => x.codigosetor).Count();
-                            int osAtOp = dataAtivos.Where(x => x.SetoresRealizados.Setores.macro_setor.Equals(macroSetor)).Count();
+                            int setoresAtOp = dataAtivos.Where(x=> x.SetoresRealizados.Operacoes.descricao.Equals(operacao) && x.SetoresRealizados.Setores.macro_setor.Equals(macroSetor) && x.codigosetor_realizado.Equals(x.SetoresRealizados.codigo)).GroupBy(x => x.codigosetor).Count();
+                            int osAtOp = dataAtivos.Where(x => x.SetoresRealizados.Operacoes.descricao.Equals(operacao) && x.SetoresRealizados.Setores.macro_setor.Equals(macroSetor)).Count();
                             var row = new GridRow();
                             row.CssClass = color;
                             row.AddCell(new GridTd() { InnerHtml = "", CssClass = "tdEmpty" });
