@@ -63,6 +63,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 {
                     bool dentroColeta = false;
                     DateTime? dataHoraInicioColeta = null;
+                    object veiculoInicioColeta = null;
 
                     var lstObjTabelasRepositorio = tabelasRepositorio.List(x => x.chave_estrangeira.Equals(setorRealizado.chave_estrangeira)).OrderBy(x => x.codigoveiculo).ThenBy(x => x.datahora);
                     foreach (var item in lstObjTabelasRepositorio)
@@ -71,20 +72,25 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         {
                             dentroColeta = true;
                             dataHoraInicioColeta = item.datahora;
+                            veiculoInicioColeta = item.codigoveiculo;
 
                         }
-                        else if (dentroColeta)
+                        else
                         {
-                            dentroColeta = false;
-                            tempoTotal += item.datahora - dataHoraInicioColeta.Value;
+                            if (dentroColeta)
+                            {
+                                dentroColeta = false;
+                                if (object.Equals(veiculoInicioColeta, item.codigoveiculo))
+                                    tempoTotal += item.datahora - dataHoraInicioColeta.Value;
 
-                            dataHoraInicioColeta = null;
-                        }
-                        else if (item.tipo_flag_campo != null && item.tipo_flag_campo.Trim().ToLower().Equals("pes"))
-                        {
-                            decimal peso;
-                            if(decimal.TryParse(item.valor, out peso))
-                            pesoTotal += peso;
+                                dataHoraInicioColeta = null;
+                            }
+                            if (item.tipo_flag_campo != null && item.tipo_flag_campo.Trim().ToLower().Equals("pes"))
+                            {
+                                decimal peso;
+                                if(decimal.TryParse(item.valor, out peso))
+                                pesoTotal += peso;
+                            }
                         }
                     }
                 }
