@@ -180,7 +180,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
 					var aux = pontos_parada.First(p => p.codigo_veiculo.Equals(codVeiculo));
 
-					grid.gridName = "Veículo: " + aux.Veiculos.identificador + " - " + aux.descricao_veiculo
+					grid.gridName = "Veículo: " + (aux.Veiculos != null ? aux.Veiculos.identificador : string.Empty) + " - " + aux.descricao_veiculo
 						+ " Placa: " + aux.placa;
 
 					if (aux.Veiculos != null)
@@ -657,8 +657,19 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
 				//---read back the text---
 				bytesToSend = new byte[256];
-		        int bytesRead = nwStream.Read(bytesToSend, 0, bytesToSend.Length);
-		        var address = JsonConvert.DeserializeObject<Dictionary<string, string>>(System.Text.Encoding.UTF7.GetString(bytesToSend, 0, bytesRead).Remove(0, 3));
+		        var resposta = new System.IO.MemoryStream();
+		        string texto = string.Empty;
+		        int bytesRead;
+		        while ((bytesRead = nwStream.Read(bytesToSend, 0, bytesToSend.Length)) > 0)
+		        {
+			        resposta.Write(bytesToSend, 0, bytesRead);
+			        texto = System.Text.Encoding.UTF7.GetString(resposta.ToArray());
+			        if (texto.TrimEnd().EndsWith("}") || texto.TrimEnd().EndsWith("null"))
+			        {
+				        break;
+			        }
+		        }
+		        var address = JsonConvert.DeserializeObject<Dictionary<string, string>>(texto.Remove(0, 3));
 
 		        nwStream.Close();
 		        client.Close();
