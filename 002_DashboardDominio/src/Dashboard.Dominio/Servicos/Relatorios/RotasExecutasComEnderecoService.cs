@@ -55,7 +55,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
             string where = WhereDataExecucao();
 
-            where = where + " AND SC.CODIGOSETOR IN (" + SomenteCodigos(filtro.PegarValorCampo("setores")) + ")";
+            var codigosSetores = SomenteCodigos(filtro.PegarValorCampo("setores")).Trim(',');
+            where = where + " AND SC.CODIGOSETOR IN (" + (string.IsNullOrEmpty(codigosSetores) ? "NULL" : codigosSetores) + ")";
             var sql = @"SELECT SC.CODIGOSETOR, S.DESCRICAO, S.APELIDO, SC.CODIGOROTA, SR.DESCRICAO DESCRICAOROTA, SCP.* FROM SETORES_CUMPRIMENTO SC
                             JOIN SETORES S ON S.CODIGO = SC.CODIGOSETOR
                             JOIN SETORES_CUMPRIMENTO_PACMAN SCP ON SCP.CODIGOCUMPRIMENTO = SC.CODIGO
