@@ -62,6 +62,11 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 })
                 .Select(c => int.Parse(c).ToString()));
 
+            if (string.IsNullOrEmpty(codigosRotas))
+            {
+                codigosRotas = "NULL";
+            }
+
             string sql = $@"SELECT sr.codigo codigorota, ms.descricao descmacrosetor, s.descricao descsetor, sr.descricao, srt.sequencia, srt.rua, srt.transversal_inicio,
                                      srt.transversal_fim, srt.distancia, rti.descricao instrucao, srt.tipo, srp.latitude, srp.longitude
                                 FROM setores_rotas sr
@@ -114,7 +119,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         string coleta = string.Empty;
 
                         string rua = row.Rua;
-                        if (string.IsNullOrEmpty(rua))
+                        if (string.IsNullOrEmpty(rua) && row.Latitude.HasValue && row.Longitude.HasValue)
                         {
                             decimal lat = (decimal) row.Latitude.Value / 1000000;
                             decimal lng = (decimal) row.Longitude.Value / 1000000;
