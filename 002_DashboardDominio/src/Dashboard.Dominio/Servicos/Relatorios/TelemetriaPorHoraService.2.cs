@@ -467,13 +467,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                     foreach (var item in listTelemetria)
                     {
-                        item.descricaoagrupador = listaMotoristas.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).nome;
-                        item.codigo_agrupador = listaMotoristas.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
+                        item.descricaoagrupador = listaMotoristas.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim())?.nome;
+                        item.codigo_agrupador = listaMotoristas.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim())?.matricula ?? item.codigo_agrupador;
                     }
 
                     foreach (var item in listAlarmes)
                     {
-                        item.codigo_agrupador = listaMotoristas.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim()).matricula;
+                        item.codigo_agrupador = listaMotoristas.FirstOrDefault(x => x.codigo == item.codigo_agrupador || x.matricula?.Trim().PadLeft(6, '0') == item.codigo_agrupador.Trim())?.matricula ?? item.codigo_agrupador;
                     }
 
                 }
@@ -1105,9 +1105,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             }
 
 
-            listTelemetria = listTelemetria.GroupBy(x => new { x.operacao, x.codigo_agrupador }).Select(x => x.First()).OrderBy(x => x.descricaoagrupador).ThenBy(x => x.operacao).ToList();
+            listTelemetria = listTelemetria.GroupBy(x => new { x.operacao, x.codigo_agrupador }).Select(x => SomarTelemetria(x)).OrderBy(x => x.descricaoagrupador).ThenBy(x => x.operacao).ToList();
 
-            listAlarmes = listAlarmes.GroupBy(x => new { x.codigo_agrupador, x.operacao, x.codigo_alarme }).Select(x => x.FirstOrDefault()).ToList();
+            listAlarmes = listAlarmes.GroupBy(x => new { x.codigo_agrupador, x.operacao, x.codigo_alarme }).Select(x => SomarAlarmes(x)).ToList();
 
 
 
@@ -1119,11 +1119,11 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             }
             else
             {
-                var motoristasAgrupados = listTelemetria.GroupBy(a => a.descricaoagrupador).Select(b => b.First()).Where(
+                var motoristasAgrupados = listTelemetria.GroupBy(a => a.codigo_agrupador).Select(b => b.First()).Where(
                     a => filtro.dataInicio <= a.dataHora
-                    && filtro.dataFim >= a.dataHora).Select(a => a.descricaoagrupador).ToList();
+                    && filtro.dataFim >= a.dataHora).Select(a => a.codigo_agrupador).ToList();
 
-                listTelemetria.RemoveAll(a => !motoristasAgrupados.Contains(a.descricaoagrupador));
+                listTelemetria.RemoveAll(a => !motoristasAgrupados.Contains(a.codigo_agrupador));
             }
 
             if (!listTelemetria.Any())
@@ -1144,8 +1144,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 listaOperacoes2 = listaOperacoes2.Where(a => a == codigoPagina).ToList();
             }
 
-            var indexPagina = 0;
-            var ultimaPagina = listTelemetria.Count;
+            var indexPagina = listaOperacoes.IndexOf(listaOperacoes2.FirstOrDefault());
+            var ultimaPagina = listaOperacoes.Count;
             var dadosUltimaPagina = false;
 
             var listRanking = new List<TelemetriaRanking>();
@@ -1203,9 +1203,10 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     else //Se for outra tolerancia cometerá infração por tempo de duração
                     {
                         alarme.registrado = TimeSpan.FromSeconds(alarme.duracao).ToString(@"hh\:mm\:ss");
-                        alarme.strPermitido = TimeSpan.FromSeconds((int)((int)alarme.permitido * telemetria.tempototal / 100)).ToString(@"hh\:mm\:ss");
+                        var tempoPermitido = (int)((int)alarme.permitido * telemetria.tempototal / 100);
+                        alarme.strPermitido = TimeSpan.FromSeconds(tempoPermitido).ToString(@"hh\:mm\:ss");
 
-                        alarme.excedido = alarme.duracao - (int)alarme.permitido;
+                        alarme.excedido = alarme.duracao - tempoPermitido;
                         if (alarme.excedido < 0)
                             alarme.excedido = 0;
 
@@ -1564,6 +1565,30 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 viewModel.indexPagina = (int)page;
 
             return viewModel;
+        }
+
+        private static TelemetriaAux SomarTelemetria(IEnumerable<TelemetriaAux> grupo)
+        {
+            var primeiro = grupo.First();
+            foreach (var t in grupo.Skip(1))
+            {
+                primeiro.hodometrocalc += t.hodometrocalc;
+                primeiro.tempototal += t.tempototal;
+                primeiro.tempofaixaverde += t.tempofaixaverde;
+                primeiro.tempodentrofaixaverde += t.tempodentrofaixaverde;
+            }
+            return primeiro;
+        }
+
+        private static AlarmesAux SomarAlarmes(IEnumerable<AlarmesAux> grupo)
+        {
+            var primeiro = grupo.First();
+            foreach (var a in grupo.Skip(1))
+            {
+                primeiro.quantidade_vezes += a.quantidade_vezes;
+                primeiro.duracao += a.duracao;
+            }
+            return primeiro;
         }
     }
 }
