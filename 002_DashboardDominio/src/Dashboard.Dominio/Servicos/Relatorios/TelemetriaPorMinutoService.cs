@@ -100,6 +100,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             var operacoes = grupos.Select(x => x.Key.codigooperacao + "-" + x.Key.agrupador).ToList();
 
             var operacaoPagina = _filtro.PegarValorCampo("operacaoPagina");
+            var todosGrupos = grupos;
             if (!export && grupos.Count > 0 && !string.IsNullOrEmpty(operacaoPagina))
             {
                 if (operacaoPagina.Equals("0"))
@@ -175,8 +176,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 IBaseViewModel pagina = new BaseViewModel(grafico, grid);
                 pagina.Title = titulo;
-                pagina.indexPagina = paginas.Count;
-                pagina.ultimaPagina = paginas.Count == grupos.Count - 1;
+                pagina.indexPagina = todosGrupos.IndexOf(grupo);
+                pagina.ultimaPagina = pagina.indexPagina == todosGrupos.Count - 1;
                 paginas.Add(pagina);
             }
 
