@@ -40,8 +40,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
         }
         internal static IEspecificacao<LinhasTabelas> DataSemana()
         {
-            DateTime dataInicio = DateTime.Now.AddDays((Double)DateTime.Now.DayOfWeek * -1);
-            DateTime dataFim = DateTime.Now.AddDays((Double)DateTime.Now.DayOfWeek);
+            DateTime dataInicio = DateTime.Today.AddDays((Double)DateTime.Today.DayOfWeek * -1);
+            DateTime dataFim = dataInicio.AddDays(7).AddTicks(-1);
 
             return new EspecificacaoBase<LinhasTabelas>(x => x.data_execucao.HasValue && x.data_execucao.Value >= dataInicio && x.data_execucao.Value <= dataFim);
         }
