@@ -36,8 +36,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
         }
         public static IEspecificacao<LinhasTabelasVeiculos> DataSemana()
         {
-            DateTime dataInicio = DateTime.Now.AddDays((Double)DateTime.Now.DayOfWeek * -1);
-            DateTime dataFim = DateTime.Now.AddDays((Double)DateTime.Now.DayOfWeek);
+            DateTime dataInicio = DateTime.Today.AddDays((Double)DateTime.Today.DayOfWeek * -1);
+            DateTime dataFim = dataInicio.AddDays(7).AddTicks(-1);
 
             return new EspecificacaoBase<LinhasTabelasVeiculos>(x => x.LinhaTabela.data_execucao.HasValue && x.LinhaTabela.data_execucao.Value >= dataInicio && x.LinhaTabela.data_execucao.Value <= dataFim);
         }
