@@ -199,8 +199,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<SetoresRealizados> DataSemana()
         {
-            var dataInicio = DateTime.Now.AddDays(((int)DateTime.Now.DayOfWeek) * -1);
-            var dataFim = DateTime.Now.AddDays(((int)DateTime.Now.DayOfWeek));
+            var dataInicio = DateTime.Today.AddDays(((int)DateTime.Today.DayOfWeek) * -1);
+            var dataFim = dataInicio.AddDays(7).AddTicks(-1);
             return new EspecificacaoBase<SetoresRealizados>(x => x.data_execucao >= dataInicio && x.data_execucao <= dataFim);
         }
 
