@@ -68,8 +68,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<TabelasRepositorio> DataSemana()
         {
-            DateTime inicioSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek * (-1));
-            DateTime fimSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek);
+            DateTime inicioSemana = DateTime.Today.AddDays((int)DateTime.Today.DayOfWeek * (-1));
+            DateTime fimSemana = inicioSemana.AddDays(7).AddTicks(-1);
 
             return new EspecificacaoBase<TabelasRepositorio>(x => x.data_execucao >= inicioSemana &&
                                                                   x.data_execucao <= fimSemana);
