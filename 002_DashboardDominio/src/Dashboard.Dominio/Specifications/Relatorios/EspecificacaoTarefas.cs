@@ -28,13 +28,13 @@ namespace Dashboard.Dominio.Specifications.Relatorios
         {
             var now = DateTime.Now;
             var inicioSemestre = now.Month <= 6 ? new DateTime(now.Year, 1, 1) : new DateTime(now.Year, 7, 1);
-            var fimSemestre = now.Month <= 6 ? new DateTime (now.Year, 6, 30) : new DateTime(now.Year, 12, 31);
+            var fimSemestre = inicioSemestre.AddMonths(6);
 
             return new EspecificacaoBase<Tarefas>(x => 
-                (x.data_hora_inicio >= inicioSemestre && x.data_hora_inicio <= fimSemestre) ||
-                (x.data_hora_enviado >= inicioSemestre && x.data_hora_enviado <= fimSemestre) ||
-                (x.data_hora_fim >= inicioSemestre && x.data_hora_fim <= fimSemestre) ||
-                x.TarefasApontamentos.Any(da => da.data >= inicioSemestre && da.data <= fimSemestre));
+                (x.data_hora_inicio >= inicioSemestre && x.data_hora_inicio < fimSemestre) ||
+                (x.data_hora_enviado >= inicioSemestre && x.data_hora_enviado < fimSemestre) ||
+                (x.data_hora_fim >= inicioSemestre && x.data_hora_fim < fimSemestre) ||
+                x.TarefasApontamentos.Any(da => da.data >= inicioSemestre && da.data < fimSemestre));
         }
 
         public static IEspecificacao<Tarefas> AlteradasUltimasHoras(int quantidadeHoras)
