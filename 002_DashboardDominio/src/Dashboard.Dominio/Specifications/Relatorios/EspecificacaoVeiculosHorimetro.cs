@@ -70,8 +70,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<VeiculosHorimetro> DataSemana()
         {
-            var inicioSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek * -1);
-            var fimSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek);
+            var inicioSemana = DateTime.Today.AddDays((int)DateTime.Today.DayOfWeek * -1);
+            var fimSemana = inicioSemana.AddDays(7).AddTicks(-1);
             return new EspecificacaoBase<VeiculosHorimetro>(x => x.data >= inicioSemana && x.data <= fimSemana);
         }
         public static IEspecificacao<VeiculosHorimetro> DataMes()
