@@ -65,6 +65,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
 					bool emColeta = false;
 					long hodometroAnterior = 0;
+					object veiculoAnterior = null;
 
 					if (setorRealizado.hodometro != null && setorRealizado.hodometro_fim != null)
 					{
@@ -76,6 +77,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 							.OrderBy(x => x.codigoveiculo)
 							.ThenBy(x => x.datahora))
 						{
+							if (emColeta && !object.Equals(veiculoAnterior, tabelaRepositorio.codigoveiculo))
+							{
+								emColeta = false;
+								hodometroAnterior = 0;
+							}
+							veiculoAnterior = tabelaRepositorio.codigoveiculo;
+
 							if (tabelaRepositorio.tipo_flag_valorvalido != null &&
 							    tabelaRepositorio.tipo_flag_valorvalido.Trim().ToLower().Equals("col"))
 							{
