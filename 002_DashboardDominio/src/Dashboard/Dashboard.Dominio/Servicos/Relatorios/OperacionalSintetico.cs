@@ -63,8 +63,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         if (macroSetor != null)
                         {
-                            var qtdSetoresAtivos = setoresResult.Where(x => x.SetoresRealizados.Setores.macro_setor.Equals(macroSetor) && x.codigosetor_realizado.Equals(x.SetoresRealizados.codigo)).GroupBy(x => x.codigosetor).Count();
-                            var qtdOS = setoresResult.Where(x => x.SetoresRealizados.Setores.macro_setor.Equals(macroSetor)).Count();
+                            var qtdSetoresAtivos = setoresResult.Where(x => x.SetoresRealizados.Operacoes.descricao.Equals(operacao) && x.SetoresRealizados.Setores.macro_setor.Equals(macroSetor) && x.codigosetor_realizado.Equals(x.SetoresRealizados.codigo)).GroupBy(x => x.codigosetor).Count();
+                            var qtdOS = setoresResult.Where(x => x.SetoresRealizados.Operacoes.descricao.Equals(operacao) && x.SetoresRealizados.Setores.macro_setor.Equals(macroSetor)).Count();
                             GridRow rowData = new GridRow();
                             rowData.CssClass = rowCinza;
                             rowData.AddCell(new GridTd { InnerHtml = "", CssClass = "tdEmpty" });
