@@ -185,6 +185,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 strSubTipo += (string.IsNullOrEmpty(strSubTipo) ? "'" : ", '") + EscaparSql(s) + "'";
             }
 
+            if (string.IsNullOrEmpty(strSubTipo))
+                strSubTipo = "NULL";
+
             switch (tipoRelatorio)
             {
                 case TIPO_RELATORIO_VEICULOS:
@@ -195,6 +198,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         strSubTipo2 += (string.IsNullOrEmpty(strSubTipo2) ? "'" : ", '") + EscaparSql(s) + "'";
                     }
+
+                    if (string.IsNullOrEmpty(strSubTipo2))
+                        strSubTipo2 = "NULL";
 
                     var listConsumo = context.Database.SqlQuery<consumoDistancia>(@"SELECT v.CODIGO CODIGOVEICULO, MAX(v.IDENTIFICADOR) IDENTIFICADORVEICULO, MAX(v.TIPO_VEICULO) TIPOVEICULO, 
                                                                                 sum(IF(ltt.CONSUMO IS NULL OR ltt.DISTANCIA_PERCORRIDA IS NULL OR ltt.DISTANCIA_PERCORRIDA < 0, 0, ltt.CONSUMO)) CONSUMO, 
@@ -253,6 +259,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         strSubTiposubTipo2Linhas += (string.IsNullOrEmpty(strSubTiposubTipo2Linhas) ? "'" : ",'") + EscaparSql(s) + "'";
                     }
+
+                    if (string.IsNullOrEmpty(strSubTiposubTipo2Linhas))
+                        strSubTiposubTipo2Linhas = "NULL";
 
                     var listConsumoLinhas = context.Database.SqlQuery<consumoDistancia>(@"SELECT ltt.CODIGO_LINHA CODIGOLINHA, MAX(CONCAT(lt.IDENTIFICADOR_LINHA, ' ', lt.DESCRICAO_LINHA)) IDENTIFICADOR,
                                                                                 sum(IF(ltt.CONSUMO IS NULL OR ltt.DISTANCIA_PERCORRIDA IS NULL OR ltt.DISTANCIA_PERCORRIDA < 0, 0, ltt.CONSUMO)) CONSUMO, 
@@ -568,6 +577,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             {
                 strSubTipo += (string.IsNullOrEmpty(strSubTipo) ? "'" : ", '") + EscaparSql(s) + "'";
             }
+            if (string.IsNullOrEmpty(strSubTipo))
+                strSubTipo = "NULL";
             switch (tipoRelatorio)
             {
                 case TIPO_RELATORIO_LINHAS:
