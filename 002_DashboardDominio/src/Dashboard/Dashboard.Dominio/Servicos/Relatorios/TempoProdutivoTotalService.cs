@@ -105,6 +105,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 int valorColetaTemp = 0;
                 foreach (var tabela in tabelasRepositorio.List(x => x.chave_estrangeira.Equals(setorRealizado.chave_estrangeira)).OrderBy(x => x.codigoveiculo).ThenBy(x => x.datahora))
                 {
+                    if (tabela.horimetro == null) continue;
+
                     if (tabela.tipo_flag_valorvalido != null &&  tabela.tipo_flag_valorvalido.Trim().ToLower().Equals("col"))
                     {
                         flagColeta = true;
