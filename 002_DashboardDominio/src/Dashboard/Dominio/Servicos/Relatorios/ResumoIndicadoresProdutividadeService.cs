@@ -52,7 +52,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             string tipo = filtro.PegarValorCampo("tiporelatorio");
             string[] datas = filtro.PegarValorCampo("datarelatorio").Split('/');
 
-            string filterdata = "sr.DATA_EXECUCAO >= '" + datas[2].Trim() + "-01-01' AND sr.DATA_EXECUCAO <= '" + datas[2].Trim() + "-12-31 23:59:59'";
+            string filterdata = "sr.DATA_EXECUCAO >= '" + int.Parse(datas[2].Trim()) + "-01-01' AND sr.DATA_EXECUCAO <= '" + int.Parse(datas[2].Trim()) + "-12-31 23:59:59'";
             string empresa = filtro.PegarValorCampo("empresas");
             List<int> deserializedEmpresa = JsonConvert.DeserializeObject<List<int>>(empresa);
 
@@ -151,8 +151,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 dadosResumo[mesAtual - 1].TempoTotal += tempo;
                 dadosResumo[mesAtual - 1].TempoProdutivo += (!val.Tempo_Produtivo_Total.HasValue) ? 0 : val.Tempo_Produtivo_Total.Value;
                 dadosResumo[mesAtual - 1].TempoImprodutivo = dadosResumo[mesAtual - 1].TempoTotal - dadosResumo[mesAtual - 1].TempoProdutivo;
-                dadosResumo[mesAtual - 1].KmTotal += (!val.Km_Total.HasValue) ? 0 : (int)val.Km_Total.Value;
-                dadosResumo[mesAtual - 1].KmProdutiva += (!val.Km_Produtivo_Total.HasValue) ? 0 : (int)val.Km_Produtivo_Total.Value;
+                dadosResumo[mesAtual - 1].KmTotal += (!val.Km_Total.HasValue) ? 0 : (float)val.Km_Total.Value;
+                dadosResumo[mesAtual - 1].KmProdutiva += (!val.Km_Produtivo_Total.HasValue) ? 0 : (float)val.Km_Produtivo_Total.Value;
                 dadosResumo[mesAtual - 1].KmImprodutiva = dadosResumo[mesAtual - 1].KmTotal - dadosResumo[mesAtual - 1].KmProdutiva;
                 dadosResumo[mesAtual - 1].QuantidadeDeViagens += (!val.Quantidade_Total_Viagens.HasValue) ? 0 : val.Quantidade_Total_Viagens.Value;
                 dadosResumo[mesAtual - 1].CargaMedia = dadosResumo[mesAtual - 1].ProducaoTotal / ((dadosResumo[mesAtual - 1].QuantidadeDeViagens == 0) ? 1F : dadosResumo[mesAtual - 1].QuantidadeDeViagens);
@@ -309,10 +309,10 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                 gr.AddCell(new Dominio.Components.Grid.GridTd { InnerHtml = hmsTempo(ctx[j].TotalHorasExtras), Align = "center" });
                                 break;
                             case 15:
-                                gr.AddCell(new Dominio.Components.Grid.GridTd { InnerHtml = ctx[j].TempoProdutivoTempoTotal.ToString("0.00") + "%", Align = "center" });
+                                gr.AddCell(new Dominio.Components.Grid.GridTd { InnerHtml = (ctx[j].TempoProdutivoTempoTotal * 100).ToString("0.00") + "%", Align = "center" });
                                 break;
                             case 16:
-                                gr.AddCell(new Dominio.Components.Grid.GridTd { InnerHtml = ctx[j].KmProdutivaKmTotal.ToString("0.00") + "%", Align = "center" });
+                                gr.AddCell(new Dominio.Components.Grid.GridTd { InnerHtml = (ctx[j].KmProdutivaKmTotal * 100).ToString("0.00") + "%", Align = "center" });
                                 break;
                         }
                     }
