@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Web.Configuration;
@@ -32,8 +33,16 @@ namespace Dashboard.Dominio.Components
                     Byte[] sendBytes = Encoding.ASCII.GetBytes(CommandSocket);
                     networkStream.Write(sendBytes, 0, sendBytes.Length);
                     sendBytes = new Byte[256];
-                    Int32 bytes = networkStream.Read(sendBytes, 0, sendBytes.Length);
-                    var result = JsonConvert.DeserializeObject<Dictionary<string, string>>(Encoding.UTF7.GetString(sendBytes, 0, bytes).Remove(0, 3));
+                    MemoryStream resposta = new MemoryStream();
+                    Int32 bytes;
+                    while ((bytes = networkStream.Read(sendBytes, 0, sendBytes.Length)) > 0)
+                    {
+                        resposta.Write(sendBytes, 0, bytes);
+                        string lido = Encoding.UTF7.GetString(resposta.ToArray()).TrimEnd();
+                        if (lido.EndsWith("}") || lido.EndsWith("null"))
+                            break;
+                    }
+                    var result = JsonConvert.DeserializeObject<Dictionary<string, string>>(Encoding.UTF7.GetString(resposta.ToArray()).Remove(0, 3));
                     if (result == null)
                         return null;
                     return new Endereco { Rua = result["rua"], Numero = result["numero"], Bairro = result["bairro"], Cidade = result["cidade"], Estado = result["estado"], Latitude = (double)latitude, Longitude = (double)longitude };
