@@ -114,11 +114,11 @@ namespace Dashboard.Dominio.Components.Grid
         {
             if (gray)
             {
-                this.CssClass = this.CssClass.Contains("trPersonalCinza") ? this.CssClass : (this.CssClass + " trPersonalCinza");
+                this.CssClass = (this.CssClass != null && this.CssClass.Contains("trPersonalCinza")) ? this.CssClass : (this.CssClass + " trPersonalCinza");
             }
             else
             {
-                this.CssClass = this.CssClass.Replace("trPersonalCinza", "");
+                this.CssClass = this.CssClass?.Replace("trPersonalCinza", "");
             }
         }
 
