@@ -74,6 +74,18 @@ namespace Dashboard.Dominio.Components
                                     {
                                         valor = reader.GetDouble(ordinal);
                                     }
+                                    else if (item.Type == typeof(decimal) || item.Type == typeof(decimal?))
+                                    {
+                                        valor = reader.GetDecimal(ordinal);
+                                    }
+                                    else if (item.Type == typeof(long) || item.Type == typeof(long?))
+                                    {
+                                        valor = reader.GetInt64(ordinal);
+                                    }
+                                    else if (item.Type == typeof(bool) || item.Type == typeof(bool?))
+                                    {
+                                        valor = reader.GetBoolean(ordinal);
+                                    }
                                     typAtual.GetProperty(item.Name).SetValue(instancia, valor, null);
                                 }
                             }
