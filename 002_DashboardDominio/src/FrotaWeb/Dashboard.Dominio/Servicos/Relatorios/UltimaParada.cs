@@ -46,7 +46,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             }
             else
             {
-                veiculos = repositorio.List().ToList();
+                veiculos = repositorio.Find(EspecificacaoVeiculoUltimaParada.RefNotNull()).ToList();
             }
 
             var referencias = veiculos.Select(x => x.codigoclientereferencia.Value).Distinct();
