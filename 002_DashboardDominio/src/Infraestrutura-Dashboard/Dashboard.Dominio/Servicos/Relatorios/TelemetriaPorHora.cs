@@ -14,6 +14,11 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 {
     public partial class TelemetriaPorHora : Services
     {
+        private static string FormatarDuracao(TimeSpan t)
+        {
+            return ((long)t.TotalHours).ToString("00") + t.ToString(@"\:mm\:ss");
+        }
+
         private IViewModel GetDataRanking(bool export)
         {
             sw aux = new sw();
@@ -51,7 +56,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 _filtro.AddFiltro("dataDia", Convert.ToDateTime(dataInicial).ToString(), Convert.ToDateTime(dataInicialNull).ToString(), "entre");
             }
 
-            if((dataFinal != null && dataFinalNull != null) || ((aux.dataFim - aux.dataInicio).TotalHours < 48 && (aux.dataInicio.Hour != 0 || aux.dataFim.Hour != 23))){
+            if((dataFinal != null || dataFinalNull != null) || ((aux.dataFim - aux.dataInicio).TotalHours < 48 && (aux.dataInicio.Hour != 0 || aux.dataFim.Hour != 23))){
                 ignorarTelemetriaHora = true;
                 if((aux.dataFim - aux.dataInicio).TotalHours < 48)
                     _filtro.AddFiltro("dataHora", Convert.ToDateTime(dataInicial).ToString(), Convert.ToDateTime(dataInicialNull).ToString(), "entre");
@@ -76,7 +81,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                  // Busca vinculação de telemetria para resolver se o código é agrupamento1/2 ou outro campo
                 Expression<Func<OperacoesVinculacoesTabelas, bool>> where = x => x.codigo_operacoes.Equals(operacao) && x.codigo_vinculacoes_tabelas.Equals(aux.intTipo);
                 OperacoesVinculacoesTabelas vinculacaoTelemetria = operacoesVinculacoesTabelas.List(where).FirstOrDefault();
-                if (vinculacaoTelemetria.campo_telemetria == 1) { tipo = TIPO_VEICULO; } // Veiculo
+                if (vinculacaoTelemetria == null) { }
+                else if (vinculacaoTelemetria.campo_telemetria == 1) { tipo = TIPO_VEICULO; } // Veiculo
                 else if (vinculacaoTelemetria.campo_telemetria == 2) { tipo = TIPO_MOTORISTA; } // Motorista
 
                 else if (vinculacaoTelemetria.campo_telemetria == 3) { tipo = TIPO_AGRUPAMENTO1; } // agrupamento1
@@ -660,7 +666,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     ranking.operacao = Convert.ToInt32(telemetria.operacao);
                     ranking.codigoEmpresa = agrupador.codigoEmpresa;
 
-                    foreach (var alarme in listAlarmesAux.Where(a => a.codigo_agrupador == telemetria.codigo_agrupador && a.codigo_veiculo == telemetria.codigo_veiculo && a.operacao == telemetria.operacao))
+                    foreach (var alarme in listAlarmesAux.Where(a => a.codigo_agrupador == telemetria.codigo_agrupador && a.operacao == telemetria.operacao))
                     {
                         var descricaoOperacao = lstDescricaoAlarmesOperacao.First(a => a.codigo_operacao == alarme.operacao && a.codigo == alarme.codigo_alarme);
 
@@ -698,13 +704,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         }
                         else
                         {
-                            alarme.registrado = TimeSpan.FromSeconds(alarme.duracao).ToString(@"hh\:mm\:ss");
-                            alarme.strPermitido = TimeSpan.FromSeconds((int)alarme.permitido * (telemetria.tempototal == null ? 0 : telemetria.tempototal.Value) / 100).ToString(@"hh\:mm\:ss");
+                            alarme.registrado = FormatarDuracao(TimeSpan.FromSeconds(alarme.duracao));
+                            alarme.strPermitido = FormatarDuracao(TimeSpan.FromSeconds((int)alarme.permitido * (telemetria.tempototal == null ? 0 : telemetria.tempototal.Value) / 100));
                             alarme.excedido = alarme.duracao - (int)alarme.permitido;
                             if (alarme.excedido < 0)
                                 alarme.excedido = 0;
 
-                            alarme.strExcedido = TimeSpan.FromSeconds((int)alarme.excedido).ToString(@"hh\:mm\:ss");
+                            alarme.strExcedido = FormatarDuracao(TimeSpan.FromSeconds((int)alarme.excedido));
 
 
                             if (alarme.peso == null)
