@@ -98,7 +98,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         float hodometroAcumulado = !hisoHodometro.HodometroAtual.HasValue ? hodometroFinal : hisoHodometro.HodometroAtual.Value;
 
                         html += " <tr>\r\n" +
-                                "                                            <td> " + hisoHodometro.Identificador + " " + hisoHodometro.Descricao + "</td>\r\n" +
+                                "                                            <td> " + HttpUtility.HtmlEncode(hisoHodometro.Identificador + " " + hisoHodometro.Descricao) + "</td>\r\n" +
                                 "                                            <td Align='Center'>" + hodometroInicial.ToString("#,##0.00") + "</td>\r\n" +
                                 "                                            <td Align='Center'>" + hodometroFinal.ToString("#,##0.00") + "</td>\r\n" +
                                 "                                            <td Align='Right'>" + hodometroTrajeto.ToString("#,##0.00") + "</td>\r\n" +
