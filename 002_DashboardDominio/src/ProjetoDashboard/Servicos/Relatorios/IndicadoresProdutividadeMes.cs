@@ -237,7 +237,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 return (data >= dataMediaMinima) && (data < dataSelecionada);
             }).ToList();
 
-            mediaHistorico.GroupBy(x => x.mes).ToList().ForEach(group =>
+            mediaHistorico.GroupBy(x => new { x.ano, x.mes }).ToList().ForEach(group =>
             {
                 var tempoProdutivoTotalLoop = 0;
                 var tempoImpordutivoTotalLoop = 0;
