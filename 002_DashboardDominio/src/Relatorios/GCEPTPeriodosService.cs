@@ -371,7 +371,8 @@ thead tr {
             if (ilData.Count == 0)
                 return ilData;
 
-            var iMaiorPontuacao = 100 / ilData.Max(x => x.PontuacaoFinal);
+            var maiorPontuacaoFinal = ilData.Max(x => x.PontuacaoFinal);
+            var iMaiorPontuacao = maiorPontuacaoFinal > 0 ? 100 / maiorPontuacaoFinal : 1;
 
             foreach (var item in ilData)
             {
