@@ -110,11 +110,11 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         html += @" <tr class='" + cssTr + @"'>
                                         <td Align = 'Center'>" + item.DATA_EXECUCAO.ToString("dd/MM/yyyy") + @"</td>
-                                        <td Align = 'Left'>" + item.IDENTIFICADOR_LINHA + " - " + item.DESCRICAO_LINHA + @"</td>
-                                        <td Align = 'Center'>" + item.IDENTIFICADOR + @"</td>
+                                        <td Align = 'Left'>" + HttpUtility.HtmlEncode(item.IDENTIFICADOR_LINHA + " - " + item.DESCRICAO_LINHA) + @"</td>
+                                        <td Align = 'Center'>" + HttpUtility.HtmlEncode(item.IDENTIFICADOR) + @"</td>
                                         <td Align = 'Center'>" + item.HORA_PREVISTA_CHEGADA?.ToString("dd/MM/yyyy HH:mm") + @"</td>
                                         <td Align = 'Center'>" + item.HORA_REALIZADA_CHEGADA?.ToString("dd/MM/yyyy HH:mm") + @"</td>
-                                        <td Align = 'Center'>" + item.IDENTIFICADOR_SAIDA + @"</td>
+                                        <td Align = 'Center'>" + HttpUtility.HtmlEncode(item.IDENTIFICADOR_SAIDA) + @"</td>
                                         <td Align = 'Center'>" + item.HORA_PREVISTA_SAIDA?.ToString("dd/MM/yyyy HH:mm") + @"</td>
                                         <td Align = 'Center'>" + item.HORA_REALIZADA_SAIDA?.ToString("dd/MM/yyyy HH:mm") + @"</td>
                                     </tr>";
@@ -273,7 +273,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                                                                       FROM linhas_tabelas lt 
                                                                                       LEFT JOIN linhas_terminais ltt ON ltt.CODIGO_PAI = lt.CODIGO
                                                                                       WHERE " + where + @" 
-                                                                                      ORDER BY lt.CODIGO, ltt.HORA_PREVISTA_SAIDA").ToList();
+                                                                                      ORDER BY CODIGO").ToList();
             foreach (TabelaSelectGenerico item in list)
             {
                 listLinhas.Add(new SelectListItem() { Text = item.descricao, Value = item.codigo });
