@@ -125,7 +125,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                             registrosMudar = 1;
                             velocidadeMax = 0;
                         }
-                        if (h.Velocidade > velocidadeMax)
+                        if (h.Velocidade > velocidadeMax || registrosMudar == 1)
                         {
                             velocidadeMax = h.Velocidade;
                             datamax = h.DataHora;
