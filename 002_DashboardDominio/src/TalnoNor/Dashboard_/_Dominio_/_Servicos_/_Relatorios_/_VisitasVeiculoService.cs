@@ -111,7 +111,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     string DescriCliRef = visitClie.descricao;
                     string Endereco = $"{visitClie.endereco}, {visitClie.numero} {visitClie.cidade} - {visitClie.uf}";
 
-                    TimeSpan PermanenciaC = visitClie.data_saida.Value - visitClie.data_entrada.Value;
+                    TimeSpan PermanenciaC = (visitClie.data_saida - visitClie.data_entrada) ?? TimeSpan.Zero;
 
                     List<ICell> CellCliRef = new List<ICell>();
 
