@@ -108,6 +108,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     Dictionary<int, Dictionary<int, int>> dicQtdePorMesStatus = new Dictionary<int, Dictionary<int, int>>();
                     string cor = "";
                     Dictionary<int, int> totalPorMes = new Dictionary<int, int>();
+                    for (int m = 1; m < 13; m++) totalPorMes[m] = 0;
                     int totalGeral = 0;
                     string dataInicial = filtro.PegarValorCampo("data"),
                            dataFinal = filtro.PegarValor2Campo("data");
@@ -275,6 +276,11 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                                                                                       WHERE " + whereNaoContestado + @" AND sr.STATUS_ABERTURA IN (0,4)
                                                                                                       GROUP BY 1, 2").ToList();
                 listDadosSetoresRealizados = listDadosSetoresRealizados.OrderBy(x => x.Data_Coleta).ToList();
+                List<contestacaoDados> dadosTodasContestacoes = context.Database.SqlQuery<contestacaoDados>(@"SELECT STR_TO_DATE( CONCAT( YEAR( c.DATA_COLETA ) , '-', MONTH( c.DATA_COLETA ) , '-01' ) , '%Y-%m-%d' ) DATA_COLETA, c.STATUS_CONTESTACAO, count(1) as QTDE
+                                                                                     FROM contestacao c
+                                                                                     JOIN setores s ON s.CODIGO = c.CODIGO_SETOR
+                                                                                     WHERE " + whereNaoContestado.Replace("sr.DATA_EXECUCAO", "c.DATA_COLETA") + @"
+                                                                                     GROUP BY 1,2").ToList();
                 List<contestacaoDados> tempSetoresRealizados;
                 List<contestacaoDados> tempSetoresContestados;
                 int totalRealizados;
@@ -283,7 +289,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     dataComparar = listDadosSetoresRealizados[0].Data_Coleta.Value;
                     dataComparar = dataComparar.AddDays(-(dataComparar.Day - 1));
                     tempSetoresRealizados = listDadosSetoresRealizados.Where(x => x.Data_Coleta.Value.Month == dataComparar.Month && x.Data_Coleta.Value.Year == dataComparar.Year).ToList();
-                    tempSetoresContestados = dadosContestacao.Where(x => x.Data_Coleta.Value.Month == dataComparar.Month && x.Data_Coleta.Value.Year == dataComparar.Year).ToList();
+                    tempSetoresContestados = dadosTodasContestacoes.Where(x => x.Data_Coleta.Value.Month == dataComparar.Month && x.Data_Coleta.Value.Year == dataComparar.Year).ToList();
                     totalRealizados = tempSetoresRealizados.Count;
                     j = 0;
                     foreach (contestacaoDados row2 in tempSetoresContestados)
@@ -333,6 +339,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             }
             string cor = "";
             Dictionary<int, int> totalPorMes = new Dictionary<int, int>();
+            for (int m = 1; m < 13; m++) totalPorMes[m] = 0;
             int totalGeral = 0;
             foreach (int key in dicQtdePorMesStatus.Keys)
             {
