@@ -41,7 +41,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
             List<Dashboard.Dominio.Interfaces.IBaseViewModel> lstViewModels = new List<Dashboard.Dominio.Interfaces.IBaseViewModel>();
 
-            foreach (int codigoRef in lstUltimaParada.Select(x => x.codigoclientereferencia.Value).Distinct())
+            foreach (int codigoRef in lstUltimaParada.Where(x => x.codigoclientereferencia.HasValue).Select(x => x.codigoclientereferencia.Value).Distinct())
             {
 
                 string nomeReferencia = string.Empty;
