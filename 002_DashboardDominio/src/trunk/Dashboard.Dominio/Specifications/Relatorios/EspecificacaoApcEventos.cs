@@ -93,7 +93,9 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<ApcEventos> DataSemana()
         {
-            return new EspecificacaoBase<ApcEventos>(x => (x.datahora >= DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek * -1) && x.datahora <= DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek)));
+            var inicioSemana = DateTime.Today.AddDays((int)DateTime.Today.DayOfWeek * -1);
+            var fimSemana = inicioSemana.AddDays(7);
+            return new EspecificacaoBase<ApcEventos>(x => (x.datahora >= inicioSemana && x.datahora < fimSemana));
         }
 
         public static IEspecificacao<ApcEventos> DataMes()
