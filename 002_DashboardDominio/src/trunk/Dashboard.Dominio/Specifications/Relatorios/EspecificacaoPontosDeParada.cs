@@ -92,8 +92,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<PontosParada> ChegadaSemana()
         {
-            DateTime inicioSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek * -1);
-            DateTime fimSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek);
+            DateTime inicioSemana = DateTime.Today.AddDays((int)DateTime.Today.DayOfWeek * -1);
+            DateTime fimSemana = inicioSemana.AddDays(7).AddTicks(-1);
             return new EspecificacaoBase<PontosParada>(x => (x.chegada >= inicioSemana && x.chegada <= fimSemana));
         }
 
@@ -132,8 +132,8 @@ namespace Dashboard.Dominio.Specifications.Relatorios
 
         public static IEspecificacao<PontosParada> SaidaSemana()
         {
-            DateTime inicioSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek * -1);
-            DateTime fimSemana = DateTime.Now.AddDays((int)DateTime.Now.DayOfWeek);
+            DateTime inicioSemana = DateTime.Today.AddDays((int)DateTime.Today.DayOfWeek * -1);
+            DateTime fimSemana = inicioSemana.AddDays(7).AddTicks(-1);
             return new EspecificacaoBase<PontosParada>(x => (x.saida >= inicioSemana && x.saida <= fimSemana));
         }
 
