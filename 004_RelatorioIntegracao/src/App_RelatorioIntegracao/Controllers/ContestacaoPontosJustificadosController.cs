@@ -77,7 +77,8 @@ namespace RelatorioIntegracao.Controllers
                 var context = string.IsNullOrEmpty(mysql.Replace(",", "")) ? (string.IsNullOrEmpty(firebird.Replace(",", "")) ? (new ContextEntity()) : db.ConfigFirebird(firebird)) : db.ConfigMySql(mysql);
                 //gera os dados
                 var ItemSeries = new ContestacaoPontosJustificadosService(context, param);
-                ItemSeries.setTotalWidth(width.Value);
+                if (width.HasValue)
+                    ItemSeries.setTotalWidth(width.Value);
                 IBaseViewModel parametros = (IBaseViewModel)ItemSeries.GetData();
 
                 if (parametros != null)
@@ -154,7 +155,7 @@ namespace RelatorioIntegracao.Controllers
                 param.AddFiltro("login", login, string.Empty, "igual");
                 var cont = new ContextConfigService();
                 //configura o context
-                var context = cont.ConfigMySql(mysql);
+                var context = string.IsNullOrEmpty(mysql.Replace(",", "")) ? (string.IsNullOrEmpty(firebird.Replace(",", "")) ? (new ContextEntity()) : cont.ConfigFirebird(firebird)) : cont.ConfigMySql(mysql);
                 var service = new ContestacaoPontosJustificadosService(context, param);
                 return Json(service.GeneratePDF(), JsonRequestBehavior.AllowGet);
             }
