@@ -153,7 +153,7 @@ namespace RelatorioIntegracao.Controllers
                 param.AddFiltro("login", login, string.Empty, "igual");
                 var cont = new ContextConfigService();
                 //configura o context
-                var context = cont.ConfigMySql(mysql);
+                var context = string.IsNullOrEmpty(mysql.Replace(",", "")) ? (string.IsNullOrEmpty(firebird.Replace(",", "")) ? (new ContextEntity()) : cont.ConfigFirebird(firebird)) : cont.ConfigMySql(mysql);
                 var service = new ContestacaoResumoAvaliacaoService(context, param);
                 return Json(service.GeneratePDF(), JsonRequestBehavior.AllowGet);
             }
