@@ -52,7 +52,8 @@ namespace RelatorioIntegracao.Controllers
 
                     DemandasTempoRealService service = new DemandasTempoRealService(new Repository<Demandas>(context), filter);
 
-                    service.setTotalWidth(width.Value);
+                    if (width.HasValue)
+                        service.setTotalWidth(width.Value);
                     service.setGraphID(Position);
 
                     IBaseViewModel modelView = (IBaseViewModel)service.GetData(false);
