@@ -300,7 +300,15 @@ namespace RelatorioIntegracao.Controllers
 
                 filtro.AddFiltro("media", media.ToString(), string.Empty, tpMedia, "Média");
 
-                var _dbContext = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService().ConfigMySql(mysql);
+                DbContext _dbContext;
+                var _contextConfig = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    _dbContext = _contextConfig.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    _dbContext = _contextConfig.ConfigFirebird(firebird);
+                else
+                    _dbContext = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
 
                 var _service = new ConsumoService(_dbContext, filtro);
 
@@ -343,7 +351,15 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("variacao", variacao.ToString(), string.Empty, tpVariacao, "");
                 filtro.AddFiltro("media", media.ToString(), string.Empty, tpMedia, "");
 
-                var _dbContext = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService().ConfigMySql(mysql);
+                DbContext _dbContext;
+                var _contextConfig = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    _dbContext = _contextConfig.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    _dbContext = _contextConfig.ConfigFirebird(firebird);
+                else
+                    _dbContext = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
 
                 var _service = new ConsumoService(_dbContext, filtro);
 
