@@ -79,7 +79,8 @@ namespace RelatorioIntegracao.Controllers
                     filtro.AddFiltro("macroSetores", macroSetores, string.Empty, "lista", "");
                 }
 
-                var _dbContexto = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService().ConfigMySql(mysql);
+                var _contextConfig = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+                DbContext _dbContexto = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? (DbContext)_contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? (DbContext)_contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
 
                 var _service = new MapaDeProducaoService(_dbContexto, filtro);
 
@@ -104,7 +105,8 @@ namespace RelatorioIntegracao.Controllers
                     filtro.AddFiltro("grupoControle", grupoControle, string.Empty, "lista", "");
                 }
 
-                var _dbContexto = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService().ConfigMySql(mysql);
+                var _contextConfig = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+                DbContext _dbContexto = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? (DbContext)_contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? (DbContext)_contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
                 
                 var _service = new MapaDeProducaoService(_dbContexto, filtro);
 
@@ -248,7 +250,8 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("setores", setores, string.Empty, "lista", "");
                 filtro.AddFiltro("login", login, string.Empty, "igual", "");
 
-                var _dbContext = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService().ConfigMySql(mysql);
+                var _contextConfig = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+                DbContext _dbContext = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? (DbContext)_contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? (DbContext)_contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
 
                 var _service = new MapaDeProducaoService(_dbContext, filtro);
 
