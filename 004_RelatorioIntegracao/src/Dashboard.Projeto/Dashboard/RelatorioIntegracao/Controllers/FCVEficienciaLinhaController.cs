@@ -129,7 +129,7 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("veiculos", veiculos, string.Empty, "lista");
                 filtro.AddFiltro("linhas", linhas, string.Empty, "lista");
                 ContextConfigService contextConfig = new ContextConfigService();
-                var conectionString = contextConfig.ConfigMySql(mysql);
+                var conectionString = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
                 var fcv = new FCVEficienciaLinhaService(conectionString, filtro);
                 return new JsonResult
                 {
