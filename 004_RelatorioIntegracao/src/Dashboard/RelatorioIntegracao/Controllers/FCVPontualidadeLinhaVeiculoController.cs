@@ -145,7 +145,8 @@ namespace RelatorioIntegracao.Controllers
 
                 // -OBTENDO A VIEWMODEL E SE INCLUINDO OS FILTROS
                 var Service = new FCVPontualidadeLinhaVeiculoService(contexto, filtros);
-                Service.setTotalWidth((int)width);
+                if (width.HasValue)
+                    Service.setTotalWidth(width.Value);
                 obj = (IBaseViewModel)Service.GetData(false);
 
                 if (obj != null)
@@ -272,9 +273,17 @@ namespace RelatorioIntegracao.Controllers
                 filtros.AddFiltro("veiculos", veiculos, string.Empty, "lista", "");
                 filtros.AddFiltro("linhas", linhas, string.Empty, "lista", "");
 
+                System.Data.Entity.DbContext contexto;
                 var contextConfig = new ContextConfigService();
 
-                var Service = new FCVPontualidadeLinhaVeiculoService(contextConfig.ConfigMySql(mysql), filtros);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = contextConfig.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = contextConfig.ConfigFirebird(firebird);
+                else
+                    contexto = new ContextEntity("ConnectionEntity");
+
+                var Service = new FCVPontualidadeLinhaVeiculoService(contexto, filtros);
                 return new JsonResult { Data = Service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch (Exception ex)
