@@ -145,7 +145,8 @@ namespace RelatorioIntegracao.Controllers
 
                 // -OBTENDO A VIEWMODEL E SE INCLUINDO OS FILTROS
                 var Service = new FCVPorLinhaVeiculoService(contexto, filtros);
-                Service.setTotalWidth((int)width);
+                if (width.HasValue)
+                    Service.setTotalWidth(width.Value);
                 obj = (IBaseViewModel)Service.GetData(false);
 
                 if (obj != null)
@@ -273,8 +274,16 @@ namespace RelatorioIntegracao.Controllers
                 filtros.AddFiltro("linhas", linhas, string.Empty, "lista", "");
 
                 var contextConfig = new ContextConfigService();
+                System.Data.Entity.DbContext contexto;
 
-                var Service = new FCVPorLinhaVeiculoService(contextConfig.ConfigMySql(mysql), filtros);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = contextConfig.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = contextConfig.ConfigFirebird(firebird);
+                else
+                    contexto = new ContextEntity("ConnectionEntity");
+
+                var Service = new FCVPorLinhaVeiculoService(contexto, filtros);
                 return new JsonResult { Data = Service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch (Exception ex)
