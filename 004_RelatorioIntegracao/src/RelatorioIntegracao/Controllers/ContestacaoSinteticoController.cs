@@ -170,8 +170,7 @@ namespace RelatorioIntegracao.Controllers
                 rel.AddFiltro("login", login, string.Empty, "igual", "");
                 rel.AddFiltro("operacoes", operacoes, string.Empty, "lista", "");
 
-                var context = new ContextConfigService();
-                var service = new ContestacaoSinteticoService(context.ConfigMySql(mysql), rel);
+                var service = new ContestacaoSinteticoService(GetContext(mysql, firebird), rel);
 
                 return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
