@@ -205,8 +205,22 @@ namespace RelatorioIntegracao.Controllers
                 rel.AddFiltro("temporesposta", temporesposta, string.Empty, "igual", "");
                 rel.AddFiltro("login", login, string.Empty, "igual", "");
 
-                var context = new ContextConfigService();
-                var service = new ContestacaoTempoAvaliacaoRespostaService(context.ConfigMySql(mysql), rel);
+                DbContext context;
+                var newContext = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                {
+                    context = newContext.ConfigMySql(mysql);
+                }
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                {
+                    context = newContext.ConfigFirebird(firebird);
+                }
+                else
+                {
+                    context = new ContextEntity("ConnectionEntity");
+                }
+
+                var service = new ContestacaoTempoAvaliacaoRespostaService(context, rel);
 
                 return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
