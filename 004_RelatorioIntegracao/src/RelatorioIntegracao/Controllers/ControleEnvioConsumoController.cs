@@ -102,7 +102,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return Json(ex, JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
 
@@ -176,7 +176,17 @@ namespace RelatorioIntegracao.Controllers
 
                 filtro.AddFiltro("data", datainicio, datafim, tipodata, "");
 
-                var service = new ControleEnvioConsumoService(new ContextConfigService().ConfigMySql(mysql), filtro);
+                DbContext context;
+                var contextConfigService = new ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = contextConfigService.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = contextConfigService.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                var service = new ControleEnvioConsumoService(context, filtro);
                 var content = service.GeneratePDF();
                 var json = new JsonResult() { Data = content, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
 
