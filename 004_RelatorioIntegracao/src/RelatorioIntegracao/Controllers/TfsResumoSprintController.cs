@@ -35,7 +35,8 @@ namespace RelatorioIntegracao.Controllers
                                   !string.IsNullOrEmpty(firebird.Replace(",", "")) ? serviceContext.ConfigFirebird(firebird) :
                                   new ContextEntity("ConnectionEntity");
                     var service = new ResumoSprintService(new Repository<TfsSprint>(context), filtro);
-                    service.setTotalWidth((int)width);
+                    if (width.HasValue)
+                        service.setTotalWidth(width.Value);
                     model = (IBaseViewModel)service.GetData();
 
                     model.id = id;
