@@ -167,7 +167,7 @@ namespace RelatorioIntegracao.Controllers
                         context = new ContextEntity("ConnectionEntity");
 
                 RankingConsumoService service = new RankingConsumoService(context, filtro);
-                 service.setTotalWidth(width.Value);
+                 if (width.HasValue) service.setTotalWidth(width.Value);
                 var baseparams = (IBaseViewModel)service.GetData(false);
                 if (baseparams != null)
                 {
@@ -270,7 +270,14 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("subtipo2", subtipo2, String.Empty, "lista", "");
 
 
-                var context = new ContextConfigService().ConfigMySql(mysql);
+                DbContext context;
+                var configService = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = configService.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = configService.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
 
                 RankingConsumoService service = new RankingConsumoService(context, filtro);
                 return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
