@@ -42,7 +42,8 @@ namespace RelatorioIntegracao.Controllers
                             context = new ContextEntity("ConnectionEntity");
 
                         var service = new DemandasDiaSemanaService(new Repository<Demandas>(context), filtro);
-                        service.setTotalWidth(width.Value);
+                        if (width.HasValue)
+                            service.setTotalWidth(width.Value);
                         service.setGraphID(id);
                         var model = service.GetData(false);
                         model.id = id;
