@@ -199,7 +199,17 @@ namespace RelatorioIntegracao.Controllers
                 f.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
                 f.AddFiltro("setores", setores, string.Empty, "lista");
                 f.AddFiltro("login", login, string.Empty, "igual");
-                var context = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService().ConfigMySql(mysql);
+                DbContext context;
+
+                Dashboard.Dominio.Servicos.Relatorios.ContextConfigService ConfigContext =
+                         new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = ConfigContext.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = ConfigContext.ConfigFirebird(firebird);
+                else context = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
+
                 var v2 = new Dashboard.Dominio.Servicos.Relatorios.ContestacaoEvolucaoMensalService(context, f);
                 return new JsonResult() { Data = v2.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
