@@ -156,7 +156,20 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("setores", setores, string.Empty, "lista");
                 filtro.AddFiltro("veiculos", veiculos, string.Empty, "lista");
 
-                var context = new ContextConfigService().ConfigMySql(mysql);
+                DbContext context;
+                var configService = new ContextConfigService();
+                if (!String.IsNullOrEmpty(mysql.Replace(",", "")))
+                {
+                    context = configService.ConfigMySql(mysql);
+                }
+                else if (!String.IsNullOrEmpty(firebird.Replace(",", "")))
+                {
+                    context = configService.ConfigFirebird(firebird);
+                }
+                else
+                {
+                    context = new ContextEntity("ConnectionEntity");
+                }
 
                 var service = new SetorAnaliticoPorRotaVeiculoService(context,filtro);
 
