@@ -42,7 +42,7 @@ namespace RelatorioIntegracao.Controllers
                     }
 
                     var tacografoDigitalService = new TacografoDigitalService(contexto, _filtros);
-                    tacografoDigitalService.setTotalWidth(width.Value);
+                    if (width.HasValue) tacografoDigitalService.setTotalWidth(width.Value);
                     tacografoDigitalService.setGraphID(Position);
                     var model = (IBaseViewModel)tacografoDigitalService.GetData(false);
 

@@ -52,7 +52,7 @@ namespace RelatorioIntegracao.Controllers
 
                     TarefasTempoRealService service = new TarefasTempoRealService(new Repository<Tarefas>(context), filter);
 
-                    service.setTotalWidth(width.Value);
+                    if (width.HasValue) service.setTotalWidth(width.Value);
                     service.setGraphID(Position);
 
                     IBaseViewModel modelView = (IBaseViewModel)service.GetData(false);

@@ -115,7 +115,7 @@ namespace RelatorioIntegracao.Controllers
                 _filtros.AddFiltro("data", horaInicial, horaFinal, "entre", "");
                 var serializeFiltro = _filtros.ToString();
                 var service = new TelemetriaPorMinutoService(_filtros);
-                service.setTotalWidth((int)width);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 service.page = page;
 
                 var model = (IBaseViewModel)service.GetData(false);

@@ -76,7 +76,7 @@ namespace RelatorioIntegracao.Controllers
                 var context = string.IsNullOrEmpty(mysql.Replace(",", "")) ? (string.IsNullOrEmpty(firebird.Replace(",", "")) ? (new ContextEntity()) : db.ConfigFirebird(firebird)) : db.ConfigMySql(mysql);
                 //gera os dados
                 var ItemSeries = new ContestacaoResumoAvaliacaoService(context, param);
-                ItemSeries.setTotalWidth(width.Value);
+                if (width.HasValue) ItemSeries.setTotalWidth(width.Value);
                 IBaseViewModel parametros = (IBaseViewModel)ItemSeries.GetData();
 
                 if (parametros != null)

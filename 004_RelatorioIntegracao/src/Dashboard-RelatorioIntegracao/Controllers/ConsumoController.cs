@@ -151,7 +151,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var _service = new ConsumoService(_dbContext, filtro);
 
-                _service.setTotalWidth(width.Value);
+                if (width.HasValue) _service.setTotalWidth(width.Value);
 
                 _dados = (IBaseViewModel)_service.GetData(false);
 

@@ -155,7 +155,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var _service = new MapaDeProducaoService(_dbContext, filtro);
 
-                _service.setTotalWidth(width.Value);
+                if (width.HasValue) _service.setTotalWidth(width.Value);
 
                 _dados = (IBaseViewModel)_service.GetData(false);
 

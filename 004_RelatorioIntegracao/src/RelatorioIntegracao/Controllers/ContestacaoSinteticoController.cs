@@ -85,7 +85,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var filtros = rel.ToString();
                 var service = new ContestacaoSinteticoService(GetContext(mysql, firebird), rel);
-                service.setTotalWidth((int)width);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 var result = (Dashboard.Dominio.Interfaces.IBaseViewModel)service.GetData(false);
                 if (result != null)
                 {

@@ -111,7 +111,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
                 var service = new ContestacaoTempoAvaliacaoRespostaService(context, rel);
-                service.setTotalWidth((int)width);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 var result = (Dashboard.Dominio.Interfaces.IBaseViewModel)service.GetData(false);
                 if (result != null)
                 {

@@ -131,7 +131,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 var service = new ControleEnvioConsumoService(context, filtro);
-                service.setTotalWidth(width.Value);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 model = (IBaseViewModel)service.GetData(false);
 
                 if (model != null)

@@ -297,7 +297,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
                 var historicoHodometroService = new HistoricoxHodometroService(context, filtroModel);
-                historicoHodometroService.setTotalWidth(width.Value);
+                if (width.HasValue) historicoHodometroService.setTotalWidth(width.Value);
                 var retorno = (IBaseViewModel)historicoHodometroService.GetData(false);
 
 

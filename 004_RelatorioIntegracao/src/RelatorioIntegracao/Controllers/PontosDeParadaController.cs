@@ -143,7 +143,7 @@ namespace RelatorioIntegracao.Controllers
 
                 PontosDeParadaService service = new PontosDeParadaService(new Repository<PontosParada>(_databaseContext), filtro, _databaseContext);
 
-                service.setTotalWidth((int)width);
+                if (width.HasValue) service.setTotalWidth(width.Value);
 
                 viewModel = (IBaseViewModel)service.GetData(false);
 

@@ -103,7 +103,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
                 ResumoColetaMensalService _Service = new ResumoColetaMensalService(Data, Filtro);
-                _Service.setTotalWidth(width.Value);
+                if (width.HasValue) _Service.setTotalWidth(width.Value);
                 Result = _Service.GetData(false);
 
                 if (Result != null)

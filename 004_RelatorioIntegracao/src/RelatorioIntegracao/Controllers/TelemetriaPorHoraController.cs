@@ -127,7 +127,7 @@ namespace RelatorioIntegracao.Controllers
                 
                 TelemetriaPorHoraService service = new TelemetriaPorHoraService(new Repository<TelemetriaHro>(dbContext), new Repository<TelemetriaHroa1>(dbContext), new Repository<TelemetriaHroa2>(dbContext), new Repository<TelemetriaHrom>(dbContext), new Repository<TelemetriaRo>(dbContext), new Repository<TelemetriaRoa1>(dbContext), new Repository<TelemetriaRoa2>(dbContext), new Repository<TelemetriaRom>(dbContext), new Repository<AlarmesHroTelemetria>(dbContext), new Repository<AlarmesHroa1Telemetria>(dbContext), new Repository<AlarmesHroa2Telemetria>(dbContext), new Repository<AlarmesHromTelemetria>(dbContext), new Repository<AlarmesRoTelemetria>(dbContext), new Repository<AlarmesRoa1Telemetria>(dbContext), new Repository<AlarmesRoa2Telemetria>(dbContext), new Repository<AlarmesRomTelemetria>(dbContext), new Repository<OperacoesVinculacoesTabelas>(dbContext), new Repository<Operacoes>(dbContext), new Repository<Veiculos>(dbContext), new Repository<Motoristas>(dbContext), new Repository<Agrupamento>(dbContext), new Repository<DescricaoAlarmesOperacao>(dbContext), filtro);
 
-                service.setTotalWidth((int)width);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 service.page = page;
                 service.ranking_sintetico = ranking_sintetico;
                 service.pontos = pontos;

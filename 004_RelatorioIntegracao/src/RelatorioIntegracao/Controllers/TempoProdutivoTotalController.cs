@@ -50,7 +50,7 @@ namespace RelatorioIntegracao.Controllers
                     var repociclo = new Repository<TabelasRepositorio>(db);
                     var service = new TempoProdutivoTotalService(repository, repociclo, _filter);
                     service.setGraphID(id);
-                    service.setTotalWidth(width.Value);
+                    if (width.HasValue) service.setTotalWidth(width.Value);
 
                     var _ViewModel = (IBaseViewModel)service.GetData();
 
@@ -126,7 +126,7 @@ namespace RelatorioIntegracao.Controllers
                     var repociclo = new Repository<TabelasRepositorio>(db);
                     var service = new KmColetaTotalSemanaService(repository, repociclo, _filter);
                     service.setGraphID(Position);
-                    service.setTotalWidth(width.Value);
+                    if (width.HasValue) service.setTotalWidth(width.Value);
 
                     var _ViewModel = (IBaseViewModel)service.GetData();
 
@@ -201,7 +201,7 @@ public class PesoColetaMacroSetorController : Controller
                 var repociclo = new Repository<TabelasRepositorio>(db);
 
                 var service = new PesoColetaMacroSetorService(repository, repociclo, _filter);
-                service.setTotalWidth(width.Value);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 service.setGraphID(Position);
 
                 var _ViewModel = (IBaseViewModel)service.GetData();
@@ -279,7 +279,7 @@ public class PesoMacroSetorController : Controller
 
                 var repociclo = new Repository<TabelasRepositorio>(db);
                 var service = new PesoMacroSetorService(repository, repociclo, _filter);
-                service.setTotalWidth(width.Value);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 service.setGraphID(Position);
 
                 var teste= service.GetData();
@@ -356,7 +356,7 @@ public class PesoMacroSetorController : Controller
                     var repository = new Repository<SetoresRealizados>(db);
                     var repociclo = new Repository<TabelasRepositorio>(db);
                     var service = new KmColetaTotalSetorService(repository, repociclo, _filter);
-                    service.setTotalWidth(width.Value);
+                    if (width.HasValue) service.setTotalWidth(width.Value);
                     service.setGraphID(Position);
 
                     var _ViewModel = (IBaseViewModel)service.GetData();
@@ -424,7 +424,7 @@ public class PesoMacroSetorController : Controller
 
                     var repository = new Repository<Tarefas>(db);
                     var service = new TarefasMensaisService(repository, _filter);
-                    service.setTotalWidth(width.Value);
+                    if (width.HasValue) service.setTotalWidth(width.Value);
                     service.setGraphID(Position);
 
                     var _ViewModel = (IBaseViewModel)service.GetData();
@@ -518,7 +518,7 @@ public class PesoMacroSetorController : Controller
 
                     var repository = new Repository<Demandas>(db);
                     var service = new DemandasMensaisService(repository, _filter);
-                    service.setTotalWidth(width.Value);
+                    if (width.HasValue) service.setTotalWidth(width.Value);
                     service.setGraphID(Position);
 
                     var _ViewModel = (IBaseViewModel)service.GetData();

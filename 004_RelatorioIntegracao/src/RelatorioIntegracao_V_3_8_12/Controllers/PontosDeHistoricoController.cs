@@ -103,7 +103,7 @@ namespace RelatorioIntegracao.Controllers
                 string filtros = filtro.ToString();
                 PontosDeHistoricoService service = new PontosDeHistoricoService(filtro);
                 service.Georeferenciar = georeferenciar;
-                service.setTotalWidth(width.Value);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 var baseparams = (IBaseViewModel)service.GetData(false);
                 if (baseparams != null)
                 {

@@ -190,7 +190,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 var service = new Dashboard.Dominio.Servicos.Relatorios.HistoricoxHodometroAgrupadoService(context, filtro);
-                service.setTotalWidth(width.Value);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 model = (Dashboard.Dominio.Interfaces.IBaseViewModel)service.GetData(false);
                 if (model != null)
                 {

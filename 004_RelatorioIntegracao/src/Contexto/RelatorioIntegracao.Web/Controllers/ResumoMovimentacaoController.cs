@@ -158,7 +158,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
                 var reportService = new ResumoMovimentacaoService(context, filtro);
-                reportService.setTotalWidth(width.Value);
+                if (width.HasValue) reportService.setTotalWidth(width.Value);
 
                 viewModel = (IBaseViewModel)reportService.GetData(false);
 

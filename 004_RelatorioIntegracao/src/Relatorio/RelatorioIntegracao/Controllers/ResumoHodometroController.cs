@@ -126,7 +126,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 var obj = new ResumoHodometroService(context, filtro);
-                obj.setTotalWidth(width.Value);
+                if (width.HasValue) obj.setTotalWidth(width.Value);
                 var model = (Dashboard.Dominio.Interfaces.IBaseViewModel)obj.GetData(false);
                 if (model != null)
                 {

@@ -111,7 +111,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 var obj = new ResumoIndicadoresProdutividadeService(context, filtro);
-                obj.setTotalWidth(width.Value);
+                if (width.HasValue) obj.setTotalWidth(width.Value);
                 var model = (Dashboard.Dominio.Interfaces.IBaseViewModel)(object)obj.GetData(false);
                 if (model != null)
                 {

@@ -100,7 +100,7 @@ namespace RelatorioIntegracao.Controllers {
                                        new Repository<TelemetriaRo>(context) , new Repository<TelemetriaRom>(context) ,
                                        new Repository<Veiculos>(context) , new Repository<Motoristas>(context) , new Repository<VeiculosParametros>(context), filtro);
 
-                service.setTotalWidth(width.Value);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 service.page = page;
                 view = (IBaseViewModel)service.GetData(false);
 

@@ -106,7 +106,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
                 var service = new SetorAnaliticoPorRotaVeiculoService(context , filtro);
-                service.setTotalWidth(width.Value);
+                if (width.HasValue) service.setTotalWidth(width.Value);
                 view = (IBaseViewModel)service.GetData(false);
 
                 if (view != null)

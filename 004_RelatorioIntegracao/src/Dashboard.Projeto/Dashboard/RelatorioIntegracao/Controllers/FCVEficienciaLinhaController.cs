@@ -84,7 +84,7 @@ namespace RelatorioIntegracao.Controllers
                 var contexto = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
 
                 var fcv = new FCVEficienciaLinhaService(contexto, filtro);
-                fcv.setTotalWidth(width.Value);
+                if (width.HasValue) fcv.setTotalWidth(width.Value);
                 var result = fcv.GetData(false);
                 if (result != null)
                 {

@@ -112,7 +112,7 @@ namespace RelatorioIntegracao.Controllers
                 var am = new Dashboard.Dominio.Servicos.Relatorios.ContestacaoAnaliticoPrefeituraService
                 ((System.Data.Entity.DbContext)context, f);
 
-                am.setTotalWidth(width.Value); // ajuste de exibição do chart fixo largura
+                if (width.HasValue) am.setTotalWidth(width.Value); // ajuste de exibição do chart fixo largura
 
                 var ro = am.GetData(false);
 
