@@ -85,7 +85,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return Json(ex, JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
 

@@ -107,7 +107,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return Json(ex, JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
         
@@ -223,7 +223,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return Json(ex, JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
 

@@ -99,7 +99,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception e)
             {
                 Logger.Error(e);
-                return Json(e,JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
 
