@@ -506,7 +506,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             var resultados = new Dictionary<string, List<SelectListItem>>();
             string filterEmpresas = "";
             string filtroempresaveiculo = "1 = 1";
-            if (_filtro.PegarValorCampo("empresas") != null)
+            if (!String.IsNullOrEmpty(_filtro.PegarValorCampo("empresas")))
             {
                 var empresas = JsonConvert.DeserializeObject<List<string>>(_filtro.PegarValorCampo("empresas"));
                 foreach (var item in empresas)
@@ -581,7 +581,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
             string filterEmpresas = "";
             string filtroempresaveiculo = "1 = 1";
-            if (_filtro.PegarValorCampo("empresas") != null)
+            if (!String.IsNullOrEmpty(_filtro.PegarValorCampo("empresas")))
             {
                 var empresas = JsonConvert.DeserializeObject<List<string>>(_filtro.PegarValorCampo("empresas"));
                 foreach (var item in empresas)

@@ -256,7 +256,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             string empresasWhere = "";
             string where = "1 = 1";
 
-            if (_filtro.PegarValorCampo("empresas") != null)
+            if (!String.IsNullOrEmpty(_filtro.PegarValorCampo("empresas")))
             {
                 List<string> listEmpresas = JsonConvert.DeserializeObject<List<string>>(_filtro.PegarValorCampo("empresas"));
                 int codigoEmpresa;

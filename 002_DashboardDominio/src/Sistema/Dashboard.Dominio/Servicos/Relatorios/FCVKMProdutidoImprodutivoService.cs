@@ -498,7 +498,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             IBaseViewModel r = new BaseViewModel();
             string empCodigos = "";
             string users = "1 = 1";
-            if (filtro.PegarValorCampo("empresas") != null)
+            if (!String.IsNullOrEmpty(filtro.PegarValorCampo("empresas")))
             {
                 List<string> empresas = JsonConvert.DeserializeObject<List<string>>(filtro.PegarValorCampo("empresas"));
                 foreach (string empresa in empresas)
@@ -547,7 +547,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             Dictionary<string, List<SelectListItem>> j = new Dictionary<string, List<SelectListItem>>();
             string empCodigos = "";
             string users = "1 = 1";
-            if (filtro.PegarValorCampo("empresas") != null)
+            if (!String.IsNullOrEmpty(filtro.PegarValorCampo("empresas")))
             {
                 List<string> empresas = JsonConvert.DeserializeObject<List<string>>(filtro.PegarValorCampo("empresas"));
                 foreach (string empresa in empresas)
