@@ -27,12 +27,12 @@ namespace Dashboard.Dominio.Specifications.Relatorios
         {
             DateTime now = DateTime.Now;
             DateTime inicioSemestre = (now.Month <= 6) ? new DateTime(now.Year, 1, 1) : new DateTime(now.Year, 7, 1);
-            DateTime fimSemestre = (now.Month <= 6) ? new DateTime(now.Year, 6, 30) : new DateTime(now.Year, 12, 31);
+            DateTime fimSemestre = inicioSemestre.AddMonths(6);
             return new EspecificacaoBase<Demandas>(x =>
-                (x.data_abertura >= inicioSemestre && x.data_abertura <= fimSemestre) ||
-                (x.data_atribuido >= inicioSemestre && x.data_atribuido <= fimSemestre) ||
-                (x.data_fechamento >= inicioSemestre && x.data_fechamento <= fimSemestre) ||
-                x.DemandasApontamentos.Any(da => da.data >= inicioSemestre && da.data <= fimSemestre));
+                (x.data_abertura >= inicioSemestre && x.data_abertura < fimSemestre) ||
+                (x.data_atribuido >= inicioSemestre && x.data_atribuido < fimSemestre) ||
+                (x.data_fechamento >= inicioSemestre && x.data_fechamento < fimSemestre) ||
+                x.DemandasApontamentos.Any(da => da.data >= inicioSemestre && da.data < fimSemestre));
         }
 
         public static IEspecificacao<Demandas> AlteradasUltimasHoras(int quantidadeHoras)
