@@ -27,7 +27,8 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                 var operacao = Convert.ToInt32(_filtro.PegarValorCampo("operacao"));
                 var cmd = (Expression<Func<Dashboard.Contexto.Models.OperacoesVinculacoesTabelas, bool>>)(x => x.codigo_operacoes.Equals(operacao) && x.codigo_vinculacoes_tabelas.Equals(intTipo));
                 var vinculacoes = operacoesVinculacoesTabelas.List(cmd).FirstOrDefault();
-                if (vinculacoes.campo_telemetria.Equals(1)) tipoAgrupamento = TIPO_VEICULO;
+                if (vinculacoes == null) { }
+                else if (vinculacoes.campo_telemetria.Equals(1)) tipoAgrupamento = TIPO_VEICULO;
                 else if (vinculacoes.campo_telemetria.Equals(2)) tipoAgrupamento = TIPO_MOTORISTA;
                 else if (vinculacoes.campo_telemetria.Equals(3)) tipoAgrupamento = TIPO_AGRUPAMENTO1;
                 else if (vinculacoes.campo_telemetria.Equals(4)) tipoAgrupamento = TIPO_AGRUPAMENTO2;

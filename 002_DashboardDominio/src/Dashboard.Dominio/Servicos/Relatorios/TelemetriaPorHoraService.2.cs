@@ -72,7 +72,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             {
                 var operacao = Convert.ToInt32(_filtro.PegarValorCampo("operacao"));
                 var vinculacao = operacoesVinculacoesTabelas.List(x => x.codigo_operacoes.Equals(operacao) && x.codigo_vinculacoes_tabelas.Equals(picklist)).FirstOrDefault();
-                if (vinculacao.campo_telemetria.Equals(1))
+                if (vinculacao == null) { }
+                else if (vinculacao.campo_telemetria.Equals(1))
                     tipo = TIPO_VEICULO;
                 else if (vinculacao.campo_telemetria.Equals(2))
                     tipo = TIPO_MOTORISTA;
