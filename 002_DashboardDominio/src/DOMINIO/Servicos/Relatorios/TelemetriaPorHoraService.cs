@@ -616,11 +616,11 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                     }
                     else
                     {
-                        alarm.registrado = TimeSpan.FromSeconds(alarm.duracao).ToString(@"hh\:mm\:ss");
-                        alarm.strPermitido = TimeSpan.FromSeconds((int)(((int)alarm.permitido * registro.tempototal) / 100)).ToString(@"hh\:mm\:ss");
+                        alarm.registrado = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(alarm.duracao));
+                        alarm.strPermitido = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds((int)(((int)alarm.permitido * registro.tempototal) / 100)));
                         alarm.excedido = alarm.duracao - (int)(((int)alarm.permitido * registro.tempototal) / 100);
                         if (alarm.excedido < decimal.Zero) alarm.excedido = decimal.Zero;
-                        alarm.strExcedido = TimeSpan.FromSeconds((int)alarm.excedido).ToString(@"hh\:mm\:ss");
+                        alarm.strExcedido = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds((int)alarm.excedido));
                         if (alarm.peso == null) alarm.peso = decimal.Zero;
                         if (registro.tempofaixaverde > 0) alarm.descontos = alarm.peso.Value * alarm.excedido / registro.tempofaixaverde.Value * 100;
                     }

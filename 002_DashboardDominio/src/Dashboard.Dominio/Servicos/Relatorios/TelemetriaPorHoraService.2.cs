@@ -1203,15 +1203,15 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     }
                     else //Se for outra tolerancia cometerá infração por tempo de duração
                     {
-                        alarme.registrado = TimeSpan.FromSeconds(alarme.duracao).ToString(@"hh\:mm\:ss");
+                        alarme.registrado = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(alarme.duracao));
                         var tempoPermitido = (int)((int)alarme.permitido * telemetria.tempototal / 100);
-                        alarme.strPermitido = TimeSpan.FromSeconds(tempoPermitido).ToString(@"hh\:mm\:ss");
+                        alarme.strPermitido = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(tempoPermitido));
 
                         alarme.excedido = alarme.duracao - tempoPermitido;
                         if (alarme.excedido < 0)
                             alarme.excedido = 0;
 
-                        alarme.strExcedido = TimeSpan.FromSeconds((int)alarme.excedido).ToString(@"hh\:mm\:ss");
+                        alarme.strExcedido = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds((int)alarme.excedido));
 
                         if (alarme.peso == null)
                             alarme.peso = 0;
