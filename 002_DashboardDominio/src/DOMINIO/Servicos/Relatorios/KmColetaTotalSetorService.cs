@@ -56,6 +56,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     kmTotal += setorRealizado.hodometro_fim.Value - setorRealizado.hodometro.Value;
                     var stOpen = false;
                     long hodometro = 0;
+                    int? veiculoColeta = null;
                     foreach (TabelasRepositorio dados in tabelasRepositorio.List(x => x.chave_estrangeira.Equals(setorRealizado.chave_estrangeira)).OrderBy(x => x.codigoveiculo).ThenBy(x => x.datahora))
                     {
                         if (!dados.hodometro.HasValue)
@@ -64,11 +65,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         {
                             stOpen = true;
                             hodometro = (long)dados.hodometro.Value;
+                            veiculoColeta = dados.codigoveiculo;
                         }
                         else if(stOpen)
                         {
                             stOpen = false;
-                            kmColeta += (long)dados.hodometro.Value - hodometro;
+                            if (veiculoColeta == dados.codigoveiculo)
+                                kmColeta += (long)dados.hodometro.Value - hodometro;
                             hodometro = 0;
                         }
                     }

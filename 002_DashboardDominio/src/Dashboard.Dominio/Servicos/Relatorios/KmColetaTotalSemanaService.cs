@@ -65,21 +65,26 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 bool checkColeta = false;
                 int tmpValue = 0;
+                int? veiculoColeta = null;
 
                 foreach (var x in tabelasRepositorio.List(x => x.chave_estrangeira.Equals(setorRealizado.chave_estrangeira))
                                                     .OrderBy(x => x.codigoveiculo)
                                                     .ThenBy(x => x.datahora))
                 {
+                    if (!x.hodometro.HasValue)
+                        continue;
                     // se achou a flag de coleta
                     if (x.tipo_flag_valorvalido != null && x.tipo_flag_valorvalido.Trim().ToLower().Equals("col"))
                     {
                         checkColeta = true;
                         tmpValue = (int)x.hodometro;
+                        veiculoColeta = x.codigoveiculo;
                     }
                     else if (checkColeta)
                     {
                         checkColeta = false;
-                        dic[diaSemana].hodometroColeta += (((int)x.hodometro) - tmpValue);
+                        if (veiculoColeta == x.codigoveiculo)
+                            dic[diaSemana].hodometroColeta += (((int)x.hodometro) - tmpValue);
                         tmpValue = 0;
                     }
                 }

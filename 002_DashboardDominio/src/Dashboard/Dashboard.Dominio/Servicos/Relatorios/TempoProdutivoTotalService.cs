@@ -103,6 +103,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 bool flagColeta = false;
                 int valorColetaTemp = 0;
+                int? veiculoColeta = null;
                 foreach (var tabela in tabelasRepositorio.List(x => x.chave_estrangeira.Equals(setorRealizado.chave_estrangeira)).OrderBy(x => x.codigoveiculo).ThenBy(x => x.datahora))
                 {
                     if (tabela.horimetro == null) continue;
@@ -111,13 +112,15 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         flagColeta = true;
                         valorColetaTemp = tabela.horimetro.Value;
+                        veiculoColeta = tabela.codigoveiculo;
                         continue;
                     }
 
                     if (flagColeta)
                     {
                         flagColeta = false;
-                        tempoPorDias[dayOfWeek].horimetroColeta += tabela.horimetro.Value - valorColetaTemp;
+                        if (veiculoColeta == tabela.codigoveiculo)
+                            tempoPorDias[dayOfWeek].horimetroColeta += tabela.horimetro.Value - valorColetaTemp;
                         valorColetaTemp = 0;
                     }
                 }
