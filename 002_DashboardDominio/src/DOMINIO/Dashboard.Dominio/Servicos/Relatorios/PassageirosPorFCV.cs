@@ -852,8 +852,17 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 data = new Byte[256];
 
-                Int32 bytes = stream.Read(data, 0, data.Length);
-                Dictionary<string, string> dados = JsonConvert.DeserializeObject<Dictionary<string, string>>(System.Text.Encoding.GetEncoding("iso-8859-1").GetString(data, 0, bytes).Remove(0, 3));
+                var resposta = new System.IO.MemoryStream();
+                string texto = string.Empty;
+                Int32 bytes;
+                while ((bytes = stream.Read(data, 0, data.Length)) > 0)
+                {
+                    resposta.Write(data, 0, bytes);
+                    texto = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(resposta.ToArray()).TrimEnd();
+                    if (texto.EndsWith("}") || texto.EndsWith("null"))
+                        break;
+                }
+                Dictionary<string, string> dados = JsonConvert.DeserializeObject<Dictionary<string, string>>(texto.Remove(0, 3));
 
                 apcEvento.endereco = dados["rua"];
                 if (!string.IsNullOrEmpty(dados["numero"]))
