@@ -139,13 +139,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 {
                     IRow row = new GridRow() { CssClass = cssTr + " trPersonalBorda1" };
                     row.AddCell(new GridTd() { InnerHtml = minuto.datahora.ToString("dd/MM/yyyy HH:mm"), Align = "center" });
-                    row.AddCell(new GridTd() { InnerHtml = HttpUtility.HtmlEncode(minuto.veiculo), Align = "center" });
-                    row.AddCell(new GridTd() { InnerHtml = HttpUtility.HtmlEncode(minuto.motorista), Align = "center" });
+                    row.AddCell(new GridTd() { InnerHtml = minuto.veiculo, Align = "center" });
+                    row.AddCell(new GridTd() { InnerHtml = minuto.motorista, Align = "center" });
                     row.AddCell(new GridTd() { InnerHtml = minuto.velocidade.ToString(), Align = "center" });
                     row.AddCell(new GridTd() { InnerHtml = minuto.rpm.ToString(), Align = "center" });
                     row.AddCell(new GridTd() { InnerHtml = minuto.hodometro.ToString("N3"), Align = "center" });
                     row.AddCell(new GridTd() { InnerHtml = minuto.faixaverde == "T" ? "Sim" : "Não", Align = "center" });
-                    row.AddCell(new GridTd() { InnerHtml = HttpUtility.HtmlEncode(minuto.excesso), Align = "center" });
+                    row.AddCell(new GridTd() { InnerHtml = minuto.excesso, Align = "center" });
                     grid.addRow(row);
                     cssTr = string.IsNullOrEmpty(cssTr) ? "trPersonalCinza" : string.Empty;
                 }
