@@ -1,11 +1,19 @@
+using System;
 using RelatorioIntegracao.Controllers;
 using Xunit;
 
 namespace RelatorioIntegracao.Tests.Relatorios
 {
+    [Collection("Site")]
     public class ContestacaoResumoAvaliacaoTests
     {
+        private readonly Site site;
         private readonly int empresa = Contestacoes.Semear();
+
+        public ContestacaoResumoAvaliacaoTests(Site site)
+        {
+            this.site = site;
+        }
 
         [Fact]
         public void TotalsTheRoutesForeseenRunAndEvaluatedThroughTheDefaultConnection()
@@ -20,6 +28,15 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Contains("<td align=\"Center\">Satisfat&#243;ria</td><td align=\"Center\">1</td>", html);
             Assert.Contains("<td align=\"Center\">Contestada</td><td align=\"Center\">2</td>", html);
             Assert.Contains("<td align=\"Center\">N&#227;o Avaliadas</td><td align=\"Center\">1</td>", html);
+        }
+
+        [Fact]
+        public void ExportPdfReadsTheDefaultConnectionToo()
+        {
+            var texto = site.TextoDoPdf("ContestacaoResumoAvaliacao/ExportPdf?datainicio=" + Contestacoes.Inicio + "&datafim=" + Contestacoes.Fim +
+                "&empresasRelatorio=" + Uri.EscapeDataString(Contestacoes.Lista(empresa)) + "&setores=%5B%5D&tipoAvaliacao=%5B%5D", "-layout");
+
+            Assert.Matches(@"Não Avaliadas +1\n", texto);
         }
     }
 }

@@ -45,6 +45,21 @@ namespace RelatorioIntegracao.Tests.Relatorios
         }
 
         [Fact]
+        public void CountsUnderEachOperationOnlyItsOwnSectorsOfAMacroSectorAnotherShares()
+        {
+            Banco.Executar(string.Format(@"INSERT INTO operacoes (descricao, codigoempresa) VALUES ('Varricao {0}', {0}); SET @op = LAST_INSERT_ID();
+                INSERT INTO setores (codigoempresa, descricao, macro_setor) VALUES ({0}, 'S4', 'NORTE'); SET @s4 = LAST_INSERT_ID();
+                INSERT INTO setores_realizados (codigosetor, codigooperacao, codigoempresa, codigoveiculo, datahora_inicio, data_execucao)
+                    VALUES (@s4, @op, {0}, 5, NOW(), CURDATE()); SET @r4 = LAST_INSERT_ID();
+                INSERT INTO setores_ativos (codigosetor, codigoveiculo, codigostatus, data_execucao, codigosetor_realizado) VALUES (@s4, 5, 1, CURDATE(), @r4);", empresa));
+            var resultado = (ViewResult)new OperacionalSinteticoController().Index(mysql: Banco.Mysql, filtros: Hoje, Empresas: "[" + empresa + "]");
+
+            var html = ((IBaseViewModel)resultado.Model).getGridHtml().ToHtmlString();
+            Assert.Contains("<td class=\"tdEmptyLf\">NORTE</td><td align=\"center\">2</td><td align=\"center\">3</td>", html);
+            Assert.Contains("<td class=\"tdEmptyLf\">NORTE</td><td align=\"center\">1</td><td align=\"center\">1</td>", html);
+        }
+
+        [Fact]
         public void ThePagesPdfLinkExportsThePagesRowsOnly()
         {
             Banco.Executar(string.Format("INSERT INTO operacoes (descricao, codigoempresa) VALUES ('Outra {0}', {0}); SET @op = LAST_INSERT_ID();" +

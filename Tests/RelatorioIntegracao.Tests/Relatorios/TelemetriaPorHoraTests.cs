@@ -83,5 +83,16 @@ namespace RelatorioIntegracao.Tests.Relatorios
             var html = ((IBaseViewModel)resultado.Model).getPages().Single().getGridHtml().ToHtmlString();
             Assert.Contains("Motorista " + empresa, html);
         }
+
+        [Fact]
+        public void RankingOfDriversKeepsADriverCodeNoDriverHas()
+        {
+            Banco.Executar(string.Format("UPDATE telemetria_hrom SET codigo_motorista = 'NR{0}' WHERE codigoempresa = {0} AND datahora = '2024-01-10 09:00'", empresa));
+            var resultado = (PartialViewResult)new TelemetriaPorHoraController().GetData(width: 1000, mysql: Banco.Mysql, Empresas: "[" + empresa + "]",
+                horaInicial: "10/01/2024 00:00:00", horaFinal: "10/01/2024 23:00:00", operacao: "0", tipo: "mot", tipo_relatorio: "ranking", operacaoPagina: "0");
+
+            var html = ((IBaseViewModel)resultado.Model).getPages().Single().getGridHtml().ToHtmlString();
+            Assert.Contains("Motorista " + empresa, html);
+        }
     }
 }

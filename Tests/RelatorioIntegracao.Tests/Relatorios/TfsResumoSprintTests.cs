@@ -17,5 +17,13 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Contains("|Done|" + N(14) + "|" + N(87.5m) + "|To Do|" + N(2) + "|" + N(12.5m) + "|", texto);
             Assert.Contains("|Ana " + t.M + "|" + N(7) + "|", texto);
         }
+
+        [Fact]
+        public void IsDrawnWhenTheDashboardSendsNoWidth()
+        {
+            var texto = Texto(new TfsResumoSprintController().Index(mysql: Banco.Mysql, filtros: t.Filtro()));
+
+            Assert.Contains("|Ana " + t.M + "|" + N(7) + "|", texto);
+        }
     }
 }
