@@ -1,6 +1,6 @@
 /*
   Firebird 3 schema: the part of the tracking system's main database that the dashboard reads through stored procedures
-  (Dashboard.Dominio.Components.Util.ExecutarProcedure<T>, 002_DashboardDominio/src/Dashboard_Galbelix/Shared/Components/Util.cs).
+  (Dashboard.Dominio.Components.Util.ExecutarProcedure<T>, 002_DashboardDominio/Components/Util.cs).
   run/databases.sh creates the database and runs this script on every start: tables are created only when missing,
   procedures are replaced (CREATE OR ALTER).
 
