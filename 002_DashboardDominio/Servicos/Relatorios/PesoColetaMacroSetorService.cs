@@ -63,7 +63,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 {
                     bool dentroColeta = false;
                     DateTime? dataHoraInicioColeta = null;
-                    object veiculoInicioColeta = null;
+                    int? veiculoInicioColeta = null;
 
                     var lstObjTabelasRepositorio = tabelasRepositorio.List(x => x.chave_estrangeira.Equals(setorRealizado.chave_estrangeira)).OrderBy(x => x.codigoveiculo).ThenBy(x => x.datahora);
                     foreach (var item in lstObjTabelasRepositorio)
@@ -80,7 +80,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                             if (dentroColeta)
                             {
                                 dentroColeta = false;
-                                if (object.Equals(veiculoInicioColeta, item.codigoveiculo))
+                                if (veiculoInicioColeta == item.codigoveiculo)
                                     tempoTotal += item.datahora - dataHoraInicioColeta.Value;
 
                                 dataHoraInicioColeta = null;

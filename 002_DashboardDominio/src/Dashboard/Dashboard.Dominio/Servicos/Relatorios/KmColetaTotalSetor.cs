@@ -65,7 +65,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
 					bool emColeta = false;
 					long hodometroAnterior = 0;
-					object veiculoAnterior = null;
+					int? veiculoAnterior = null;
 
 					if (setorRealizado.hodometro != null && setorRealizado.hodometro_fim != null)
 					{
@@ -77,7 +77,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 							.OrderBy(x => x.codigoveiculo)
 							.ThenBy(x => x.datahora))
 						{
-							if (emColeta && !object.Equals(veiculoAnterior, tabelaRepositorio.codigoveiculo))
+							if (emColeta && veiculoAnterior != tabelaRepositorio.codigoveiculo)
 							{
 								emColeta = false;
 								hodometroAnterior = 0;
