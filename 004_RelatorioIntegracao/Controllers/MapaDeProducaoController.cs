@@ -80,7 +80,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
                 var _contextConfig = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
-                DbContext _dbContexto = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? (DbContext)_contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? (DbContext)_contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
+                DbContext _dbContexto = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? _contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? _contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
 
                 var _service = new MapaDeProducaoService(_dbContexto, filtro);
 
@@ -106,7 +106,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
                 var _contextConfig = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
-                DbContext _dbContexto = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? (DbContext)_contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? (DbContext)_contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
+                DbContext _dbContexto = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? _contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? _contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
                 
                 var _service = new MapaDeProducaoService(_dbContexto, filtro);
 
@@ -251,7 +251,7 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("login", login, string.Empty, "igual", "");
 
                 var _contextConfig = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
-                DbContext _dbContext = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? (DbContext)_contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? (DbContext)_contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
+                DbContext _dbContext = !string.IsNullOrEmpty(mysql.Replace(",", "")) ? _contextConfig.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? _contextConfig.ConfigFirebird(firebird) : new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity");
 
                 var _service = new MapaDeProducaoService(_dbContext, filtro);
 

@@ -176,7 +176,7 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("veiculos", veiculos, String.Empty, "lista");
 
                 var config = new ContextConfigService();
-                var service = new ResumoHodometroService(!string.IsNullOrEmpty(mysql.Replace(",", "")) ? (DbContext)config.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? (DbContext)config.ConfigFirebird(firebird) : new ContextEntity("ConnectionEntity"), filtro);
+                var service = new ResumoHodometroService(!string.IsNullOrEmpty(mysql.Replace(",", "")) ? config.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? config.ConfigFirebird(firebird) : new ContextEntity("ConnectionEntity"), filtro);
 
                 return new JsonResult() { JsonRequestBehavior = JsonRequestBehavior.AllowGet, Data = service.GenerateExcel() };
             }
@@ -199,7 +199,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var fil = filtro.ToString();
                 var config = new ContextConfigService();
-                var service = new ResumoHodometroService(!string.IsNullOrEmpty(mysql.Replace(",", "")) ? (DbContext)config.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? (DbContext)config.ConfigFirebird(firebird) : new ContextEntity("ConnectionEntity"), filtro);
+                var service = new ResumoHodometroService(!string.IsNullOrEmpty(mysql.Replace(",", "")) ? config.ConfigMySql(mysql) : !string.IsNullOrEmpty(firebird.Replace(",", "")) ? config.ConfigFirebird(firebird) : new ContextEntity("ConnectionEntity"), filtro);
 
                 return new JsonResult() { JsonRequestBehavior = JsonRequestBehavior.AllowGet, Data = service.GeneratePDF() };
             }
