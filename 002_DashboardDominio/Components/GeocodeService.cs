@@ -32,17 +32,7 @@ namespace Dashboard.Dominio.Components
                     NetworkStream networkStream = tcpClient.GetStream();
                     Byte[] sendBytes = Encoding.ASCII.GetBytes(CommandSocket);
                     networkStream.Write(sendBytes, 0, sendBytes.Length);
-                    sendBytes = new Byte[256];
-                    MemoryStream resposta = new MemoryStream();
-                    Int32 bytes;
-                    while ((bytes = networkStream.Read(sendBytes, 0, sendBytes.Length)) > 0)
-                    {
-                        resposta.Write(sendBytes, 0, bytes);
-                        string lido = Encoding.UTF7.GetString(resposta.ToArray()).TrimEnd();
-                        if (lido.EndsWith("}") || lido.EndsWith("null"))
-                            break;
-                    }
-                    var result = JsonConvert.DeserializeObject<Dictionary<string, string>>(Encoding.UTF7.GetString(resposta.ToArray()).Remove(0, 3));
+                    var result = JsonConvert.DeserializeObject<Dictionary<string, string>>(LerResposta(networkStream, Encoding.UTF7).Remove(0, 3));
                     if (result == null)
                         return null;
                     return new Endereco { Rua = result["rua"], Numero = result["numero"], Bairro = result["bairro"], Cidade = result["cidade"], Estado = result["estado"], Latitude = (double)latitude, Longitude = (double)longitude };
@@ -53,6 +43,23 @@ namespace Dashboard.Dominio.Components
                 Logger.Error(e);
                 return null;
             }
+        }
+
+        // MapLink's answer, read until it is whole: a JSON object, or null when there is no address
+        public static string LerResposta(Stream stream, Encoding encoding)
+        {
+            MemoryStream resposta = new MemoryStream();
+            Byte[] buffer = new Byte[256];
+            string texto = string.Empty;
+            Int32 bytes;
+            while ((bytes = stream.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                resposta.Write(buffer, 0, bytes);
+                texto = encoding.GetString(resposta.ToArray()).TrimEnd();
+                if (texto.EndsWith("}") || texto.EndsWith("null"))
+                    break;
+            }
+            return texto;
         }
     }
 }

@@ -850,19 +850,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 stream.Write(data, 0, data.Length);
 
-                data = new Byte[256];
-
-                var resposta = new System.IO.MemoryStream();
-                string texto = string.Empty;
-                Int32 bytes;
-                while ((bytes = stream.Read(data, 0, data.Length)) > 0)
-                {
-                    resposta.Write(data, 0, bytes);
-                    texto = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(resposta.ToArray()).TrimEnd();
-                    if (texto.EndsWith("}") || texto.EndsWith("null"))
-                        break;
-                }
-                Dictionary<string, string> dados = JsonConvert.DeserializeObject<Dictionary<string, string>>(texto.Remove(0, 3));
+                Dictionary<string, string> dados = JsonConvert.DeserializeObject<Dictionary<string, string>>(GeocodeService.LerResposta(stream, System.Text.Encoding.GetEncoding("iso-8859-1")).Remove(0, 3));
 
                 apcEvento.endereco = dados["rua"];
                 if (!string.IsNullOrEmpty(dados["numero"]))

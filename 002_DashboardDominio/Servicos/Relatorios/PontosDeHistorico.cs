@@ -167,19 +167,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
                 Byte[] sendBytes = Encoding.ASCII.GetBytes(CommandSocket);
                 networkStream.Write(sendBytes, 0, sendBytes.Length);
-                sendBytes = new Byte[256];
 
-                var resposta = new System.IO.MemoryStream();
-                string texto = string.Empty;
-                Int32 bytes;
-                while ((bytes = networkStream.Read(sendBytes, 0, sendBytes.Length)) > 0)
-                {
-                    resposta.Write(sendBytes, 0, bytes);
-                    texto = Encoding.UTF7.GetString(resposta.ToArray()).TrimEnd();
-                    if (texto.EndsWith("}") || texto.EndsWith("null"))
-                        break;
-                }
-                var json = texto.Remove(0, 3);
+                var json = GeocodeService.LerResposta(networkStream, Encoding.UTF7).Remove(0, 3);
 
                 var result = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
                 if (result != null)

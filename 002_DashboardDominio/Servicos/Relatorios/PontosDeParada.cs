@@ -656,20 +656,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
 
 				//---read back the text---
-				bytesToSend = new byte[256];
-		        var resposta = new System.IO.MemoryStream();
-		        string texto = string.Empty;
-		        int bytesRead;
-		        while ((bytesRead = nwStream.Read(bytesToSend, 0, bytesToSend.Length)) > 0)
-		        {
-			        resposta.Write(bytesToSend, 0, bytesRead);
-			        texto = System.Text.Encoding.UTF7.GetString(resposta.ToArray());
-			        if (texto.TrimEnd().EndsWith("}") || texto.TrimEnd().EndsWith("null"))
-			        {
-				        break;
-			        }
-		        }
-		        var address = JsonConvert.DeserializeObject<Dictionary<string, string>>(texto.Remove(0, 3));
+		        var address = JsonConvert.DeserializeObject<Dictionary<string, string>>(GeocodeService.LerResposta(nwStream, System.Text.Encoding.UTF7).Remove(0, 3));
 
 		        nwStream.Close();
 		        client.Close();
