@@ -46,7 +46,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             {
                 var totalTempo = grupos.Sum(x => x.totalTempo).Value;
                 var totalRegistros = grupos.Sum(x => x.totalRegistros);
-                string tempo = FormatarTempo(TimeSpan.FromSeconds(totalTempo / totalRegistros));
+                string tempo = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(totalTempo / totalRegistros));
 
                 GridEvents e = new GridEvents { click = "openNewReport()" };
                 e.jsFunctionData.Add("urlRelatorio", string.Concat(WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna], "TempoMedioFechamentoDemandas/Detalhamento"));
@@ -60,7 +60,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     GridEvents ge = new GridEvents { ID = gpS.codigo_sub_tipo_servico.ToString(), click = "openNewReport()" };
                     ge.jsFunctionData.Add("urlRelatorio", string.Concat(WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna], "TempoMedioFechamentoDemandas/Detalhamento"));
                     ge.jsFunctionData.Add("filtros", _filtro.SerializarFiltro());
-                    table.addRow(new GridRow(new List<Dashboard.Dominio.Components.Grid.Interfaces.ICell> { new GridTd { InnerHtml = gpS.descricao }, new GridTd { InnerHtml = FormatarTempo(TimeSpan.FromSeconds(gpS.totalTempo.Value / gpS.totalRegistros)) } }) { CssClass = bgClass + " trPersonalBorda1", gridEvents = ge });
+                    table.addRow(new GridRow(new List<Dashboard.Dominio.Components.Grid.Interfaces.ICell> { new GridTd { InnerHtml = gpS.descricao }, new GridTd { InnerHtml = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(gpS.totalTempo.Value / gpS.totalRegistros)) } }) { CssClass = bgClass + " trPersonalBorda1", gridEvents = ge });
                     bgClass = string.IsNullOrEmpty(bgClass) ? "trPersonalCinza" : string.Empty;
                 }
             }
@@ -97,7 +97,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     new GridTd { InnerHtml = row.Fiscal != null ? row.Fiscal.nome : string.Empty },
                     new GridTd { InnerHtml = row.prioridade },
                     new GridTd { InnerHtml = row.status },
-                    new GridTd { InnerHtml = FormatarTempo(TimeSpan.FromSeconds(row.tempo_total.Value)) }
+                    new GridTd { InnerHtml = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(row.tempo_total.Value)) }
                 }) { CssClass = bgClass + " trPersonalBorda1" });
                 bgClass = string.IsNullOrEmpty(bgClass) ? "trPersonalCinza" : string.Empty;
             }
@@ -231,11 +231,6 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public void setGraphID(string id)
         {
             graphID = id;
-        }
-
-        private static string FormatarTempo(TimeSpan ts)
-        {
-            return ((int)ts.TotalHours).ToString("00") + ":" + ts.ToString(@"mm\:ss");
         }
     }
 }

@@ -14,11 +14,6 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 {
     public partial class TelemetriaPorHora : Services
     {
-        private static string FormatarDuracao(TimeSpan t)
-        {
-            return ((long)t.TotalHours).ToString("00") + t.ToString(@"\:mm\:ss");
-        }
-
         private IViewModel GetDataRanking(bool export)
         {
             sw aux = new sw();
@@ -704,13 +699,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         }
                         else
                         {
-                            alarme.registrado = FormatarDuracao(TimeSpan.FromSeconds(alarme.duracao));
-                            alarme.strPermitido = FormatarDuracao(TimeSpan.FromSeconds((int)alarme.permitido * (telemetria.tempototal == null ? 0 : telemetria.tempototal.Value) / 100));
+                            alarme.registrado = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(alarme.duracao));
+                            alarme.strPermitido = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds((int)alarme.permitido * (telemetria.tempototal == null ? 0 : telemetria.tempototal.Value) / 100));
                             alarme.excedido = alarme.duracao - (int)alarme.permitido;
                             if (alarme.excedido < 0)
                                 alarme.excedido = 0;
 
-                            alarme.strExcedido = FormatarDuracao(TimeSpan.FromSeconds((int)alarme.excedido));
+                            alarme.strExcedido = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds((int)alarme.excedido));
 
 
                             if (alarme.peso == null)

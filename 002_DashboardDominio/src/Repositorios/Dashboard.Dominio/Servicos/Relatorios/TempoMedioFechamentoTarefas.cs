@@ -51,7 +51,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 var totalTempo = labels.Sum(x => x.totalTempo);
                 var totalRegistros = labels.Sum(x => x.totalRegistros);
 
-                var media = FormatarTempo(TimeSpan.FromSeconds(totalTempo/totalRegistros));
+                var media = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(totalTempo/totalRegistros));
                
                 GridEvents gridEvent = new GridEvents { click = "openNewReport()" };
                 gridEvent.jsFunctionData.Add("urlRelatorio", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TempoMedioFechamentoTarefas/Detalhamento");
@@ -77,7 +77,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     grid.addRow(new GridRow(new List<Components.Grid.Interfaces.ICell>
                     { 
                         new GridTd { InnerHtml = label.descricao},
-                        new GridTd { InnerHtml = FormatarTempo(TimeSpan.FromSeconds(label.totalTempo/ label.totalRegistros))}
+                        new GridTd { InnerHtml = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(label.totalTempo/ label.totalRegistros))}
                     })
                     {
                         CssClass = cor + " trPersonalBorda1",
@@ -133,7 +133,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     new GridTd { InnerHtml = row.data_hora_fim.ToString() },
                     new GridTd { InnerHtml = row.Fiscal != null ? row.Fiscal.nome : string.Empty },
                     new GridTd { InnerHtml = row.status },
-                    new GridTd { InnerHtml = FormatarTempo(TimeSpan.FromSeconds(row.tempo_total)) },
+                    new GridTd { InnerHtml = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(row.tempo_total)) },
                     new GridTd { InnerHtml = row.qtd_fotos.ToString() }
                 })
                 {
@@ -268,11 +268,6 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         public void setGraphID(string id)
         {
             graphID = id;
-        }
-
-        private static string FormatarTempo(TimeSpan tempo)
-        {
-            return ((long)tempo.TotalHours).ToString("00") + tempo.ToString("\\:mm\\:ss");
         }
     }
 }
