@@ -21,6 +21,7 @@ namespace Dashboard.Dominio.Components
 
         public static bool SetRequisicaoInterna { set { RequisicaoInterna = value ? "URL_APLICACAO" : "URL_APLICACAO_EXTERNO"; } }
         public static string GetRequisicaoInterna { get { return RequisicaoInterna; } }
+        public static string RequisicaoValida(string requisicao) { return requisicao == "URL_APLICACAO" || requisicao == "URL_APLICACAO_EXTERNO" ? requisicao : string.Empty; }
 
         public static List<T> ExecutarProcedure<T>(string connectionString, string SPName, Dictionary<string, object> parametros)
         {

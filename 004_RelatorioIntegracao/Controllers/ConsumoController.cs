@@ -119,6 +119,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel _dados = null;
 
                 var filtro = new Filtro();

@@ -81,6 +81,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Dashboard.Dominio.Components.Util.RequisicaoValida(requisicao);
                 //montar o objeto de filtro
                 Dashboard.Dominio.ViewModel.Filtro f = new Dashboard.Dominio.ViewModel.Filtro();
                 if (!string.IsNullOrEmpty(Empresas))

@@ -59,6 +59,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 //tratando os parametros passado no iframe
                 Filtro param = new Filtro();
 

@@ -72,6 +72,7 @@ namespace RelatorioIntegracao.Controllers
             {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 var rel = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
                 {

@@ -110,6 +110,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel model;
 
                 var filtro = new Filtro();

@@ -73,6 +73,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 Filtro filtro = new Dashboard.Dominio.ViewModel.Filtro();
                 if(!string.IsNullOrEmpty(Empresas))
                     filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");

@@ -119,6 +119,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel obj;
                 Filtro filtros = new Filtro();
 

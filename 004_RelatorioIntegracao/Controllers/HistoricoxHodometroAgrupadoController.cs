@@ -168,6 +168,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 Dashboard.Dominio.Interfaces.IBaseViewModel model;
 
                 Filtro filtro = new Filtro();

@@ -264,6 +264,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
 
                 var filtroModel = new Filtro();
                 // filtro empresas

@@ -128,6 +128,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel _dados = null;
 
                 var filtro = new Filtro();

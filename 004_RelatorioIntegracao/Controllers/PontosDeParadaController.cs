@@ -115,6 +115,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel viewModel = null;
 
                 Filtro filtro = new Filtro();

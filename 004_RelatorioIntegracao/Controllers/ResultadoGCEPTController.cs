@@ -92,6 +92,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel Result = null;
 
                 Filtro Filtro = new Filtro();

@@ -74,6 +74,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel Result;
                 Filtro Filtro = new Filtro();
 

@@ -107,6 +107,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 var filtro = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
                     filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), String.Empty, "lista");

@@ -80,6 +80,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 var filtro = new Filtro();
                 
                 if (!string.IsNullOrEmpty(Empresas))

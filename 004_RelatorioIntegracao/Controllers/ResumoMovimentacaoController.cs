@@ -124,6 +124,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel viewModel;
                 var filtro = new Filtro();
 

@@ -72,6 +72,7 @@ namespace RelatorioIntegracao.Controllers {
 
         public ActionResult GetData(string id = "" , int? width = new int?() , int? height = new int?() , string firebird = "" , string mysql = "" , string titulo = "" , string fontColor = "" , string backgroundColor = "" , string Empresas = "" , string Position = "" , int page = 0 , string horaInicial = "" , string horaFinal = "" , string tipo = "" , string subTipo = "" , string requisicao = "") {
             try {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel view;
                 var filtro = new Filtro();
 

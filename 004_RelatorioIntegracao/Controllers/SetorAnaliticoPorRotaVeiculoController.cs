@@ -78,6 +78,7 @@ namespace RelatorioIntegracao.Controllers
             string tipo = "", string datainicio = "", string datafim = "", string tipodata = "", string horainicio = "", string horafim = "", string diaSemana = "", string agrupamento = "", string requisicao = "",
             float? variacao = new float?(), string tpVariacao = "", float? media = new float?(), string tpMedia = "", string operacoes = "", string setores = "", string veiculos = "") {
             try {
+                requisicao = Util.RequisicaoValida(requisicao);
                 IBaseViewModel view;
                 var filtro = new Filtro();
 

@@ -85,6 +85,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.RequisicaoValida(requisicao);
 
                 Filtro filtro = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))

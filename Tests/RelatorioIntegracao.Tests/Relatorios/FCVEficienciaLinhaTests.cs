@@ -1,3 +1,5 @@
+using System.Web.Mvc;
+using Dashboard.Dominio.Interfaces;
 using RelatorioIntegracao.Controllers;
 using Xunit;
 
@@ -20,6 +22,14 @@ namespace RelatorioIntegracao.Tests.Relatorios
                 html = Fcv.Html(new FCVEficienciaLinhaController().GetData(width: 1000, mysql: Banco.Mysql, datainicio: fcv.Data, datafim: fcv.Data, veiculos: "[\"" + fcv.E + "\"]", linhas: linhaA));
                 Assert.Contains("Resultado da Linha</td><td align=\"Right\" colspan=\"2\">2,00</td><td align=\"Right\" colspan=\"2\">1,00</td>", html);
             }
+        }
+
+        [Fact]
+        public void GivesThePageNoSettingButTheApplicationsAddress()
+        {
+            var resultado = (PartialViewResult)new FCVEficienciaLinhaController().GetData(width: 1000, mysql: Banco.Mysql, datainicio: "01/01/2031", datafim: "01/01/2031",
+                veiculos: "[]", linhas: "[]", requisicao: "CONNECTION_STRING_FIREBIRD_ATUAL");
+            Assert.Null(((IBaseViewModel)resultado.Model).ServerAddress);
         }
     }
 }

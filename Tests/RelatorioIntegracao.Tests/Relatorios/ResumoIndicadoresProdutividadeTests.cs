@@ -1,3 +1,5 @@
+using System.Web.Mvc;
+using Dashboard.Dominio.Interfaces;
 using RelatorioIntegracao.Controllers;
 using Xunit;
 
@@ -20,6 +22,14 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Contains(Coletas.Celulas("center", "00:00:00", "00:00:00", "07:00:00", "00:00:00"), paginas[0]);
             Assert.Contains(">SUL<", paginas[1]);
             Assert.Contains(Coletas.Celulas("center", 0, 0, 3000, 0), paginas[1]);
+        }
+
+        [Fact]
+        public void GivesThePageNoSettingButTheApplicationsAddress()
+        {
+            var resultado = (PartialViewResult)new ResumoIndicadoresProdutividadeController().GetData(width: 1000, mysql: Banco.Mysql, Empresas: coletas.Empresas,
+                dataRelatorio: "15/06/2025", horaTrabalho: "04:00", tipoRelatorio: "macrosetor", grupo: "NORTE", requisicao: "CONNECTION_STRING_FIREBIRD_ATUAL");
+            Assert.Null(((IBaseViewModel)resultado.Model).ServerAddress);
         }
     }
 }
