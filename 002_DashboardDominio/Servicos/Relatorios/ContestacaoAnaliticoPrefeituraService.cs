@@ -712,8 +712,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
             IBaseViewModel retorno = new BaseViewModel();
             string listaEmpresas = "";
-            string whereEmp1 = "";
-            string whereEmp2 = "";
+            string whereEmp1 = " CODIGO IN (NULL)";
+            string whereEmp2 = " CODIGOEMPRESA IN (NULL)";
 
             List<String> empresas = JsonConvert.DeserializeObject<List<String>>(filtro.PegarValorCampo("empresas"));
             foreach (var empresa in empresas)

@@ -573,8 +573,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
             IBaseViewModel result = new BaseViewModel();
             string codigoEmpresas = "";
-            string where = "";
-            string where2 = "";
+            string where = " CODIGO IN (NULL)";
+            string where2 = " CODIGOEMPRESA IN (NULL)";
             List<string> listEmpresas = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(filtro.PegarValorCampo("empresas"));
             foreach (String empresa in listEmpresas)
             {

@@ -535,9 +535,9 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
             IBaseViewModel viewModel = new BaseViewModel();
             string codigos = "";
-            string where = string.Empty;
+            string where = " CODIGO IN (NULL)";
             string whereSetor = string.Empty;
-            string whereEmpresa = string.Empty;
+            string whereEmpresa = " CODIGOEMPRESA IN (NULL)";
             List<string> empresasFiltro = JsonConvert.DeserializeObject<List<string>>(filtro.PegarValorCampo("empresas"));
             foreach (string item in empresasFiltro)
             {

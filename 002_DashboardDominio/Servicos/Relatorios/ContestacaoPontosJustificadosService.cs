@@ -301,8 +301,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             IBaseViewModel view = new BaseViewModel();
 
             string codigos = "";
-            string whereConfEmpresa = "";
-            string whereConfSetor = "";
+            string whereConfEmpresa = " CODIGO IN (NULL)";
+            string whereConfSetor = " CODIGOEMPRESA IN (NULL)";
             List<string> listEmpresas = JsonConvert.DeserializeObject<List<string>>(filtro.PegarValorCampo("empresas"));
             //Select de Empresas
             foreach (string codigo in listEmpresas)

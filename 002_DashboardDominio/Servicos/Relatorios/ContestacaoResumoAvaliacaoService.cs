@@ -528,8 +528,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
 
             var empresasId = "";
-            var where = "";
-            var whereSetor = "";
+            var where = " CODIGO IN (NULL)";
+            var whereSetor = " CODIGOEMPRESA IN (NULL)";
 
 
             List<String> empresas = (List<String>)JsonConvert.DeserializeObject(filtro.PegarValorCampo("empresas"), typeof(List<String>));

@@ -33,8 +33,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
             IBaseViewModel viewModel = new BaseViewModel();
 
             string listaEmps = "";
-            string param = "";
-            string paramSetor = "";
+            string param = " CODIGO IN (NULL)";
+            string paramSetor = " CODIGOEMPRESA IN (NULL)";
 
             var empresas = JsonConvert.DeserializeObject<List<string>>(filtro.PegarValorCampo("empresas"));
 

@@ -536,8 +536,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         {
             IBaseViewModel param = new BaseViewModel();
             string idsEmpresas = "";
-            string whereEmpresa = "";
-            string whereSetores = "";
+            string whereEmpresa = " CODIGO IN (NULL)";
+            string whereSetores = " CODIGOEMPRESA IN (NULL)";
 
 
 

@@ -18,5 +18,12 @@ namespace RelatorioIntegracao.Tests.Relatorios
                 + "</td><td align=\"Left\">Rota aprovada.</td><td align=\"Left\">Fiscal " + empresa + "</td><td align=\"Left\">Aceito</td>", html);
             Assert.Contains(">04-03-2031</td><td align=\"Center\">B02</td><td align=\"Left\">AG2</td><td align=\"Left\">Bairro " + empresa + "</td><td align=\"Left\">Lixo na calcada</td>", html);
         }
+
+        [Fact]
+        public void ParamsFormOpensForACompanyListWithNoCompany()
+        {
+            var resultado = (System.Web.Mvc.ViewResult)new ContestacaoAnaliticoPrefeituraController().Index(mysql: Banco.Mysql, Empresas: "[]");
+            Assert.Equal("Params", resultado.ViewName);
+        }
     }
 }

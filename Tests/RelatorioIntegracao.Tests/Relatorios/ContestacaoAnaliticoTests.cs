@@ -35,5 +35,12 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Equal(3, html.Split(new[] { "rowspan=\"1\">AG" }, System.StringSplitOptions.None).Length - 1);
             Assert.Contains(">05-03-2031</td><td align=\"Center\" rowspan=\"1\">C01<", html);
         }
+
+        [Fact]
+        public void ParamsFormOpensForACompanyListWithNoCompany()
+        {
+            var resultado = (System.Web.Mvc.ViewResult)new ContestacaoAnaliticoController().Index(mysql: Banco.Mysql, Empresas: "[]");
+            Assert.Equal("Params", resultado.ViewName);
+        }
     }
 }

@@ -19,5 +19,12 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Contains("Aguardando avalia&#231;&#227;o.</td>" + string.Format(marco, 1), html);
             Assert.Contains(">Total</td>" + string.Format(marco, 3), html);
         }
+
+        [Fact]
+        public void ParamsFormOpensForACompanyListWithNoCompany()
+        {
+            var resultado = (System.Web.Mvc.ViewResult)new ContestacaoEvolucaoMensalController().Index(mysql: Banco.Mysql, Empresas: "[]");
+            Assert.Equal("Params", resultado.ViewName);
+        }
     }
 }

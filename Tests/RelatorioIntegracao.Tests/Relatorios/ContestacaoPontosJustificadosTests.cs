@@ -17,5 +17,12 @@ namespace RelatorioIntegracao.Tests.Relatorios
                 + "</td><td align=\"Center\">Rua A, 10</td><td align=\"Left\">Rua bloqueada</td><td align=\"Left\">Portao fechado</td><td align=\"Left\">Encarregado " + empresa + "</td>", html);
             Assert.DoesNotContain("B02", html);
         }
+
+        [Fact]
+        public void ParamsFormOpensForACompanyListWithNoCompany()
+        {
+            var resultado = (System.Web.Mvc.ViewResult)new ContestacaoPontosJustificadosController().Index(mysql: Banco.Mysql, Empresas: "[]");
+            Assert.Equal("Params", resultado.ViewName);
+        }
     }
 }

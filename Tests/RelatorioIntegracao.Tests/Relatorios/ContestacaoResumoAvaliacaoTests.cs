@@ -38,5 +38,12 @@ namespace RelatorioIntegracao.Tests.Relatorios
 
             Assert.Matches(@"Não Avaliadas +1\n", texto);
         }
+
+        [Fact]
+        public void ParamsFormOpensForACompanyListWithNoCompany()
+        {
+            var resultado = (System.Web.Mvc.ViewResult)new ContestacaoResumoAvaliacaoController().Index(mysql: Banco.Mysql, Empresas: "[]");
+            Assert.Equal("Params", resultado.ViewName);
+        }
     }
 }

@@ -60,5 +60,12 @@ namespace RelatorioIntegracao.Tests.Relatorios
         {
             return JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, SelectListItem[]>>(JsonConvert.SerializeObject(resultado.Data))[lista];
         }
+
+        [Fact]
+        public void ParamsFormOpensForACompanyListWithNoCompany()
+        {
+            var resultado = (System.Web.Mvc.ViewResult)new ContestacaoSinteticoController().Index(mysql: Banco.Mysql, Empresas: "[]");
+            Assert.Equal("Params", resultado.ViewName);
+        }
     }
 }

@@ -24,5 +24,12 @@ namespace RelatorioIntegracao.Tests.Relatorios
 
             Assert.DoesNotContain("C01", Grid("6"));
         }
+
+        [Fact]
+        public void ParamsFormOpensForACompanyListWithNoCompany()
+        {
+            var resultado = (System.Web.Mvc.ViewResult)new ContestacaoTempoAvaliacaoRespostaController().Index(mysql: Banco.Mysql, Empresas: "[]");
+            Assert.Equal("Params", resultado.ViewName);
+        }
     }
 }
