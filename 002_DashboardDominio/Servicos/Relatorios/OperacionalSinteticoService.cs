@@ -136,6 +136,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     spec = spec.And(EspecificacaoSetoresRealizados.DataMes());
                 else if (tipoFiltro.Equals("ano"))
                     spec = spec.And(EspecificacaoSetoresRealizados.DataAno());
+                else if (tipoFiltro.Equals("ultimos"))
+                    spec = spec.And(EspecificacaoSetoresRealizados.DataUltimos(Convert.ToInt32(valor)));
             }
             if (_filtro.CampoContemValor("operacao"))
             {

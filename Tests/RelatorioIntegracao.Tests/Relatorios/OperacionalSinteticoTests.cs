@@ -73,5 +73,16 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Contains("NORTE", texto);
             Assert.DoesNotContain("Outra " + (empresa + 1), texto);
         }
+
+        [Fact]
+        public void TheLastDaysFilterCountsOnlyTheOperationsOfThoseDays()
+        {
+            var ultimoDia = "[{\"CAMPO\":\"data\",\"OPERADOR\":\"ultimos\",\"VALOR1\":\"1\",\"VALOR2\":\"\",\"NOME\":\"Data\"}]";
+            var resultado = (ViewResult)new OperacionalSinteticoController().Index(mysql: Banco.Mysql, filtros: ultimoDia, Empresas: "[" + empresa + "]");
+
+            var html = ((IBaseViewModel)resultado.Model).getGridHtml().ToHtmlString();
+            Assert.Contains("Coleta " + empresa + " - 2 Ve", html);
+            Assert.DoesNotContain("SUL", html);
+        }
     }
 }

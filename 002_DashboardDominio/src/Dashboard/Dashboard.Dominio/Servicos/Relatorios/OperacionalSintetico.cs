@@ -133,6 +133,10 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                 {
                     retorno = retorno.And(EspecificacaoSetoresRealizados.DataAno());
                 }
+                else if (tipoRetorno.Equals("ultimos"))
+                {
+                    retorno = retorno.And(EspecificacaoSetoresRealizados.DataUltimos(Convert.ToInt32(valor)));
+                }
             }
 
             if (_filtro.CampoContemValor("operacao"))
