@@ -235,12 +235,14 @@ thead tr {
             {
                 CodigoAlarme = x.codigoalarme,
                 CodigoMotorista = x.codigo_motorista,
-                Quantidade = x.quantidade
+                Quantidade = x.quantidade,
+                Duracao = x.duracao
             }).ToList().GroupBy(x => new Tuple<int, string>(x.CodigoAlarme, x.CodigoMotorista)).Select(x => new AlarmesAux
             {
                 CodigoMotorista = x.Key.Item2,
                 CodigoAlarme = x.Key.Item1,
-                Quantidade = x.Sum(y => y.Quantidade)
+                Quantidade = x.Sum(y => y.Quantidade),
+                Duracao = x.Sum(y => y.Duracao)
             }).ToList();
 
             //Recuperar os informações de motorista para pegar o nome e matrícula
