@@ -686,6 +686,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                                         WHERE 
                                         	m.codigo_cliente = @codigoCliente 
 	                                        AND m.dataHora BETWEEN concat(@dataInicio, ' ', @horaInicio) AND concat(@dataFim, ' ', @horaFinal)                                        
+                                        	" + (codigoModelo != 0 ? "AND eq.modelo = @modelo" : "") + @"
                                         GROUP BY 
                                         	v.codigo_cliente," + (codigoModelo != 0 ? "eq.modelo," : "") + @"
                                         	IFNULL(o.codigo, 0)";
