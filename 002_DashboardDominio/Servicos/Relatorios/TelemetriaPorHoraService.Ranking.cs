@@ -168,11 +168,11 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     }
                     else
                     {
-                        if (dataFinalHora.HasValue)
+                        if (dataFinalHora2.HasValue)
                         {
                             listTelemetria.AddRange(
                                 telemetriaHro.Find(
-                                    getEspecifications().And(EspecificacaoTelemetriaHro.DataEntre(filtro.dataInicio, dataFinalHora.Value)),
+                                    getEspecifications().And(EspecificacaoTelemetriaHro.DataEntre(filtro.dataInicio, dataFinalHora2.Value)),
                                     hro => new TelemetriaAux
                                     {
                                         operacao = hro.codigo_operacao,
@@ -210,7 +210,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                             listAlarmes.AddRange(
                                 alarmesHroTelemetria.Find<AlarmesAux>(
                                     getEspecificationsAlarmesHroTelemetria()
-                                        .And(EspecificacaoAlarmesHroTelemetria.DataEntre(filtro.dataInicio, dataFinalHora.Value)),
+                                        .And(EspecificacaoAlarmesHroTelemetria.DataEntre(filtro.dataInicio, dataFinalHora2.Value)),
                                     x => new AlarmesAux
                                     {
                                         codigo_veiculo = x.codigo_veiculo,
@@ -622,13 +622,13 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     }
                     else
                     {
-                        if (dataFinalHora.HasValue)
+                        if (dataFinalHora2.HasValue)
                         {
 
                             listTelemetria.AddRange(
                                 telemetriaHroa1.Find(
                                     getEspecificationsTelemetriaHroa1()
-                                        .And(EspecificacaoTelemetriaHroa1.DataEntre(filtro.dataInicio, dataFinalHora.Value)),
+                                        .And(EspecificacaoTelemetriaHroa1.DataEntre(filtro.dataInicio, dataFinalHora2.Value)),
                                     hroa1 => new TelemetriaAux
                                     {
                                         operacao = hroa1.codigo_operacao,
@@ -665,7 +665,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                             listAlarmes.AddRange(
                                 alarmesHroa1Telemetria.Find<AlarmesAux>(
                                     getEspecificationsAlarmesHroa1Telemetria()
-                                        .And(EspecificacaoAlarmesHroa1Telemetria.DataEntre(filtro.dataInicio, dataFinalHora.Value)),
+                                        .And(EspecificacaoAlarmesHroa1Telemetria.DataEntre(filtro.dataInicio, dataFinalHora2.Value)),
                                     x => new AlarmesAux
                                     {
                                         codigo_veiculo = x.codigo_veiculo,
@@ -903,12 +903,12 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     }
                     else
                     {
-                        if (dataFinalHora.HasValue)
+                        if (dataFinalHora2.HasValue)
                         {
                             listTelemetria.AddRange(
                                 telemetriaHroa2.Find(
                                     getEspecificationsTelemetriaHroa2()
-                                        .And(EspecificacaoTelemetriaHroa2.DataEntre(filtro.dataInicio, dataFinalHora.Value)),
+                                        .And(EspecificacaoTelemetriaHroa2.DataEntre(filtro.dataInicio, dataFinalHora2.Value)),
                                     hroa2 => new TelemetriaAux
                                     {
                                         operacao = hroa2.codigo_operacao,
@@ -946,7 +946,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                             listAlarmes.AddRange(
                                 alarmesHroa2Telemetria.Find<AlarmesAux>(
                                     getEspecificationsAlarmesHroa2Telemetria()
-                                        .And(EspecificacaoAlarmesHroa2Telemetria.DataEntre(filtro.dataInicio, dataFinalHora.Value)),
+                                        .And(EspecificacaoAlarmesHroa2Telemetria.DataEntre(filtro.dataInicio, dataFinalHora2.Value)),
                                     x => new AlarmesAux
                                     {
                                         codigo_veiculo = x.codigo_veiculo,

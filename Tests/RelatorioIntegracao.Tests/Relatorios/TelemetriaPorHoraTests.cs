@@ -94,5 +94,16 @@ namespace RelatorioIntegracao.Tests.Relatorios
             var html = ((IBaseViewModel)resultado.Model).getPages().Single().getGridHtml().ToHtmlString();
             Assert.Contains("Motorista " + empresa, html);
         }
+
+        [Fact]
+        public void RankingOfVehiclesOverDaysStartingAndEndingMidDayReadsTheWholeDaysBetween()
+        {
+            var resultado = (PartialViewResult)new TelemetriaPorHoraController().GetData(width: 1000, mysql: Banco.Mysql, Empresas: "[" + empresa + "]",
+                horaInicial: "09/01/2024 12:00:00", horaFinal: "11/01/2024 12:00:00", operacao: "0", tipo: "vei", tipo_relatorio: "ranking", operacaoPagina: "0");
+
+            var html = ((IBaseViewModel)resultado.Model).getPages().Single().getGridHtml().ToHtmlString();
+            Assert.Contains("V1-" + empresa, html);
+            Assert.Contains("V2-" + empresa, html);
+        }
     }
 }
