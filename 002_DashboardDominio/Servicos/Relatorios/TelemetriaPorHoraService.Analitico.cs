@@ -608,7 +608,7 @@ public partial class TelemetriaPorHoraService: Dashboard.Dominio.Interfaces.Serv
                     {
                         alarm.registrado = alarm.quantidade_vezes.ToString();
                         alarm.strPermitido = Convert.ToInt32((alarm.permitido * registro.tempototal / 100)).ToString();
-                        alarm.excedido = alarm.quantidade_vezes - (int)alarm.permitido;
+                        alarm.excedido = alarm.quantidade_vezes - Convert.ToInt32((alarm.permitido * registro.tempototal / 100));
                         if (alarm.excedido < decimal.Zero) alarm.excedido = decimal.Zero;
                         alarm.strExcedido = alarm.excedido.ToString();
                         if (alarm.peso == null) alarm.peso = decimal.Zero;

@@ -1186,7 +1186,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                     {
                         alarme.registrado = alarme.quantidade_vezes.ToString();
                         alarme.strPermitido = Convert.ToInt32(alarme.permitido * telemetria.tempototal / 100).ToString();
-                        alarme.excedido = alarme.quantidade_vezes - (int)alarme.permitido;
+                        alarme.excedido = alarme.quantidade_vezes - Convert.ToInt32(alarme.permitido * telemetria.tempototal / 100);
 
                         if (alarme.excedido < 0)
                             alarme.excedido = 0;

@@ -28,7 +28,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
                 INSERT INTO veiculos (identificador, descricao, placa, codigoempresa) VALUES ('V2-{0}', 'Caminhao B', 'BBB2222', {0}); SET @v2 = LAST_INSERT_ID();
                 INSERT INTO motoristas (codigo, codigoempresa, nome, matricula) VALUES ('RF{0}', {0}, 'Motorista {0}', '{0}');
                 INSERT INTO descricaoalarmesoperacao (descricao, toleranciaquantidade) VALUES ('Excesso {0}', 'T'); SET @al = LAST_INSERT_ID();
-                INSERT INTO alarmes_pesovigente (codigoalarmeoperacao, data_vigencia, peso, permitido) VALUES (@al, '2020-01-01', 2, 1);
+                INSERT INTO alarmes_pesovigente (codigoalarmeoperacao, data_vigencia, peso, permitido) VALUES (@al, '2020-01-01', 2, 0.03);
                 INSERT INTO telemetria_hro " + string.Format(colunas, "") + @" VALUES
                     ('2024-01-10 08:00', @v1, @op, {0}, 3, 1, 20.5, 70, 3000, 0, 3000, 0, 0, 3600, 2000, 1500, 1, 1, 1, 0, 0, 0, 600, 600, 600, 600, 0, 10, 0, 0, 0, 0, 0),
                     ('2024-01-10 09:00', @v1, @op, {0}, 2, 0, 10.0, 60, 1800, 0, 1800, 0, 0, 3600, 2000, 1000, 1, 1, 0, 0, 0, 0, 300, 300, 300, 300, 0, 5, 0, 0, 0, 0, 0),
@@ -57,8 +57,8 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Equal(30.5m, v1.hodometrocalc);
             Assert.Equal(62.5m, v1.eficienciamot);                      // (1500 + 1000) / (2000 + 2000)
             Assert.Equal("6", v1.alarmes.Single().registrado);
-            Assert.Equal(0.25m, v1.alarmes.Single().descontos);         // weight 2 x (6 - 1) / 4000 s in the green band x 100
-            Assert.Equal(62.25m, v1.nota);
+            Assert.Equal(0.2m, v1.alarmes.Single().descontos);          // weight 2 x (6 - 2 allowed: 0.03% of 7200 s) / 4000 s in the green band x 100
+            Assert.Equal(62.3m, v1.nota);
         }
 
         [Fact]
@@ -71,7 +71,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
             Assert.Equal(2, motorista.totalveiculos);
             Assert.Equal(50.5m, motorista.hodometrocalc);
             Assert.Equal(90m, motorista.eficienciamot);                 // (1500 + 3000) / (2000 + 3000)
-            Assert.Equal(89.88m, motorista.nota);                       // 90 - 2 x (4 - 1) / 5000 x 100
+            Assert.Equal(89.92m, motorista.nota);                       // 90 - 2 x (4 - 2) / 5000 x 100
         }
 
         [Fact]

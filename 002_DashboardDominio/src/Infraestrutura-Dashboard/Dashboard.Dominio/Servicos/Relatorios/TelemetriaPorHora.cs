@@ -686,7 +686,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         {
                             alarme.registrado = alarme.quantidade_vezes.ToString();
                             alarme.strPermitido = (Convert.ToInt32((alarme.permitido * telemetria.tempototal / 100))).ToString();
-                            alarme.excedido =alarme.quantidade_vezes - (int)alarme.permitido.Value;
+                            alarme.excedido =alarme.quantidade_vezes - Convert.ToInt32((alarme.permitido * telemetria.tempototal / 100));
                             if (alarme.excedido < 0)
                                 alarme.excedido = 0;
 
@@ -701,7 +701,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
                         {
                             alarme.registrado = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds(alarme.duracao));
                             alarme.strPermitido = Dashboard.Dominio.Components.Util.Horas(TimeSpan.FromSeconds((int)alarme.permitido * (telemetria.tempototal == null ? 0 : telemetria.tempototal.Value) / 100));
-                            alarme.excedido = alarme.duracao - (int)alarme.permitido;
+                            alarme.excedido = alarme.duracao - (int)alarme.permitido * (telemetria.tempototal == null ? 0 : telemetria.tempototal.Value) / 100;
                             if (alarme.excedido < 0)
                                 alarme.excedido = 0;
 
