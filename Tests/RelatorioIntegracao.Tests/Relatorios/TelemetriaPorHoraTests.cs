@@ -49,6 +49,13 @@ namespace RelatorioIntegracao.Tests.Relatorios
             return ((IBaseViewModel)resultado.Model).getPages().Select(p => (ViewData)p.dados["viewData"]).ToArray();
         }
 
+        private string RankingHtml(string tipo, string horaInicial, string horaFinal)
+        {
+            var resultado = (PartialViewResult)new TelemetriaPorHoraController().GetData(width: 1000, mysql: Banco.Mysql, Empresas: "[" + empresa + "]",
+                horaInicial: horaInicial, horaFinal: horaFinal, operacao: "0", tipo: tipo, tipo_relatorio: "ranking", operacaoPagina: "0");
+            return ((IBaseViewModel)resultado.Model).getPages().Single().getGridHtml().ToHtmlString();
+        }
+
         [Fact]
         public void AnaliticoSumsTheHoursOfEachVehicleAndDiscountsTheExcessesFromTheGreenBandEfficiency()
         {
@@ -77,10 +84,7 @@ namespace RelatorioIntegracao.Tests.Relatorios
         [Fact]
         public void RankingOfDriversNamesTheDriverByTheCodeInTheTelemetry()
         {
-            var resultado = (PartialViewResult)new TelemetriaPorHoraController().GetData(width: 1000, mysql: Banco.Mysql, Empresas: "[" + empresa + "]",
-                horaInicial: "10/01/2024 00:00:00", horaFinal: "10/01/2024 23:00:00", operacao: "0", tipo: "mot", tipo_relatorio: "ranking", operacaoPagina: "0");
-
-            var html = ((IBaseViewModel)resultado.Model).getPages().Single().getGridHtml().ToHtmlString();
+            var html = RankingHtml("mot", "10/01/2024 00:00:00", "10/01/2024 23:00:00");
             Assert.Contains("Motorista " + empresa, html);
         }
 
@@ -88,20 +92,14 @@ namespace RelatorioIntegracao.Tests.Relatorios
         public void RankingOfDriversKeepsADriverCodeNoDriverHas()
         {
             Banco.Executar(string.Format("UPDATE telemetria_hrom SET codigo_motorista = 'NR{0}' WHERE codigoempresa = {0} AND datahora = '2024-01-10 09:00'", empresa));
-            var resultado = (PartialViewResult)new TelemetriaPorHoraController().GetData(width: 1000, mysql: Banco.Mysql, Empresas: "[" + empresa + "]",
-                horaInicial: "10/01/2024 00:00:00", horaFinal: "10/01/2024 23:00:00", operacao: "0", tipo: "mot", tipo_relatorio: "ranking", operacaoPagina: "0");
-
-            var html = ((IBaseViewModel)resultado.Model).getPages().Single().getGridHtml().ToHtmlString();
+            var html = RankingHtml("mot", "10/01/2024 00:00:00", "10/01/2024 23:00:00");
             Assert.Contains("Motorista " + empresa, html);
         }
 
         [Fact]
         public void RankingOfVehiclesOverDaysStartingAndEndingMidDayReadsTheWholeDaysBetween()
         {
-            var resultado = (PartialViewResult)new TelemetriaPorHoraController().GetData(width: 1000, mysql: Banco.Mysql, Empresas: "[" + empresa + "]",
-                horaInicial: "09/01/2024 12:00:00", horaFinal: "11/01/2024 12:00:00", operacao: "0", tipo: "vei", tipo_relatorio: "ranking", operacaoPagina: "0");
-
-            var html = ((IBaseViewModel)resultado.Model).getPages().Single().getGridHtml().ToHtmlString();
+            var html = RankingHtml("vei", "09/01/2024 12:00:00", "11/01/2024 12:00:00");
             Assert.Contains("V1-" + empresa, html);
             Assert.Contains("V2-" + empresa, html);
         }
